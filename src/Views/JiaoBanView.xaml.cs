@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TelteTix.Billards.PC.Views
+{
+    public partial class JiaoBanView: Page
+    {
+        /// <summary>
+        /// Loads the XAML layout; named elements are null until this runs.
+        /// </summary>
+        public JiaoBanView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
