@@ -1,0 +1,1 @@
+namespace TelteTix.Billards.Bll { internal static class AssemblyMarker { } }

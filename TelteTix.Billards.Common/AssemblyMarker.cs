@@ -1,0 +1,1 @@
+namespace TelteTix.Billards.Common { internal static class AssemblyMarker { } }

@@ -1,0 +1,1 @@
+namespace TelteTix.Billards.Model { internal static class AssemblyMarker { } }

@@ -1,0 +1,1 @@
+namespace TelteTix.Billards.UpdateClient { internal static class AssemblyMarker { } }
