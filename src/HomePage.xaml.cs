@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Util;
-using TelteTix.Billards.Model.Entity;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.PC.ViewModels;
-using TelteTix.Billards.PC.Device;
-using TelteTix.Billards.Common.Net;
 using TelteTix.Billards.TYControls;
 
 namespace TelteTix.Billards.PC

@@ -5,8 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
-using TelteTix.Billards.Common.Entity;
-using TelteTix.Billards.Common.Net;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Bll;

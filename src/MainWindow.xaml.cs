@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Cache;
-using TelteTix.Billards.Common.Net;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.TYControls;
 
@@ -72,7 +71,7 @@ namespace TelteTix.Billards.PC
             {
                 try
                 {
-                    Common.Util.TextToSpeech.Dispose();
+                    TextToSpeech.Dispose();
 
                     window.Close();
                     // The Closed handler calls this method again on the same thread; the lock is
@@ -82,7 +81,7 @@ namespace TelteTix.Billards.PC
                 }
                 catch (Exception ex)
                 {
-                    Common.Util.LogHelper.ErrorLog("MainWindow.xaml.cs->CloseHandle", ex, true);
+                    LogHelper.ErrorLog("MainWindow.xaml.cs->CloseHandle", ex, true);
                 }
             }
             

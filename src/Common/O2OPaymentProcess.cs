@@ -128,7 +128,7 @@ namespace TelteTix.Billards.PC.Common
             {
                 foreach (var lstPayNumber in O2oPayNumber)
                 {
-                    TYResultModel revModel = PaymentBll.Instance.GetOrderPayInfo(lstPayNumber);
+                    TyResultModel revModel = PaymentBll.Instance.GetOrderPayInfo(lstPayNumber);
                     // A null response keeps the number in the list so the next tick retries it.
                     if (revModel == null)
                     {

@@ -310,7 +310,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("定时时间须大于已用时间");
                 return;
             }
-            DateTime serverTime = Common.Cache.CacheData.StampToDateTime();
+            DateTime serverTime = CacheData.StampToDateTime();
             NotifiedModel.TimeLength = TianXieTotalMins;
             // The notify time is counted from the table's start time; with no start time it counts
             // from DateTime.MinValue.

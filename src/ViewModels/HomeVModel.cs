@@ -730,7 +730,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception ex)
             {
-                Common.Util.LogHelper.ErrorLog("HomeVModel->CloseBall :", ex);
+                LogHelper.ErrorLog("HomeVModel->CloseBall :", ex);
                 return false;
             }
         }
@@ -816,7 +816,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception ex)
             {
-                Common.Util.LogHelper.ErrorLog("frmHome->OpenTable", ex);
+                LogHelper.ErrorLog("frmHome->OpenTable", ex);
                 return Guid.Empty;
             }
         }

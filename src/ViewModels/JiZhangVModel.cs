@@ -378,7 +378,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     rmodel.RadId = Guid.NewGuid();
                     rmodel.TranNo = Cache.TranNo;
                     rmodel.Gid = ueser.Gid;
-                    rmodel.CreatedOn = Common.Cache.CacheData.StampToDateTime();
+                    rmodel.CreatedOn = CacheData.StampToDateTime();
                     rmodel.CreatedBy = Cache.UserInfo.UserName;
                     rmodel.ReaId = recordmodel.ReaId;
                     // RecordType 1 is lending: both the lent total and the amount owed go up by

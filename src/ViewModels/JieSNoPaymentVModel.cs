@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.TYControls;
-using TelteTix.Billards.TYControls.Dialog;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Util;

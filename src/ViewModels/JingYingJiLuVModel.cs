@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.TYControls;
-using TelteTix.Billards.TYControls.Dialog;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Util;

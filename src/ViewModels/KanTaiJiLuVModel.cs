@@ -57,7 +57,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 // the current cached time.
                 if (watchBallRecordModel.EndTime == null)
                 {
-                    watchBallRecordModel.TempTotalTime = disBll.GetAllUsingTime(watchBallRecordModel.OrId, watchBallRecordModel.StartTime, Common.Cache.CacheData.StampToDateTime());
+                    watchBallRecordModel.TempTotalTime = disBll.GetAllUsingTime(watchBallRecordModel.OrId, watchBallRecordModel.StartTime, CacheData.StampToDateTime());
                     watchBallRecordModel.WatchAmount = (decimal)BabyBll.CalculateUnEndAttend(watchBallRecordModel.BabyId,
                         watchBallRecordModel.WatchType, watchBallRecordModel.TempTotalTime);
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TelteTix.Billards.Common.O2O;
 using System.Reflection;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Model;

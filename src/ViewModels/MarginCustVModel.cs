@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.TYControls;
 using System.Reflection;
-using Utility;
 using TelteTix.Billards.Common.Util;
 
 namespace TelteTix.Billards.PC.ViewModels

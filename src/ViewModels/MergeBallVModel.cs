@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Cache;
-using TelteTix.Billards.Common.Controls;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Common.Validates;
 using TelteTix.Billards.Model;

@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TelteTix.Billards.Common;
 using TelteTix.Billards.TYControls;
-using TelteTix.Billards.TYControls.Countdown;
-using TelteTix.Billards.TYControls.Dialog;
-using TelteTix.Billards.TYControls.OrderTime;
 
 namespace TelteTix.Billards.PC.ViewModels
 {

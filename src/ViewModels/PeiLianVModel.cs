@@ -3,7 +3,7 @@ using System.Linq;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Bll;
 using System.Collections.ObjectModel;
-using TelteTix.Billards.LordeTix;
+using TelteTix.Billards.TYControls;
 using TelteTix.Billards.Common.Cache;
 using System.Windows;
 

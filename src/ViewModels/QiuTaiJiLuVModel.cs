@@ -8,7 +8,7 @@ using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.PC.ViewModels.SubViewModels;
-using TelteTix.Billards.LordeTix;
+using TelteTix.Billards.TYControls;
 
 namespace TelteTix.Billards.PC.ViewModels
 {

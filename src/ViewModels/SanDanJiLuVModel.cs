@@ -8,7 +8,6 @@ using TelteTix.Billards.Bll;
 using TelteTix.Billards.PC.Pub;
 using System.Windows.Media.Animation;
 using System.Threading;
-using Utility;
 using TelteTix.Billards.PC.ViewModels.SubViewModels;
 
 namespace TelteTix.Billards.PC.ViewModels

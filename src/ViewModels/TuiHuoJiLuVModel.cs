@@ -4,7 +4,6 @@ using TelteTix.Billards.Model;
 using TelteTix.Billards.Bll;
 using System.Collections.ObjectModel;
 using TelteTix.Billards.TYControls;
-using Utility;
 using System.Windows.Controls;
 using TelteTix.Billards.Model.Extend;
 using TelteTix.Billards.Common.Util;

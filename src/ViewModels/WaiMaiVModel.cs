@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using TelteTix.Billards.Bll;
-using TelteTix.Billards.Bll.Cache;
+using static TelteTix.Billards.Bll.Cache;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;

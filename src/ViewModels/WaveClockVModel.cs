@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Model;
-using TelteTix.Billards.LordeTix;
+using TelteTix.Billards.TYControls;
 using TelteTix.Billards.Common.Cache;
 using System.Windows.Input;
 using TelteTix.Billards.Common.Util;
@@ -345,7 +345,7 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             List<WaveClockModel> waveClocks = new WaveClockBll().GetWaveClockLst(TableInfo.OrderId);
             WaveClockLst = new ObservableCollection<WaveClockModel>(waveClocks);
-            AddRowNumbers(WaveClockLst);
+            AddRowNumbers(WaveClockLst, 0);
             // TotalTime is recomputed from the stored start and end; a segment with a null start
             // or end throws here.
             WaveClockLst.AsParallel().ForAll(x =>

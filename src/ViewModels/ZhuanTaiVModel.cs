@@ -8,7 +8,7 @@ using TelteTix.Billards.Common;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
-using TelteTix.Billards.LordeTix;
+using TelteTix.Billards.TYControls;
 
 namespace TelteTix.Billards.PC.ViewModels
 {

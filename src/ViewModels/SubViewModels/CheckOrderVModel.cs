@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
-using TelteTix.Billards.LordeTix;
 
 namespace TelteTix.Billards.PC.ViewModels.SubViewModels
 {

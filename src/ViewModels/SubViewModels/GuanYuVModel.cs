@@ -3,7 +3,6 @@
 using System;
 using TelteTix.Billards.TYControls;
 using Newtonsoft.Json;
-using TelteTix.Billards.UpdateClient.DTO;
 using System.IO;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.UpdateClient;

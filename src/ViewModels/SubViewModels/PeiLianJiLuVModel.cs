@@ -9,7 +9,6 @@ using TelteTix.Billards.Bll;
 using TelteTix.Billards.TYControls;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Utility;
 using TelteTix.Billards.Common.Cache;
 
 namespace TelteTix.Billards.PC.ViewModels.SubViewModels

@@ -5,7 +5,6 @@ using TelteTix.Billards.Model;
 using TelteTix.Billards.Bll;
 using System.Collections.ObjectModel;
 using TelteTix.Billards.TYControls;
-using Utility;
 using System.Windows.Controls;
 using TelteTix.Billards.Common.Util;
 

@@ -1,1 +1,0 @@
-namespace TelteTix.Billards.Bll { internal static class AssemblyMarker { } }

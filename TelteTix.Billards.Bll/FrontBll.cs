@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using TelteTix.Billards.Model;
+
+namespace TelteTix.Billards.Bll
+{
+    /// <summary>
+    /// Table operations at the counter: open, pause, switch, close, settle, and the table lights.
+    /// </summary>
+    public class FrontBll
+    {
+        public Guid OpenBall(Guid btId, OrdersModel order, OpenTableTypeTemp openType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int CollectTable(Guid btId, Guid orId, int merId, ref OrdersModel order, TerminalType terminal, string closePhone)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsOrderVeriable(Guid orId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SuspendBall(Guid orId, Guid btId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool RestartBall(BallTablesModel table)
+        {
+            throw new NotImplementedException();
+        }
+
+        public double GetTotalPauseTime(Guid orId, DateTime from, DateTime to)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Guid SwitchBallTable(Guid fromBtId, Guid toBtId, Guid lastSwitchId, DateTime switchTime, Guid orId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool LinShiOpenLight(Guid reId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool LinShiCloseLight(Guid reId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void OpenbreakoffLights(List<BallTablesModel> tables)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ClosebreakoffLights(List<BallTablesModel> tables)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<string> GetNoSettlementOrder(int merId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<ExtendOrdersModel> GetNonPaymentListByPager(int merId, int pageIndex, int pageSize, out int total)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetPayNumByGid(List<Guid> orIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SettleBall(OrdersModel pay, List<OrdersModel> orders, int status, int mode)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Model;
+
+namespace TelteTix.Billards.Bll
+{
+    /// <summary>
+    /// Orders: creation, merging, O2O pay numbers, records and clean-up.
+    /// </summary>
+    public class OrderBll
+    {
+        /// <summary>
+        /// A new, not yet saved order for opening the table now (the first argument is unused).
+        /// </summary>
+        public static OrdersModel GenerateNewOrder(OrdersModel order, OpenTableTypeTemp openType, BallTablesModel table)
+        {
+            DateTime now = CacheData.StampToDateTime();
+            return new OrdersModel
+            {
+                OrId = Guid.NewGuid(),
+                BtId = table.Gid,
+                MerId = table.MerId,
+                TableName = table.Name,
+                OpenTableType = (int)openType,
+                StartTime = now,
+                TranNo = Cache.TranNo,
+                CreatedBy = Cache.UserInfo?.UserName,
+                CreatedOn = now,
+                ModifiedBy = Cache.UserInfo?.UserName,
+                ModifiedOn = now,
+                BuyModelList = new List<BuyModel>(),
+                SwitchRecordList = new List<SwitchRecordModel>()
+            };
+        }
+
+        public static string GetPayTypeName(OrdersModel order)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ClearOldOrders()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool Update(OrdersModel order)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int GetMergeToStatus(Guid orId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool MergeOrder(List<Guid> sourceOrIds, Guid targetOrId, ref int count)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool CancelMergeRelation(IEnumerable<OrdersModel> orders)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<OrdersModel> GetExtendListFromId(Guid orId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<OrdersModel> GetMergeLst(Guid orId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SaveO2ONo(Guid[] orIds, string payNumber, int status)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SaveO2OPayType(string payNumber, double payAmount, int status)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsPaying()
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<Guid> GetSettlementedOrdersByTime(DateTime day)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<ExtendOrdersModel> GetTodayPaidOrderList(int pageSize, int pageIndex, out int total)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<ExtendOrdersModel> GetTodaySanDanList(int pageSize, int pageIndex, out int total)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

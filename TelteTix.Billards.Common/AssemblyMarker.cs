@@ -1,1 +1,0 @@
-namespace TelteTix.Billards.Common { internal static class AssemblyMarker { } }

@@ -1,0 +1,57 @@
+using System;
+using System.Net.NetworkInformation;
+
+namespace TelteTix.Billards.Common.Util
+{
+    /// <summary>
+    /// 网络状态、扫码设备和二维码图片
+    /// </summary>
+    public static class InternetState
+    {
+        /// <summary>
+        /// 本机是否有可用的网络连接
+        /// </summary>
+        public static bool IsConnectedInternet()
+        {
+            try
+            {
+                return NetworkInterface.GetIsNetworkAvailable();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 打开扫码设备
+        /// </summary>
+        public static int StartDevice()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// 读取扫码设备解码的内容
+        /// </summary>
+        public static string GetDecodeString()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// 关闭扫码设备；没有打开时什么也不做
+        /// </summary>
+        public static void CloseDevice()
+        {
+        }
+
+        /// <summary>
+        /// 生成二维码图片，返回图片路径
+        /// </summary>
+        public static string CreateCode_Simple(string content)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

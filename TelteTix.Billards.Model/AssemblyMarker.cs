@@ -1,1 +1,0 @@
-namespace TelteTix.Billards.Model { internal static class AssemblyMarker { } }

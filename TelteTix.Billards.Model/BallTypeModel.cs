@@ -1,0 +1,14 @@
+using System;
+
+namespace TelteTix.Billards.Model
+{
+    /// <summary>
+    /// 球台类型（Cache.DicBallTypeInfo 的值，键为 BallTablesModel.BatId）
+    /// </summary>
+    public class BallTypeModel
+    {
+        public Guid Gid { get; set; }
+        public bool IsSupportCombo { get; set; }
+        public bool IsSupportPractice { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace TelteTix.Billards.Model
+{
+    /// <summary>
+    /// 陪练（MastStatus 0 空闲，1 陪练中）
+    /// </summary>
+    public class BillardMastModel
+    {
+        public Guid MastId { get; set; }
+        public int? MerId { get; set; }
+        public int MastStatus { get; set; }
+        public Guid? BtId { get; set; }
+        public Guid? OrId { get; set; }
+        public string CreatedBy { get; set; }
+    }
+}

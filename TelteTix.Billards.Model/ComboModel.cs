@@ -1,0 +1,14 @@
+using System;
+
+namespace TelteTix.Billards.Model
+{
+    /// <summary>
+    /// 球台类型的套餐
+    /// </summary>
+    public class ComboModel
+    {
+        public Guid Gid { get; set; }
+        public Guid BatId { get; set; }
+        public double TotalHours { get; set; }
+    }
+}

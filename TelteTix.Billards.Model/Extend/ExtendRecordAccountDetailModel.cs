@@ -1,0 +1,10 @@
+namespace TelteTix.Billards.Model.Extend
+{
+    /// <summary>
+    /// 记账明细列表行
+    /// </summary>
+    public class ExtendRecordAccountDetailModel : RecordAccountDetailModel
+    {
+        public int ShowPageIndex { get; set; }
+    }
+}

@@ -1,1 +1,0 @@
-namespace TelteTix.Billards.UpdateClient { internal static class AssemblyMarker { } }
