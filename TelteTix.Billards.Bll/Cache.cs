@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using TelteTix.Billards.Common.Cache;
@@ -14,6 +15,13 @@ namespace TelteTix.Billards.Bll
     public static class Cache
     {
         private static string _hardWareMd5;
+        private static SysSettingModel _sysSettings;
+        private static List<BallTablesModel> _ballTablesList;
+        private static Dictionary<Guid, BallTypeModel> _dicBallTypeInfo;
+        private static List<NotifiesModel> _notifyList;
+        private static List<GoodsModel> _productList;
+        private static Dictionary<string, GoodsModel> _dicProductList;
+        private static List<ProductTypeModel> _productTypeList;
 
         /// <summary>
         /// Fingerprint of this computer, computed on first read (no database, no config).
@@ -66,12 +74,21 @@ namespace TelteTix.Billards.Bll
 
         public static MerchantModel Merchant
         {
-            get { throw new NotImplementedException(); }
+            get { return DataStore.Table<MerchantModel>().FindAll().FirstOrDefault(); }
         }
 
         public static SysSettingModel SysSettings
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (IsRefreshSetting || _sysSettings == null)
+                {
+                    _sysSettings = DataStore.Table<SysSettingModel>().FindAll().FirstOrDefault();
+                    CacheData.SysSettings = _sysSettings;
+                    IsRefreshSetting = _sysSettings == null;
+                }
+                return _sysSettings;
+            }
         }
 
         public static Dictionary<string, bool> DicAuthority
@@ -81,42 +98,69 @@ namespace TelteTix.Billards.Bll
 
         public static List<BallTablesModel> BallTablesList
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (IsRefreshBallTables || _ballTablesList == null)
+                {
+                    _ballTablesList = DataStore.Table<BallTablesModel>().FindAll().ToList();
+                    _dicBallTypeInfo = DataStore.Table<BallTypeModel>().FindAll().ToDictionary(t => t.Gid);
+                    IsRefreshBallTables = false;
+                }
+                return _ballTablesList;
+            }
         }
 
         public static Dictionary<Guid, BallTypeModel> DicBallTypeInfo
         {
-            get { throw new NotImplementedException(); }
+            get { return BallTablesList != null ? _dicBallTypeInfo : null; }
         }
 
         public static List<NotifiesModel> NotifyList
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (IsRefreshNotifies || _notifyList == null)
+                {
+                    _notifyList = DataStore.Table<NotifiesModel>().FindAll().ToList();
+                    IsRefreshNotifies = false;
+                }
+                return _notifyList;
+            }
         }
 
         public static List<NotifiesModel> NotifyListOnShow
         {
-            get { throw new NotImplementedException(); }
+            get { return NotifyList.AsQueryable().Where(NotifiesBll.OnShowNotifiesCondition).ToList(); }
         }
 
         public static List<GoodsModel> ProductListByNotDelete
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (IsRefreshGoods || _productList == null)
+                {
+                    _productList = DataStore.Table<GoodsModel>().FindAll().ToList();
+                    _dicProductList = _productList.Where(g => g.Number != null).GroupBy(g => g.Number).ToDictionary(g => g.Key, g => g.First());
+                    _productTypeList = DataStore.Table<ProductTypeModel>().FindAll().OrderBy(t => t.OrderBy).ToList();
+                    IsRefreshGoods = false;
+                }
+                return _productList;
+            }
         }
 
         public static Dictionary<string, GoodsModel> DicProductListByNotDelete
         {
-            get { throw new NotImplementedException(); }
+            get { return ProductListByNotDelete != null ? _dicProductList : null; }
         }
 
         public static List<ProductTypeModel> ProductTypeList
         {
-            get { throw new NotImplementedException(); }
+            get { return ProductListByNotDelete != null ? _productTypeList : null; }
         }
 
         public static List<BaseDiscountModel> BaseDiscountInfo
         {
-            get { throw new NotImplementedException(); }
+            get { return DataStore.Table<BaseDiscountModel>().FindAll().ToList(); }
         }
 
         /// <summary>

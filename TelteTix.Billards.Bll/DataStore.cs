@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using LiteDB;
+using TelteTix.Billards.Common.Cache;
+
+namespace TelteTix.Billards.Bll
+{
+    /// <summary>
+    /// The local data store: one LiteDB file at the DbPath setting, a collection per model type, keyed by
+    /// the model's Gid, else by its first Guid or int property whose name ends in "Id".
+    /// </summary>
+    public static class DataStore
+    {
+        private static readonly object _lock = new object();
+        private static LiteDatabase _db;
+
+        public static string FilePath
+        {
+            get { return Path.IsPathRooted(CacheData.DbPath) ? CacheData.DbPath : AppDomain.CurrentDomain.BaseDirectory + CacheData.DbPath; }
+        }
+
+        public static LiteDatabase Db
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    if (_db == null)
+                    {
+                        _db = new LiteDatabase(new ConnectionString { Filename = FilePath, Connection = ConnectionType.Direct }, new KeyMapper());
+                    }
+                    return _db;
+                }
+            }
+        }
+
+        public static ILiteCollection<T> Table<T>()
+        {
+            return Db.GetCollection<T>(typeof(T).Name);
+        }
+
+        /// <summary>
+        /// Closes the file; the next use opens the file the DbPath setting names then.
+        /// </summary>
+        public static void Close()
+        {
+            lock (_lock)
+            {
+                if (_db != null)
+                {
+                    _db.Dispose();
+                    _db = null;
+                }
+            }
+        }
+
+        private class KeyMapper : BsonMapper
+        {
+            protected override MemberInfo GetIdMember(IEnumerable<MemberInfo> members)
+            {
+                List<MemberInfo> list = members.ToList();
+                return list.FirstOrDefault(m => m.Name == "Gid")
+                    ?? base.GetIdMember(list)
+                    ?? list.FirstOrDefault(m => m.Name.EndsWith("Id") && m is PropertyInfo
+                        && (((PropertyInfo)m).PropertyType == typeof(Guid) || ((PropertyInfo)m).PropertyType == typeof(int)));
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using TelteTix.Billards.Bll;
+using TelteTix.Billards.Common.Cache;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelteTix.Billards.Tests
+{
+    /// <summary>
+    /// Base of the tests that use the data store: each test gets a new, empty store file and fresh caches.
+    /// </summary>
+    public abstract class StoreTest : IDisposable
+    {
+        protected StoreTest()
+        {
+            DataStore.Close();
+            CacheData.DbPath = Path.Combine(Path.GetTempPath(), "billiard-test-" + Guid.NewGuid().ToString("N") + ".db");
+            Cache.IsRefreshBallTables = Cache.IsRefreshGoods = Cache.IsRefreshNotifies = true;
+            Cache.IsRefreshSetting = Cache.IsRefreshUserInfo = Cache._IsRefreshAuth = true;
+        }
+
+        protected static T Store<T>(T model)
+        {
+            DataStore.Table<T>().Upsert(model);
+            return model;
+        }
+
+        public void Dispose()
+        {
+            DataStore.Close();
+            File.Delete(CacheData.DbPath);
+        }
+    }
+}
