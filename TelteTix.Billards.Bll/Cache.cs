@@ -176,7 +176,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public static int? GetTranNo()
         {
-            throw new NotImplementedException();
+            return (DataStore.Table<TransitionModel>().FindAll().Max(t => t.TranNo) ?? 0) + 1;
         }
 
         /// <summary>

@@ -84,9 +84,12 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// True while an order waits for its online payment (status 2, 支付中).
+        /// </summary>
         public bool IsPaying()
         {
-            throw new NotImplementedException();
+            return DataStore.Table<OrdersModel>().Exists(o => o.Status == 2);
         }
 
         public List<Guid> GetSettlementedOrdersByTime(DateTime day)

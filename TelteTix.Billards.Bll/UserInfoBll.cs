@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Api;
 
@@ -12,22 +13,34 @@ namespace TelteTix.Billards.Bll
     {
         public UserInfoModel GetUserModel(string userName, string password, int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<UserInfoModel>().FindOne(u => u.UserName == userName && u.Password == password && u.MerId == merId);
         }
 
         public UserInfoModel GetUserModel(Guid gid)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<UserInfoModel>().FindById(gid);
         }
 
         public List<UserInfoModel> GetUserListMerId(int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<UserInfoModel>().Find(u => u.MerId == merId).OrderBy(u => u.UsId).ToList();
         }
 
+        /// <summary>
+        /// Saves the borrowed, owed and repaid amounts of the user.
+        /// </summary>
         public bool UpdateRecordAccountInfo(UserInfoModel user)
         {
-            throw new NotImplementedException();
+            var users = DataStore.Table<UserInfoModel>();
+            UserInfoModel stored = users.FindById(user.Gid);
+            if (stored == null)
+            {
+                return false;
+            }
+            stored.BorrowAmount = user.BorrowAmount;
+            stored.OweCashAmount = user.OweCashAmount;
+            stored.RepaymentAmount = user.RepaymentAmount;
+            return users.Update(stored);
         }
 
         public TyResultModel GetUserPassword(int merId, string userName, string phone)
@@ -50,24 +63,39 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The shift with CounterCash, the cash the till should hold: its opening balance plus its
+        /// recharges and the cash of its paid orders (paid less change and the card, scan or credit
+        /// part; printed-QR orders are paid online).
+        /// </summary>
         public TransitionModel GetTransition(Guid trId, int merId, int usId)
         {
-            throw new NotImplementedException();
+            TransitionModel transition = DataStore.Table<TransitionModel>().FindById(trId)
+                ?? new TransitionModel { TrId = trId, MerId = merId, FromUserId = usId };
+            int? tranNo = transition.TranNo;
+            double cash = DataStore.Table<OrdersModel>().Find(o => o.TranNo == tranNo && (o.Status == 1 || o.Status == 4) && o.PayType != 9)
+                .Sum(o => Math.Max(0, (o.PaidAmounts ?? 0) - (o.Change ?? 0) - (o.RecCardMoney ?? 0) - (o.Margin ?? 0)));
+            cash += DataStore.Table<RechargeRecordModel>().Find(r => r.TranNo == tranNo).Sum(r => r.RechargeMoney ?? 0);
+            transition.CounterCash = Math.Round((transition.Balances ?? 0) + cash, 2);
+            return transition;
         }
 
         public List<TransitionModel> GetTransitionList(int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<TransitionModel>().Find(t => t.MerId == merId).OrderByDescending(t => t.OnTime).ToList();
         }
 
         public Guid AddTransition(TransitionModel transition)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<TransitionModel>().Insert(transition).AsGuid;
         }
 
+        /// <summary>
+        /// Saves the shift as given, closing fields included.
+        /// </summary>
         public bool UpdateTransition(TransitionModel transition)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<TransitionModel>().Update(transition);
         }
     }
 }

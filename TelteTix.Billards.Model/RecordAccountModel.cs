@@ -11,6 +11,8 @@ namespace TelteTix.Billards.Model
 
         public Guid ReaId { get; set; }
         public int RecordType { get; set; }
+        public string RecordContent { get; set; }
+        public int? MerNumber { get; set; }
         public int ShowPageIndex { get; set; }
         public bool IsSeletedItem { get { return _isSeletedItem; } set { SetProperty(ref _isSeletedItem, value); } }
     }

@@ -6,5 +6,7 @@ namespace TelteTix.Billards.Model.Extend
     public class ExtendRecordAccountDetailModel : RecordAccountDetailModel
     {
         public int ShowPageIndex { get; set; }
+        public string UserName { get; set; }
+        public string RecordContent { get; set; }
     }
 }

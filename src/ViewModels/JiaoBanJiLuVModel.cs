@@ -114,7 +114,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private void PrintAgin(object para)
         {
             //获取记录
-            var model = para as ExtendRechargeRecordModel;
+            _printBll.PrintTransition(para as TransitionModel);
         }
 
         #endregion
