@@ -1,5 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
+using TelteTix.Billards.Common.Validates;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -13,9 +21,13 @@ namespace TelteTix.Billards.Bll
 
         public int FailTotal { get; private set; }
 
+        /// <summary>
+        /// The merchant's card of that phone number, or null.
+        /// </summary>
         public OpenCardRecordModel IsExitCardByPhone(string phone, int merId)
         {
-            throw new NotImplementedException();
+            DataStore.Table<OpenCardRecordModel>().EnsureIndex(c => c.PhoneNum);
+            return DataStore.Table<OpenCardRecordModel>().Find(c => c.PhoneNum == phone).FirstOrDefault(c => c.MerId == merId);
         }
 
         public int ValidateMobilenumber(ref OpenCardRecordModel card, string mobile, int merId, int couponsNeeded)
@@ -23,29 +35,227 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// One page (zero-based) of the current merchant's cards, newest first, filtered by a part of the phone
+        /// number ("" = all); total is the number of matching cards.
+        /// </summary>
         public List<OpenCardRecordModel> GetCardListPager(string phone, int pageSize, int pageIndex, ref int total)
         {
-            throw new NotImplementedException();
+            int merId = CacheData.MerID;
+            List<OpenCardRecordModel> list = DataStore.Table<OpenCardRecordModel>().FindAll()
+                .Where(c => c.MerId == merId && (string.IsNullOrEmpty(phone) || (c.PhoneNum ?? "").Contains(phone)))
+                .OrderByDescending(c => c.CreatedOn).ToList();
+            total = list.Count;
+            return list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
         }
 
+        /// <summary>
+        /// Stores a new card with its opening recharge record; false when the phone has a card already.
+        /// </summary>
         public bool Add(OpenCardRecordModel card, RechargeRecordModel record)
         {
-            throw new NotImplementedException();
+            if (IsExitCardByPhone(card.PhoneNum, card.MerId ?? CacheData.MerID) != null)
+            {
+                return false;
+            }
+            return Write("OpenCardRecordBll.Add", () =>
+            {
+                DataStore.Table<OpenCardRecordModel>().Insert(card);
+                record.OcrId = card.OcrId;
+                DataStore.Table<RechargeRecordModel>().Insert(record);
+            });
         }
 
+        /// <summary>
+        /// Runs the writes in one transaction; false (and logged) when one fails.
+        /// </summary>
+        private static bool Write(string where, Action write)
+        {
+            DataStore.Db.BeginTrans();
+            try
+            {
+                write();
+                DataStore.Db.Commit();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                DataStore.Db.Rollback();
+                LogHelper.ErrorLog(where, ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Stores a top-up and sets the card's balance and donation from card; the card keeps its opening fields.
+        /// </summary>
         public bool AddRechargeRecord(RechargeRecordModel record, OpenCardRecordModel card)
         {
-            throw new NotImplementedException();
+            OpenCardRecordModel stored = DataStore.Table<OpenCardRecordModel>().FindById(card.OcrId);
+            if (stored == null)
+            {
+                return false;
+            }
+            stored.CardBalance = card.CardBalance;
+            stored.TotalDonateMoney = card.TotalDonateMoney;
+            stored.ModifiedOn = CacheData.StampToDateTime();
+            return Write("OpenCardRecordBll.AddRechargeRecord", () =>
+            {
+                DataStore.Table<RechargeRecordModel>().Insert(record);
+                DataStore.Table<OpenCardRecordModel>().Update(stored);
+            });
         }
 
+        /// <summary>
+        /// Opens the cards: each is stored, and a balance or donation it carries is stored as its opening
+        /// recharge record. False with a message when a phone has a card already or the store fails.
+        /// </summary>
         public bool MemberImport(List<OpenCardRecordModel> cards, TerminalType terminal, out string message)
         {
-            throw new NotImplementedException();
+            message = "";
+            HashSet<string> phones = new HashSet<string>();
+            foreach (OpenCardRecordModel card in cards)
+            {
+                card.MerId = card.MerId ?? CacheData.MerID;
+                if (!phones.Add(card.PhoneNum) || IsExitCardByPhone(card.PhoneNum, card.MerId.Value) != null)
+                {
+                    message = "手机号" + card.PhoneNum + "已开过卡";
+                    return false;
+                }
+            }
+            // PLATFORM REGISTRATION of the cards goes here (written by the cloud issue); it is skipped when offline.
+            DateTime now = CacheData.StampToDateTime();
+            bool saved = Write("OpenCardRecordBll.MemberImport", () =>
+            {
+                foreach (OpenCardRecordModel card in cards)
+                {
+                    card.OcrId = card.OcrId == Guid.Empty ? Guid.NewGuid() : card.OcrId;
+                    card.CardBalance = Plug.DoubleFormatDount(card.CardBalance ?? 0.0);
+                    card.CreatedOn = card.CreatedOn ?? now;
+                    card.ModifiedOn = card.ModifiedOn ?? now;
+                    card.TranNo = card.TranNo ?? CacheData.TranNo;
+                    card.CreatedBy = card.CreatedBy ?? CacheData.UserInfo?.UserName;
+                    DataStore.Table<OpenCardRecordModel>().Insert(card);
+                    if (card.CardBalance > 0 || card.TotalDonateMoney > 0)
+                    {
+                        DataStore.Table<RechargeRecordModel>().Insert(new RechargeRecordModel
+                        {
+                            RecId = Guid.NewGuid(),
+                            OcrId = card.OcrId,
+                            Name = card.Name,
+                            PhoneNum = card.PhoneNum,
+                            CardNum = card.CardNum,
+                            RechargeMoney = card.CardBalance,
+                            DonateMoney = card.TotalDonateMoney,
+                            DonateBalance = card.TotalDonateMoney,
+                            RecBalance = card.CardBalance,
+                            RechargeTerminal = 1,
+                            TranNo = card.TranNo,
+                            CreatedBy = card.CreatedBy,
+                            CreatedOn = card.CreatedOn,
+                            ModifiedOn = card.ModifiedOn
+                        });
+                    }
+                }
+            });
+            if (!saved)
+            {
+                message = "会员卡保存失败";
+            }
+            return saved;
         }
 
+        /// <summary>
+        /// Imports the rows of a member sheet (the columns of NPOIHelper.Columns) one by one as MemberImport
+        /// does; ImportTotal counts the cards opened, FailTotal the rows that are invalid or whose phone has a
+        /// card. False with a message only when the file cannot be read.
+        /// </summary>
         public bool OpenImportFile(string path, out string message)
         {
-            throw new NotImplementedException();
+            ImportTotal = 0;
+            FailTotal = 0;
+            ISheet sheet;
+            try
+            {
+                using (FileStream stream = File.OpenRead(path))
+                {
+                    sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog("OpenCardRecordBll.OpenImportFile", ex);
+                message = "无法读取导入文件";
+                return false;
+            }
+            List<IRow> rows = new List<IRow>();
+            for (int i = 1; i <= sheet.LastRowNum; i++)
+            {
+                IRow row = sheet.GetRow(i);
+                if (row != null && row.Cells.Any(c => CellText(c) != ""))
+                {
+                    rows.Add(row);
+                }
+            }
+            for (int i = 0; i < rows.Count; i++)
+            {
+                OpenCardRecordModel card = ReadCard(rows[i]);
+                string msg;
+                if (card != null && MemberImport(new List<OpenCardRecordModel> { card }, TerminalType.PC, out msg))
+                {
+                    ImportTotal++;
+                }
+                else
+                {
+                    FailTotal++;
+                }
+                CacheData.ProgressMsgAction?.Invoke(i + 1, rows.Count);
+            }
+            message = "";
+            return true;
+        }
+
+        /// <summary>
+        /// The card of a sheet row, or null when its phone, name, amounts or birthday are not valid.
+        /// </summary>
+        private static OpenCardRecordModel ReadCard(IRow row)
+        {
+            string[] v = Enumerable.Range(0, NPOIHelper.Columns.Length).Select(i => CellText(row.GetCell(i))).ToArray();
+            double balance = 0.0;
+            double donate = 0.0;
+            DateTime birthday = DateTime.MinValue;
+            if (!CaptchaLibrary.IsboolPhones(v[0]) || v[1].Length > 8
+                || (v[3] != "" && (!double.TryParse(v[3], NumberStyles.Float, CultureInfo.InvariantCulture, out balance) || balance < 0))
+                || (v[4] != "" && (!double.TryParse(v[4], NumberStyles.Float, CultureInfo.InvariantCulture, out donate) || donate < 0))
+                || (v[5] != "" && !DateTime.TryParse(v[5], out birthday)))
+            {
+                return null;
+            }
+            return new OpenCardRecordModel
+            {
+                PhoneNum = v[0],
+                Name = v[1] == "" ? "无名" : v[1],
+                CardNum = v[2],
+                CardBalance = balance,
+                TotalDonateMoney = Plug.DoubleFormatDount(donate),
+                Birthday = v[5] == "" ? (DateTime?)null : birthday,
+                MerId = CacheData.MerID,
+                OpenCardTerminal = 1,
+                DredgeStatus = 1
+            };
+        }
+
+        private static string CellText(ICell cell)
+        {
+            if (cell == null)
+            {
+                return "";
+            }
+            if (cell.CellType == CellType.Numeric)
+            {
+                return DateUtil.IsCellDateFormatted(cell) ? cell.DateCellValue.Value.ToString("yyyy-MM-dd") : cell.NumericCellValue.ToString(CultureInfo.InvariantCulture);
+            }
+            return cell.ToString().Trim();
         }
     }
 }

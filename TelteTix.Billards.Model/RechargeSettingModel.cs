@@ -10,6 +10,7 @@ namespace TelteTix.Billards.Model
         private bool _isRechargeSelected;
 
         public Guid ResId { get; set; }
+        public int MerNumber { get; set; }
         public double? RechargeAmount { get; set; }
         public double DonateAmount { get; set; }
         public int ShowPageIndex { get; set; }
