@@ -54,14 +54,48 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Sends each table's light the state its status calls for: on while the table is in use,
+        /// paused or lit without an order, off when it is free, paying or closed by card.
+        /// </summary>
         public void OpenbreakoffLights(List<BallTablesModel> tables)
         {
-            throw new NotImplementedException();
+            try
+            {
+                foreach (BallTablesModel table in tables)
+                {
+                    TelteTix.Billards.Devices.LightRelay.Switch(table.Gid, IsLit(table.Status));
+                }
+            }
+            catch (Exception ex)
+            {
+                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("FrontBll->OpenbreakoffLights", ex);
+            }
         }
 
+        private static bool IsLit(byte status)
+        {
+            return status != (byte)TableStatus.STATUS_FREE
+                && status != (byte)TelteTix.Billards.Common.Enum.EnBallTable.Paying
+                && status != (byte)TelteTix.Billards.Common.Enum.EnBallTable.CardClose;
+        }
+
+        /// <summary>
+        /// Switches these tables' lights off.
+        /// </summary>
         public void ClosebreakoffLights(List<BallTablesModel> tables)
         {
-            throw new NotImplementedException();
+            try
+            {
+                foreach (BallTablesModel table in tables)
+                {
+                    TelteTix.Billards.Devices.LightRelay.Switch(table.Gid, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("FrontBll->ClosebreakoffLights", ex);
+            }
         }
 
         public List<string> GetNoSettlementOrder(int merId)

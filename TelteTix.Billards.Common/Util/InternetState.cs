@@ -24,19 +24,23 @@ namespace TelteTix.Billards.Common.Util
         }
 
         /// <summary>
-        /// 打开扫码设备
+        /// 打开扫码设备；-2 为设备没有连接
         /// </summary>
         public static int StartDevice()
         {
-            throw new NotImplementedException();
+            return TelteTix.Billards.Devices.CodeScanner.Open() ? 0 : -2;
         }
 
         /// <summary>
-        /// 读取扫码设备解码的内容
+        /// 读取扫码设备解码的内容：""为还没有扫到，"-2"为设备没有打开
         /// </summary>
         public static string GetDecodeString()
         {
-            throw new NotImplementedException();
+            if (!TelteTix.Billards.Devices.CodeScanner.IsOpen)
+            {
+                return "-2";
+            }
+            return TelteTix.Billards.Devices.CodeScanner.Read() ?? "";
         }
 
         /// <summary>
@@ -44,6 +48,7 @@ namespace TelteTix.Billards.Common.Util
         /// </summary>
         public static void CloseDevice()
         {
+            TelteTix.Billards.Devices.CodeScanner.Close();
         }
 
         /// <summary>
