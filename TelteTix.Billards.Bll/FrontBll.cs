@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -64,9 +65,13 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Pay numbers of the merchant's orders whose online payment is not confirmed yet (status 0 or 2).
+        /// </summary>
         public List<string> GetNoSettlementOrder(int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<OrdersModel>().Find(o => o.MerId == merId && (o.Status == 0 || o.Status == 2) && o.PayNumber != null && o.PayNumber != "")
+                .Select(o => o.PayNumber).Distinct().ToList();
         }
 
         public List<ExtendOrdersModel> GetNonPaymentListByPager(int merId, int pageIndex, int pageSize, out int total)

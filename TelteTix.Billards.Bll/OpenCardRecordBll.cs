@@ -47,5 +47,25 @@ namespace TelteTix.Billards.Bll
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// The platform part of MemberImport: registers the card's member on the platform; message is the reason when not.
+        /// </summary>
+        private bool RegisterPlatformMember(OpenCardRecordModel card, TerminalType terminal, out string message)
+        {
+            Model.Api.TyResultModel result = Common.Util.ApiHelper.Post("AddMember", new
+            {
+                merId = Common.Cache.CacheData.MerID,
+                terminal = (int)terminal,
+                card.PhoneNum,
+                card.CardNum,
+                card.Name,
+                card.Birthday,
+                card.CardBalance,
+                card.TotalDonateMoney
+            });
+            message = result == null ? "网络异常，请检查网络连接！" : result.msg;
+            return result != null && result.code == "0";
+        }
     }
 }

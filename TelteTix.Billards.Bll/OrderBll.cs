@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Model;
 
@@ -79,9 +80,20 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Saves the online payment of the orders with this pay number (the amount on the one not merged into another).
+        /// </summary>
         public bool SaveO2OPayType(string payNumber, double payAmount, int status)
         {
-            throw new NotImplementedException();
+            LiteDB.ILiteCollection<OrdersModel> orders = DataStore.Table<OrdersModel>();
+            List<OrdersModel> list = orders.Find(o => o.PayNumber == payNumber).ToList();
+            foreach (OrdersModel order in list)
+            {
+                order.Status = status;
+                order.PaidAmounts = order.MergeToOrder == null ? payAmount : order.PaidAmounts;
+                order.ModifiedOn = CacheData.StampToDateTime();
+            }
+            return list.Count > 0 && orders.Update(list) == list.Count;
         }
 
         public bool IsPaying()

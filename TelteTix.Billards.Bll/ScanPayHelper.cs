@@ -1,5 +1,8 @@
 using System;
+using Newtonsoft.Json.Linq;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
+using TelteTix.Billards.Model.Api;
 
 namespace TelteTix.Billards.Bll
 {
@@ -8,9 +11,14 @@ namespace TelteTix.Billards.Bll
     /// </summary>
     public static class ScanPayHelper
     {
+        /// <summary>
+        /// The member of a scanned code; an empty UserName when the platform does not know it or is offline.
+        /// </summary>
         public static MerchantOrderModel GetUserFromQR(string code)
         {
-            throw new NotImplementedException();
+            TyResultModel result = ApiHelper.Post("GetUserFromQR", new { code });
+            JObject user = result != null && result.code == "0" ? result.data as JObject : null;
+            return user == null ? new MerchantOrderModel() : user.ToObject<MerchantOrderModel>();
         }
     }
 }

@@ -30,9 +30,13 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Asks the platform to reset the user's password and send it to the phone; never null (code "-1" offline).
+        /// </summary>
         public TyResultModel GetUserPassword(int merId, string userName, string phone)
         {
-            throw new NotImplementedException();
+            TyResultModel result = Common.Util.ApiHelper.Post("GetUserPassword", new { merId, userName, phone });
+            return result ?? new TyResultModel { code = "-1", msg = "无法连接云平台" };
         }
 
         public bool RegistPassword(string password, string userName)

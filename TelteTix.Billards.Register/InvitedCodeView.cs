@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 
 namespace TelteTix.Billards.Register
 {
@@ -45,6 +46,7 @@ namespace TelteTix.Billards.Register
                 return;
             }
             CacheData.InvitedCode = code;
+            ConfigHelper.SetCongfig("InvitedCode", code);
             this.DialogResult = true;
         }
     }

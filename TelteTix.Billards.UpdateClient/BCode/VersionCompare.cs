@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Xml;
+using Newtonsoft.Json.Linq;
+using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
+using TelteTix.Billards.Model.Api;
 
 namespace TelteTix.Billards.UpdateClient.BCode
 {
@@ -29,7 +33,7 @@ namespace TelteTix.Billards.UpdateClient.BCode
         {
             Version current;
             Version latest;
-            if (!Version.TryParse(GetLatestVersion(), out latest) || !Version.TryParse(GetCurrentVersion(), out current))
+            if (!Version.TryParse(GetCurrentVersion(), out current) || !Version.TryParse(GetLatestVersion(current.ToString()), out latest))
             {
                 return false;
             }
@@ -54,11 +58,18 @@ namespace TelteTix.Billards.UpdateClient.BCode
         }
 
         /// <summary>
-        /// The latest version on the platform; the platform is not asked yet, so there is no answer.
+        /// The latest version on the platform (null when offline); sets AppGlobalPool.IsMandatoryUpdate.
         /// </summary>
-        private static string GetLatestVersion()
+        private static string GetLatestVersion(string current)
         {
-            return null;
+            TyResultModel result = ApiHelper.Post("GetLatestVersion", new { merId = CacheData.MerID, version = current });
+            JObject data = result != null && result.code == "0" ? result.data as JObject : null;
+            if (data == null)
+            {
+                return null;
+            }
+            AppGlobalPool.IsMandatoryUpdate = (bool?)data["isMandatory"] ?? false;
+            return (string)data["version"];
         }
     }
 }

@@ -1,0 +1,176 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Threading;
+using TelteTix.Billards.Bll;
+using TelteTix.Billards.CloudPlatform;
+using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
+using TelteTix.Billards.Model;
+using TelteTix.Billards.PC.Common;
+using Xunit;
+
+namespace TelteTix.Billards.Tests
+{
+    /// <summary>
+    /// The cloud platform calls against the stand-in server: the one .ci/run started (CLOUD_PLATFORM_URL), else one
+    /// started here; "down" is a port nothing listens on.
+    /// </summary>
+    public class CloudPlatformTests : StoreTest, IDisposable
+    {
+        private static string _upUrl;
+
+        private static string UpUrl
+        {
+            get
+            {
+                if (_upUrl == null)
+                {
+                    _upUrl = Environment.GetEnvironmentVariable("CLOUD_PLATFORM_URL");
+                    if (string.IsNullOrEmpty(_upUrl))
+                    {
+                        int port = FreePort();
+                        new CloudPlatformServer(port).Start();
+                        _upUrl = "http://127.0.0.1:" + port + "/";
+                    }
+                }
+                return _upUrl;
+            }
+        }
+
+        private static string DownUrl
+        {
+            get { return "http://127.0.0.1:" + FreePort() + "/"; }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public CloudPlatformTests()
+        {
+            CacheData.ApiUrl = UpUrl;
+        }
+
+        public new void Dispose()
+        {
+            CacheData.ApiUrl = "";
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// The heartbeat round of MainWindowVModel.AsyncGetHeartbeat.
+        /// </summary>
+        private static void Heartbeat(string url)
+        {
+            CacheData.ApiUrl = url;
+            ManualResetEvent round = new ManualResetEvent(false);
+            CommandBll.EventHeartbeat = round;
+            bool? isHas = CommandBll.Heartbeat();
+            if (isHas != null)
+            {
+                CacheData.HasHeartbeat = isHas.Value;
+            }
+            Assert.True(round.WaitOne(0));
+        }
+
+        [Fact]
+        public void HeartbeatSetsHasHeartbeatWhileTheStandInAnswers()
+        {
+            CacheData.HasHeartbeat = false;
+            Heartbeat(UpUrl);
+            Assert.True(CacheData.HasHeartbeat);
+            Heartbeat(DownUrl);
+            Assert.False(CacheData.HasHeartbeat);
+        }
+
+        [Fact]
+        public void UploadSendsTheUnsyncedRecordsOnce()
+        {
+            Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7 });
+            Store(new BuyModel { Gid = Guid.NewGuid(), Name = "可乐" });
+            OptRecordBll bll = new OptRecordBll();
+            Assert.Equal(2, bll.AsyncUploadLocalList(false));
+            Assert.Equal(0, bll.AsyncUploadLocalList(false));
+        }
+
+        [Fact]
+        public void UploadKeepsRecordsUnsyncedWhileOfflineAndSendsAChangedRecordAgain()
+        {
+            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7 });
+            OptRecordBll bll = new OptRecordBll();
+            CacheData.ApiUrl = DownUrl;
+            Assert.Equal(0, bll.AsyncUploadLocalList(false));
+            CacheData.ApiUrl = UpUrl;
+            Assert.Equal(1, bll.AsyncUploadLocalList(false));
+            order.Status = 1;
+            Store(order);
+            Assert.Equal(1, bll.AsyncUploadLocalList(false));
+        }
+
+        [Fact]
+        public void LicenceVerificationIsRefusedWithTips()
+        {
+            foreach (string url in new[] { UpUrl, DownUrl })
+            {
+                CacheData.ApiUrl = url;
+                string tips = "";
+                Assert.False(new CommandBll().VerificationMerInfo(Cache.HardWareMd5, ref tips));
+                Assert.NotEmpty(tips);
+            }
+        }
+
+        [Fact]
+        public void QrPaymentStaysUnpaidUntilMarkedPaidThenO2OPaymentProcessSavesIt()
+        {
+            Store(new SysSettingModel { Gid = Guid.NewGuid(), MerId = 7 });
+            Assert.Equal(7, Cache.SysSettings.MerId);
+            CreatResModel trade = PaymentBll.Instance.NewCreate(new MerchantOrderModel { orderNumber = OrderHelperUtil.GenerateOrderNo("P"), Amount = 30 }, 0, 0, 0, 0);
+            string payNumber = trade.O2O_trade_no;
+            Assert.False(string.IsNullOrEmpty(payNumber));
+            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, Status = 2, PayNumber = payNumber, AccountsAmounts = 30 });
+
+            O2OPaymentProcess.DispatherO2OInfo = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+            O2OPaymentProcess.GoToMaintake();
+            try
+            {
+                Pump(() => false, 300);
+                Assert.Equal(0, PaymentBll.Instance.GetOrderStatus(payNumber, "0"));
+                Assert.Equal(2, DataStore.Table<OrdersModel>().FindById(order.OrId).Status);
+
+                ApiHelper.Post("MarkPaid", new { payNumber });
+                Assert.NotEqual(0, PaymentBll.Instance.GetOrderStatus(payNumber, "0"));
+                Pump(() => DataStore.Table<OrdersModel>().FindById(order.OrId).Status == 1, 5000);
+                OrdersModel saved = DataStore.Table<OrdersModel>().FindById(order.OrId);
+                Assert.Equal(1, saved.Status);
+                Assert.Equal(30, saved.PaidAmounts);
+            }
+            finally
+            {
+                O2OPaymentProcess.DispatherO2OInfo.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Runs this thread's dispatcher (the O2O timer's) until done or the time is up.
+        /// </summary>
+        private static void Pump(Func<bool> done, int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < milliseconds)
+            {
+                DispatcherFrame frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
+                Thread.Sleep(20);
+            }
+        }
+    }
+}
