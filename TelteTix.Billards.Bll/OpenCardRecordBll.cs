@@ -123,7 +123,13 @@ namespace TelteTix.Billards.Bll
                     return false;
                 }
             }
-            // PLATFORM REGISTRATION of the cards goes here (written by the cloud issue); it is skipped when offline.
+            foreach (OpenCardRecordModel card in cards)
+            {
+                if (!RegisterPlatformMember(card, terminal, out message))
+                {
+                    return false;
+                }
+            }
             DateTime now = CacheData.StampToDateTime();
             bool saved = Write("OpenCardRecordBll.MemberImport", () =>
             {
@@ -259,7 +265,8 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// The platform part of MemberImport: registers the card's member on the platform; message is the reason when not.
+        /// The platform part of MemberImport: registers the card's member on the platform; skipped (true) when offline,
+        /// false with the platform's reason when it refuses.
         /// </summary>
         private bool RegisterPlatformMember(OpenCardRecordModel card, TerminalType terminal, out string message)
         {
@@ -274,8 +281,8 @@ namespace TelteTix.Billards.Bll
                 card.CardBalance,
                 card.TotalDonateMoney
             });
-            message = result == null ? "网络异常，请检查网络连接！" : result.msg;
-            return result != null && result.code == "0";
+            message = result == null ? "" : result.msg;
+            return result == null || result.code == "0";
         }
     }
 }
