@@ -22,6 +22,7 @@ namespace TelteTix.Billards.Bll
         private static List<GoodsModel> _productList;
         private static Dictionary<string, GoodsModel> _dicProductList;
         private static List<ProductTypeModel> _productTypeList;
+        private static CreatResModel _creatResModel = new CreatResModel();
 
         /// <summary>
         /// Fingerprint of this computer, computed on first read (no database, no config).
@@ -68,7 +69,14 @@ namespace TelteTix.Billards.Bll
             set { CacheData.TranNo = value; }
         }
 
-        public static CreatResModel CreatResModel { get; set; } = new CreatResModel();
+        /// <summary>
+        /// The current scan or QR trade; never null ("no trade" is an empty O2O_trade_no).
+        /// </summary>
+        public static CreatResModel CreatResModel
+        {
+            get { return _creatResModel; }
+            set { _creatResModel = value ?? new CreatResModel(); }
+        }
 
         public static MerchantOrderModel MerOrder { get; } = new MerchantOrderModel();
 
@@ -85,6 +93,8 @@ namespace TelteTix.Billards.Bll
                 {
                     _sysSettings = DataStore.Table<SysSettingModel>().FindAll().FirstOrDefault();
                     CacheData.SysSettings = _sysSettings;
+                    CacheData.CardPayment = DataStore.Table<CardPaymentModel>().FindAll().FirstOrDefault()
+                        ?? new CardPaymentModel { GoodsCost = 1, SparringCost = 1, TakeawayCost = 1, KantaiCost = 1 };
                     IsRefreshSetting = _sysSettings == null;
                 }
                 return _sysSettings;
@@ -182,9 +192,25 @@ namespace TelteTix.Billards.Bll
         /// <summary>
         /// Splits what a member card may pay for a walk-in order into principal, donated part and donation money.
         /// </summary>
+        /// <summary>
+        /// The card pays the goods (and the sparring, takeaway and stand amounts) that CacheData.CardPayment
+        /// allows, from its principal first (first), then from its donated money: second for the goods,
+        /// donateM for the rest. isEnough is false when the card cannot pay all it is allowed to.
+        /// </summary>
         public static void CheckCardPay(OpenCardRecordModel card, OrdersModel order, ref double first, ref double second, ref double donateM, ref bool isEnough)
         {
-            throw new NotImplementedException();
+            CardPaymentModel allowed = CacheData.CardPayment;
+            double goods = allowed.GoodsCost == 0 ? 0 : order.DrinkAmounts ?? 0;
+            double others = (allowed.SparringCost == 0 ? 0 : order.MasterAmmount ?? 0)
+                + (allowed.TakeawayCost == 0 ? 0 : order.BentoAmount)
+                + (allowed.KantaiCost == 0 ? 0 : order.StandAmount);
+            double principal = Math.Max(card.CardBalance ?? 0, 0);
+            double donated = Math.Max(card.TotalDonateMoney, 0);
+            first = Math.Round(Math.Min(principal, goods + others), 2);
+            double goodsLeft = Math.Max(goods - first, 0);
+            second = Math.Round(Math.Min(donated, goodsLeft), 2);
+            donateM = Math.Round(Math.Min(donated - second, goods + others - first - goodsLeft), 2);
+            isEnough = Math.Round(first + second + donateM, 2) >= Math.Round(goods + others, 2);
         }
     }
 }

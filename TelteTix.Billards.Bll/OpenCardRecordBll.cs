@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
+using TelteTix.Billards.Model.Api;
 
 namespace TelteTix.Billards.Bll
 {
@@ -18,9 +20,37 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Looks up the member card of this phone for paying: 0 found (card filled in), 1 no answer from the
+        /// platform, 2 coupon balance not given, 3 fewer coupons than couponsNeeded, 4 no card for this phone.
+        /// The platform is asked only when coupons are needed; on failure card is left as it was.
+        /// </summary>
         public int ValidateMobilenumber(ref OpenCardRecordModel card, string mobile, int merId, int couponsNeeded)
         {
-            throw new NotImplementedException();
+            OpenCardRecordModel found = DataStore.Table<OpenCardRecordModel>().FindOne(c => c.PhoneNum == mobile && c.MerId == merId);
+            if (found == null)
+            {
+                return 4;
+            }
+            if (couponsNeeded > 0)
+            {
+                TyResultModel result = ApiHelper.Post("GetTshTeBi", new { CardNum = found.CardNum, MerchantID = merId });
+                if (result == null)
+                {
+                    return 1;
+                }
+                int coupons;
+                if (result.code != "0" || result.data == null || !int.TryParse(result.data.ToString(), out coupons))
+                {
+                    return 2;
+                }
+                if (coupons < couponsNeeded)
+                {
+                    return 3;
+                }
+            }
+            card = found;
+            return 0;
         }
 
         public List<OpenCardRecordModel> GetCardListPager(string phone, int pageSize, int pageIndex, ref int total)

@@ -34,9 +34,39 @@ namespace TelteTix.Billards.Bll
             };
         }
 
+        /// <summary>
+        /// The pay type of an order as the receipt names it; an order saved without a pay type was settled
+        /// at the cash register (PayTerminal 0) or is waiting for its printed bill (PayTerminal 3).
+        /// </summary>
         public static string GetPayTypeName(OrdersModel order)
         {
-            throw new NotImplementedException();
+            switch (order.PayType)
+            {
+                case 0:
+                    return order.PayTerminal == 0 ? "现金+收银台" : "现金";
+                case 1:
+                    return "签单";
+                case 2:
+                    return "充值卡";
+                case 3:
+                    return "充值卡+现金";
+                case 4:
+                    return "签单+现金";
+                case 5:
+                    return "APP充值卡";
+                case 6:
+                    return "扫码支付";
+                case 7:
+                    return "APP充值卡+现金";
+                case 8:
+                    return "扫码支付+现金";
+                case 9:
+                    return "二维码支付";
+                case null:
+                    return order.PayTerminal == 0 ? "收银台" : "未支付";
+                default:
+                    return "其他";
+            }
         }
 
         public void ClearOldOrders()

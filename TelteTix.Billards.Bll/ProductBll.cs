@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using LiteDB;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -14,19 +15,159 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Saves the lines of an open table's order: a line without Gid is inserted, a saved one takes its
+        /// new Number; the stock of each goods falls (or rises) by the change.
+        /// </summary>
         public bool GetTableBuy(List<BuyModel> buys, int merId)
         {
-            throw new NotImplementedException();
+            return InTransaction(() =>
+            {
+                ILiteCollection<BuyModel> lines = DataStore.Table<BuyModel>();
+                foreach (BuyModel buy in buys)
+                {
+                    if (buy.OrId == null || buy.Number == null || buy.Number < 1
+                        || DataStore.Table<OrdersModel>().FindById(buy.OrId.Value) == null)
+                    {
+                        return false;
+                    }
+                    int taken = buy.Number.Value;
+                    if (buy.Gid == Guid.Empty)
+                    {
+                        buy.Gid = Guid.NewGuid();
+                        lines.Insert(buy);
+                    }
+                    else
+                    {
+                        BuyModel saved = lines.FindById(buy.Gid);
+                        if (saved == null)
+                        {
+                            return false;
+                        }
+                        taken -= saved.Number ?? 0;
+                        saved.Number = buy.Number;
+                        saved.ModifiedOn = DateTime.Now;
+                        lines.Update(saved);
+                    }
+                    if (!ChangeStock(buy.Code, -taken))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            });
         }
 
+        /// <summary>
+        /// Runs a change of the store as one transaction: all of it is kept when it returns true, none otherwise.
+        /// </summary>
+        private static bool InTransaction(Func<bool> change)
+        {
+            LiteDatabase db = DataStore.Db;
+            db.BeginTrans();
+            try
+            {
+                if (change())
+                {
+                    db.Commit();
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("ProductBll", ex);
+            }
+            db.Rollback();
+            return false;
+        }
+
+        /// <summary>
+        /// Adds increment to the stock of the goods with this number; false when there is no such goods.
+        /// </summary>
+        private static bool ChangeStock(string code, int increment)
+        {
+            ILiteCollection<GoodsModel> goods = DataStore.Table<GoodsModel>();
+            GoodsModel item = goods.FindOne(g => g.Number == code);
+            if (item == null)
+            {
+                return false;
+            }
+            item.Inventory += increment;
+            goods.Update(item);
+            return true;
+        }
+
+        /// <summary>
+        /// Removes a saved line from its order and puts the quantity saved on it back in stock.
+        /// </summary>
         public bool GetReturnGoods(string code, int number, Guid buyGid, bool isReturn, int merId)
         {
-            throw new NotImplementedException();
+            return InTransaction(() =>
+            {
+                BuyModel saved = DataStore.Table<BuyModel>().FindById(buyGid);
+                return saved != null
+                    && DataStore.Table<BuyModel>().Delete(buyGid)
+                    && ChangeStock(saved.Code, saved.Number ?? 0);
+            });
         }
 
+        /// <summary>
+        /// Saves a walk-in order by its OrId. Its lines are stored and their stock taken on the first save
+        /// only; when it is saved as paid (Status 1) for the first time, a store-card payment (PayType 2, 3)
+        /// is taken from the card of MobileNum. A signed order (PayType 1, 4) is the signer's debt through
+        /// its Margin and MarginId.
+        /// </summary>
         public bool GetSandanBuy(OrdersModel order)
         {
-            throw new NotImplementedException();
+            List<BuyModel> buys = order.BuyModelList;
+            bool result = InTransaction(() =>
+            {
+                ILiteCollection<OrdersModel> orders = DataStore.Table<OrdersModel>();
+                OrdersModel saved = orders.FindById(order.OrId);
+                if (saved == null && buys != null)
+                {
+                    foreach (BuyModel buy in buys)
+                    {
+                        buy.Gid = buy.Gid == Guid.Empty ? Guid.NewGuid() : buy.Gid;
+                        buy.OrId = order.OrId;
+                        buy.TranNo = order.TranNo;
+                        DataStore.Table<BuyModel>().Upsert(buy);
+                        if (!ChangeStock(buy.Code, -(buy.Number ?? 0)))
+                        {
+                            return false;
+                        }
+                    }
+                }
+                if (order.Status == 1 && (saved == null || saved.Status != 1) && (order.PayType == 2 || order.PayType == 3)
+                    && !PayByCard(order.MobileNum, order.RecCardMoney ?? 0))
+                {
+                    return false;
+                }
+                order.BuyModelList = null;
+                orders.Upsert(order);
+                return true;
+            });
+            order.BuyModelList = buys;
+            return result;
+        }
+
+        /// <summary>
+        /// Takes amount from the card of this phone, from its principal first, then from its donated money;
+        /// false when there is no such card or its balance is too small.
+        /// </summary>
+        private static bool PayByCard(string phone, double amount)
+        {
+            ILiteCollection<OpenCardRecordModel> cards = DataStore.Table<OpenCardRecordModel>();
+            OpenCardRecordModel card = cards.FindOne(c => c.PhoneNum == phone);
+            if (card == null || Math.Round((card.CardBalance ?? 0) + card.TotalDonateMoney - amount, 2) < 0)
+            {
+                return false;
+            }
+            double principal = Math.Min(card.CardBalance ?? 0, amount);
+            card.CardBalance = Math.Round((card.CardBalance ?? 0) - principal, 2);
+            card.TotalDonateMoney = Math.Round(card.TotalDonateMoney - (amount - principal), 2);
+            card.ModifiedOn = DateTime.Now;
+            return cards.Update(card);
         }
     }
 }

@@ -12,7 +12,12 @@ namespace TelteTix.Billards.Bll
     {
         public bool AddRefundGoodsRec(RefundGoodsRecordModel record)
         {
-            throw new NotImplementedException();
+            if (record.RgrId == Guid.Empty)
+            {
+                record.RgrId = Guid.NewGuid();
+            }
+            DataStore.Table<RefundGoodsRecordModel>().Insert(record);
+            return true;
         }
 
         public List<ExtendRefundGoodsRecordModel> GetReturnRecList(int merId, int pageSize, int pageIndex, out int total)

@@ -107,7 +107,7 @@ namespace TelteTix.Billards.Common.Cache
         public static int TranNo { get; set; }
 
         /// <summary>
-        /// 各消费类型是否允许充值卡支付
+        /// 各消费类型是否允许充值卡支付（商户设置读入时由 Bll.Cache.SysSettings 从本地数据读出，没有时全部允许）
         /// </summary>
         public static CardPaymentModel CardPayment { get; set; }
 

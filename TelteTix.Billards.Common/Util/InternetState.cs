@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net.NetworkInformation;
+using QRCoder;
 
 namespace TelteTix.Billards.Common.Util
 {
@@ -47,11 +49,19 @@ namespace TelteTix.Billards.Common.Util
         }
 
         /// <summary>
-        /// 生成二维码图片，返回图片路径
+        /// 生成二维码图片（程序目录下 qrcode 文件夹中的 PNG），返回图片路径
         /// </summary>
         public static string CreateCode_Simple(string content)
         {
-            throw new NotImplementedException();
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "qrcode");
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + Guid.NewGuid().ToString("N").Substring(0, 6) + ".png");
+            using (QRCodeGenerator generator = new QRCodeGenerator())
+            using (QRCodeData data = generator.CreateQrCode(content, QRCodeGenerator.ECCLevel.Q))
+            {
+                File.WriteAllBytes(path, new PngByteQRCode(data).GetGraphic(8));
+            }
+            return path;
         }
     }
 }

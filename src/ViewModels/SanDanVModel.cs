@@ -577,7 +577,10 @@ namespace TelteTix.Billards.PC.ViewModels
             this.UpdateStock(buy.Code, buy.Number.Value);
             // Only writes a return record when the line belongs to an order. See
             // AddRefundGoodsRec.
-            this.AddRefundGoodsRec(buy, buy.Number.Value);
+            if (buy.Gid != Guid.Empty)
+            {
+                this.AddRefundGoodsRec(buy, buy.OldNumber ?? buy.Number.Value);
+            }
         }
 
         private void SearchGoods()
