@@ -82,7 +82,8 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Adds increment to the stock of the goods with this number; false when there is no such goods.
+        /// Adds increment to the stock of the goods with this number (the cached goods reload); false when
+        /// there is no such goods.
         /// </summary>
         private static bool ChangeStock(string code, int increment)
         {
@@ -94,6 +95,7 @@ namespace TelteTix.Billards.Bll
             }
             item.Inventory += increment;
             goods.Update(item);
+            Cache.IsRefreshGoods = true;
             return true;
         }
 
