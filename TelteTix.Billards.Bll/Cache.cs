@@ -190,9 +190,6 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Splits what a member card may pay for a walk-in order into principal, donated part and donation money.
-        /// </summary>
-        /// <summary>
         /// The card pays the goods (and the sparring, takeaway and stand amounts) that CacheData.CardPayment
         /// allows, from its principal first (first), then from its donated money: second for the goods,
         /// donateM for the rest. isEnough is false when the card cannot pay all it is allowed to.
