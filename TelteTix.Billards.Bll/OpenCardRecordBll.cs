@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
-using TelteTix.Billards.Model.Api;
 
 namespace TelteTix.Billards.Bll
 {
@@ -34,7 +32,7 @@ namespace TelteTix.Billards.Bll
             }
             if (couponsNeeded > 0)
             {
-                TyResultModel result = ApiHelper.Post("GetTshTeBi", new { CardNum = found.CardNum, MerchantID = merId });
+                TelteTix.Billards.Model.Api.TyResultModel result = TelteTix.Billards.Common.Util.ApiHelper.Post("GetTshTeBi", new { CardNum = found.CardNum, MerchantID = merId });
                 if (result == null)
                 {
                     return 1;
