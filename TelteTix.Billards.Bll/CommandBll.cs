@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Api;
 
@@ -48,9 +49,28 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Writes a notice for the table (shown in the notice list and spoken until it is handled).
+        /// </summary>
         public bool AddNotify(Guid merGid, Guid btId, string userName, string content, NotifyType type)
         {
-            throw new NotImplementedException();
+            DateTime now = CacheData.StampToDateTime();
+            DataStore.Table<NotifiesModel>().Insert(new NotifiesModel
+            {
+                Gid = Guid.NewGuid(),
+                BtId = btId,
+                MerId = CacheData.MerID,
+                TypeId = (int)type,
+                NotifyStatus = 0,
+                NotifyTime = now,
+                NotiContent = content,
+                CreatedBy = userName,
+                CreatedOn = now,
+                ModifiedBy = userName,
+                ModifiedOn = now
+            });
+            Cache.IsRefreshNotifies = true;
+            return true;
         }
     }
 }

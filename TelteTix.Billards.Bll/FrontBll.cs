@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Devices;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -11,32 +14,142 @@ namespace TelteTix.Billards.Bll
     {
         public Guid OpenBall(Guid btId, OrdersModel order, OpenTableTypeTemp openType)
         {
-            throw new NotImplementedException();
+            lock (_tableLock)
+            {
+                BallTablesModel table = DataStore.Table<BallTablesModel>().FindById(btId);
+                if (table == null || table.OrderId != Guid.Empty || DataStore.Table<OrdersModel>().Exists(o => o.BtId == btId && o.EndTime == null))
+                {
+                    return Guid.Empty;
+                }
+                order.BtId = btId;
+                order.OpenTableType = (int)openType;
+                DataStore.Table<OrdersModel>().Insert(order);
+                table.Status = (byte)TableStatusManagement.ReturnTableStatus(openType);
+                table.OrderId = order.OrId;
+                table.OrderModelInfo = order;
+                table.StartTime = order.StartTime;
+                table.LastSwitchId = Guid.Empty;
+                DataStore.Table<BallTablesModel>().Update(table);
+                LightRelay.Switch(btId, true);
+                return order.OrId;
+            }
         }
 
+        private static readonly object _tableLock = new object();
+
+        /// <summary>
+        /// Ends billing now: the amounts go on the order, which is closed and unpaid (Status 0, PaidAmounts 0);
+        /// the table is freed, its light goes off and its timer/package reminders end. 1 on success, 0 when
+        /// the order is missing or already closed.
+        /// </summary>
         public int CollectTable(Guid btId, Guid orId, int merId, ref OrdersModel order, TerminalType terminal, string closePhone)
         {
-            throw new NotImplementedException();
+            lock (_tableLock)
+            {
+                OrdersModel stored = DataStore.Table<OrdersModel>().FindById(orId);
+                if (stored == null || stored.EndTime != null || stored.StartTime == null)
+                {
+                    return 0;
+                }
+                DateTime now = CacheData.StampToDateTime();
+                foreach (SwitchRecordModel pause in DataStore.Table<SwitchRecordModel>().Find(r => r.OrId == orId && r.SwitchType == 2 && r.EndTime == null))
+                {
+                    pause.EndTime = now;
+                    DataStore.Table<SwitchRecordModel>().Update(pause);
+                }
+                ExtendOrdersModel info = (ExtendOrdersModel)new ProductBll().GetOrderInfo(orId);
+                info.EndTime = now;
+                BallAccountModel account = new OrderCaculate().GetOrderAccount(info, 1);
+                double minutes = (now - stored.StartTime.Value).TotalMinutes - OrderCaculate.PauseMinutes(info.SwitchRecordList, stored.StartTime.Value, now);
+                stored.EndTime = now;
+                stored.TotalTime = (int)Math.Round(minutes);
+                stored.RateAmounts = Math.Round(account.Account - (account.Buy ?? 0), 2);
+                stored.TeBi = 0;
+                stored.DrinkAmounts = account.Buy;
+                stored.GoTebi = account.paidTeBi;
+                stored.MasterAmmount = account.MasterAmmount;
+                stored.StandAmount = account.StandAmount;
+                stored.BentoAmount = account.BentoAmount;
+                stored.AccountsAmounts = Math.Round(account.Account + (account.MasterAmmount ?? 0) + account.StandAmount + account.BentoAmount, 2);
+                stored.PaidAmounts = 0;
+                stored.Status = 0;
+                stored.ModifiedBy = Cache.UserInfo?.UserName;
+                stored.ModifiedOn = now;
+                DataStore.Table<OrdersModel>().Update(stored);
+                BallTablesModel table = DataStore.Table<BallTablesModel>().FindById(btId);
+                if (table != null)
+                {
+                    table.Status = 1;
+                    table.OrderId = Guid.Empty;
+                    table.OrderModelInfo = null;
+                    table.StartTime = null;
+                    table.LastSwitchId = Guid.Empty;
+                    table.TimingTime = 0;
+                    table.IsTiming = false;
+                    DataStore.Table<BallTablesModel>().Update(table);
+                }
+                LightRelay.Switch(btId, false);
+                new NotifiesBll().DeleteNotifies(DataStore.Table<NotifiesModel>().Find(n => n.BtId == btId).AsQueryable().Where(NotifiesBll.NotifiesOfClosedTableCondition).ToList());
+                order = stored;
+                return 1;
+            }
         }
 
         public bool IsOrderVeriable(Guid orId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<OrdersModel>().Find(o => o.OrId == orId || o.MergeToOrder == orId).Any(o => o.AccountsAmounts > 0);
         }
 
         public bool SuspendBall(Guid orId, Guid btId)
         {
-            throw new NotImplementedException();
+            lock (_tableLock)
+            {
+                OrdersModel order = DataStore.Table<OrdersModel>().FindById(orId);
+                BallTablesModel table = DataStore.Table<BallTablesModel>().FindById(btId);
+                if (order == null || order.EndTime != null || table == null
+                    || DataStore.Table<SwitchRecordModel>().Exists(r => r.OrId == orId && r.SwitchType == 2 && r.EndTime == null))
+                {
+                    return false;
+                }
+                DataStore.Table<SwitchRecordModel>().Insert(new SwitchRecordModel
+                {
+                    Gid = Guid.NewGuid(),
+                    OrId = orId,
+                    SwitchType = 2,
+                    FromNo = table.Name,
+                    StartTime = CacheData.StampToDateTime()
+                });
+                table.Status = 5;
+                DataStore.Table<BallTablesModel>().Update(table);
+                return true;
+            }
         }
 
         public bool RestartBall(BallTablesModel table)
         {
-            throw new NotImplementedException();
+            lock (_tableLock)
+            {
+                OrdersModel order = DataStore.Table<OrdersModel>().FindById(table.OrderId);
+                SwitchRecordModel pause = DataStore.Table<SwitchRecordModel>().FindOne(r => r.OrId == table.OrderId && r.SwitchType == 2 && r.EndTime == null);
+                if (order == null || pause == null)
+                {
+                    return false;
+                }
+                pause.EndTime = CacheData.StampToDateTime();
+                DataStore.Table<SwitchRecordModel>().Update(pause);
+                BallTablesModel row = DataStore.Table<BallTablesModel>().FindById(table.Gid);
+                if (row != null)
+                {
+                    row.Status = (byte)TableStatusManagement.ReturnTableStatus((OpenTableTypeTemp)order.OpenTableType);
+                    DataStore.Table<BallTablesModel>().Update(row);
+                }
+                return true;
+            }
         }
 
         public double GetTotalPauseTime(Guid orId, DateTime from, DateTime to)
         {
-            throw new NotImplementedException();
+            return OrderCaculate.PauseMinutes(DataStore.Table<SwitchRecordModel>().Find(r => r.OrId == orId), from, to);
         }
 
         public Guid SwitchBallTable(Guid fromBtId, Guid toBtId, Guid lastSwitchId, DateTime switchTime, Guid orId)
@@ -46,12 +159,31 @@ namespace TelteTix.Billards.Bll
 
         public bool LinShiOpenLight(Guid reId)
         {
-            throw new NotImplementedException();
+            return SwitchTempLight(reId, true);
         }
 
         public bool LinShiCloseLight(Guid reId)
         {
-            throw new NotImplementedException();
+            return SwitchTempLight(reId, false);
+        }
+
+        /// <summary>
+        /// The light of the table wired to relay reId, for an idle table (status 4 while it is on).
+        /// </summary>
+        private static bool SwitchTempLight(Guid reId, bool on)
+        {
+            lock (_tableLock)
+            {
+                BallTablesModel table = DataStore.Table<BallTablesModel>().FindOne(t => t.ReId == reId);
+                if (table == null || table.OrderId != Guid.Empty)
+                {
+                    return false;
+                }
+                LightRelay.Switch(table.Gid, on);
+                table.Status = (byte)(on ? 4 : 1);
+                DataStore.Table<BallTablesModel>().Update(table);
+                return true;
+            }
         }
 
         public void OpenbreakoffLights(List<BallTablesModel> tables)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Devices;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -23,14 +25,23 @@ namespace TelteTix.Billards.Bll
                  && (n.NotifyStatus == 0 || n.NotifyStatus == 1)
                  && n.NotifyTime <= CacheData.StampToDateTime().AddSeconds(5);
 
+        /// <summary>
+        /// Stores a timer or package reminder in place of the table's earlier ones.
+        /// </summary>
         public bool FixedTbTime(NotifiesModel notify)
         {
-            throw new NotImplementedException();
+            DeleteNotifies(DataStore.Table<NotifiesModel>().Find(n => n.BtId == notify.BtId && (n.TypeId == 0 || n.TypeId == 12)).ToList());
+            DataStore.Table<NotifiesModel>().Insert(notify);
+            Cache.IsRefreshNotifies = true;
+            return true;
         }
 
+        /// <summary>
+        /// The table's timer or package reminder that is running or paused, or null.
+        /// </summary>
         public NotifiesModel GetSingleNotify(Guid btId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && (n.TypeId == 0 || n.TypeId == 12) && n.NotifyStatus <= 2);
         }
 
         public NotifiesModel GetTimingNotifyByBtid(Guid btId)
@@ -38,9 +49,35 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// 挂起台桌 pauses the reminder; 启动台桌 runs it again, due later by minutes (all pause time since it was
+        /// set); ChuLi and NOTIFY_TIMING_TIME end it.
+        /// </summary>
         public bool ChangeNotifyStatus(Guid gid, NotifyType action, double minutes)
         {
-            throw new NotImplementedException();
+            NotifiesModel notify = DataStore.Table<NotifiesModel>().FindById(gid);
+            if (notify == null)
+            {
+                return false;
+            }
+            switch (action)
+            {
+                case NotifyType.挂起台桌:
+                    notify.NotifyStatus = 2;
+                    break;
+                case NotifyType.启动台桌:
+                    notify.NotifyStatus = notify.TypeId == 12 ? 1 : 0;
+                    notify.NotifyTime = notify.NotifyTime?.AddMinutes(minutes - notify.PauseMinutes);
+                    notify.PauseMinutes = minutes;
+                    break;
+                default:
+                    notify.NotifyStatus = 3;
+                    break;
+            }
+            notify.ModifiedOn = CacheData.StampToDateTime();
+            DataStore.Table<NotifiesModel>().Update(notify);
+            Cache.IsRefreshNotifies = true;
+            return true;
         }
 
         public bool CancelNotify(Guid gid)
@@ -50,22 +87,48 @@ namespace TelteTix.Billards.Bll
 
         public bool DeleteNotifies(List<NotifiesModel> notifies)
         {
-            throw new NotImplementedException();
+            if (notifies == null || notifies.Count == 0)
+            {
+                return true;
+            }
+            foreach (NotifiesModel notify in notifies)
+            {
+                DataStore.Table<NotifiesModel>().Delete(notify.Gid);
+            }
+            Cache.IsRefreshNotifies = true;
+            return true;
         }
 
+        /// <summary>
+        /// Speaks each due reminder and each notice, with its table's name; stops between texts once
+        /// StopSpeakWhenFinish was called.
+        /// </summary>
         public void SpeakAsync(List<NotifiesModel> notifies)
         {
-            throw new NotImplementedException();
+            DateTime now = CacheData.StampToDateTime();
+            foreach (NotifiesModel notify in notifies.Where(n => n.NotifyTime == null || n.NotifyTime <= now))
+            {
+                if (_speechStopped)
+                {
+                    return;
+                }
+                BallTablesModel table = Cache.BallTablesList.FirstOrDefault(t => t.Gid == notify.BtId);
+                string text = notify.TypeId == 0 ? "定时时间到" : notify.TypeId == 12 ? "套餐时间到" : notify.NotiContent;
+                Speech.Speak((table != null ? table.Name : "") + text);
+            }
         }
+
+        private static volatile bool _speechStopped;
 
         public void StopSpeakWhenFinish()
         {
-            throw new NotImplementedException();
+            _speechStopped = true;
         }
 
         public void ResumePromptly()
         {
-            throw new NotImplementedException();
+            _speechStopped = false;
+            SpeakAsync(Cache.NotifyListOnShow);
         }
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace TelteTix.Billards.Model
 {
     /// <summary>
-    /// 提醒（定时、预约、套餐到时等）
+    /// 提醒（定时、预约、套餐到时等）；NotifyStatus 0、1 生效，2 暂停，3 已处理；PauseMinutes 为已顺延进 NotifyTime 的暂停分钟
     /// </summary>
     public class NotifiesModel
     {
@@ -20,6 +20,7 @@ namespace TelteTix.Billards.Model
         public DateTime? CreatedOn { get; set; }
         public string ModifiedBy { get; set; }
         public DateTime? ModifiedOn { get; set; }
+        public double PauseMinutes { get; set; }
         public int ShowPageIndex { get; set; }
     }
 }
