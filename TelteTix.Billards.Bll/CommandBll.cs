@@ -129,9 +129,28 @@ namespace TelteTix.Billards.Bll
             return answer != null && answer.code == "0" ? result : null;
         }
 
+        /// <summary>
+        /// Writes a notice for the table (shown in the notice list and spoken until it is handled).
+        /// </summary>
         public bool AddNotify(Guid merGid, Guid btId, string userName, string content, NotifyType type)
         {
-            throw new NotImplementedException();
+            DateTime now = CacheData.StampToDateTime();
+            DataStore.Table<NotifiesModel>().Insert(new NotifiesModel
+            {
+                Gid = Guid.NewGuid(),
+                BtId = btId,
+                MerId = CacheData.MerID,
+                TypeId = (int)type,
+                NotifyStatus = 0,
+                NotifyTime = now,
+                NotiContent = content,
+                CreatedBy = userName,
+                CreatedOn = now,
+                ModifiedBy = userName,
+                ModifiedOn = now
+            });
+            Cache.IsRefreshNotifies = true;
+            return true;
         }
     }
 }
