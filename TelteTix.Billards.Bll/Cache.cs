@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
 using TelteTix.Billards.Common.Cache;
@@ -15,6 +16,8 @@ namespace TelteTix.Billards.Bll
     public static class Cache
     {
         private static string _hardWareMd5;
+        private static UserInfoModel _userInfo;
+        private static Dictionary<string, bool> _dicAuthority;
         private static SysSettingModel _sysSettings;
         private static List<BallTablesModel> _ballTablesList;
         private static Dictionary<Guid, BallTypeModel> _dicBallTypeInfo;
@@ -32,7 +35,8 @@ namespace TelteTix.Billards.Bll
             {
                 if (_hardWareMd5 == null)
                 {
-                    string text = Environment.MachineName + Environment.ProcessorCount + Environment.OSVersion;
+                    string text = Environment.MachineName + Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER")
+                        + Environment.ProcessorCount + Environment.OSVersion + GetMacAddresses();
                     using (MD5 md5 = MD5.Create())
                     {
                         byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(text));
@@ -40,6 +44,22 @@ namespace TelteTix.Billards.Bll
                     }
                 }
                 return _hardWareMd5;
+            }
+        }
+
+        private static string GetMacAddresses()
+        {
+            try
+            {
+                return string.Join(",", NetworkInterface.GetAllNetworkInterfaces()
+                    .Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Ethernet || n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
+                    .Select(n => n.GetPhysicalAddress().ToString())
+                    .Where(a => a.Length > 0)
+                    .OrderBy(a => a));
+            }
+            catch (Exception)
+            {
+                return string.Empty;
             }
         }
 
@@ -55,7 +75,24 @@ namespace TelteTix.Billards.Bll
 
         public static bool _IsRefreshAuth { get; set; } = true;
 
-        public static UserInfoModel UserInfo { get; set; }
+        /// <summary>
+        /// Current cashier; reread from the store (by UsId) once IsRefreshUserInfo is set.
+        /// </summary>
+        public static UserInfoModel UserInfo
+        {
+            get
+            {
+                if (IsRefreshUserInfo && _userInfo != null)
+                {
+                    int usId = _userInfo.UsId;
+                    _userInfo = DataStore.Table<UserInfoModel>().FindOne(u => u.UsId == usId) ?? _userInfo;
+                    CacheData.UserInfo = _userInfo;
+                    IsRefreshUserInfo = false;
+                }
+                return _userInfo;
+            }
+            set { _userInfo = value; }
+        }
 
         public static Guid TransitionId { get; set; }
 
@@ -91,9 +128,21 @@ namespace TelteTix.Billards.Bll
             }
         }
 
+        /// <summary>
+        /// Permissions of the current user by nav key. The store keeps no permission records, so the
+        /// dictionary is empty and Auth / MultiAuthConverter use their own fallbacks; rebuilt after _IsRefreshAuth.
+        /// </summary>
         public static Dictionary<string, bool> DicAuthority
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                if (_IsRefreshAuth || _dicAuthority == null)
+                {
+                    _dicAuthority = new Dictionary<string, bool>();
+                    _IsRefreshAuth = false;
+                }
+                return _dicAuthority;
+            }
         }
 
         public static List<BallTablesModel> BallTablesList
@@ -168,15 +217,17 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public static string GetObnoToUserM()
         {
-            throw new NotImplementedException();
+            MerchantModel merchant = Merchant;
+            MerchantBll.MerModel = merchant;
+            return merchant != null ? merchant.MerId.ToString() : null;
         }
 
         /// <summary>
-        /// Next shift number.
+        /// Next shift number: one more than the highest in the store, 1 for the first shift.
         /// </summary>
         public static int? GetTranNo()
         {
-            throw new NotImplementedException();
+            return (DataStore.Table<TransitionModel>().FindAll().Max(t => t.TranNo) ?? 0) + 1;
         }
 
         /// <summary>

@@ -43,9 +43,23 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Marks the notice handled (NotifyType.ChuLi), so it leaves the shown list; Cache.NotifyList is reloaded.
+        /// </summary>
         public bool CancelNotify(Guid gid)
         {
-            throw new NotImplementedException();
+            var notifies = DataStore.Table<NotifiesModel>();
+            NotifiesModel notify = notifies.FindById(gid);
+            if (notify == null)
+            {
+                return false;
+            }
+            notify.NotifyStatus = (int)NotifyType.ChuLi;
+            notify.ModifiedBy = Cache.UserInfo?.UserName;
+            notify.ModifiedOn = CacheData.StampToDateTime();
+            bool result = notifies.Update(notify);
+            Cache.IsRefreshNotifies = true;
+            return result;
         }
 
         public bool DeleteNotifies(List<NotifiesModel> notifies)

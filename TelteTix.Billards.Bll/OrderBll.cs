@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -39,10 +41,36 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Deletes the closed orders (paid, zero fee or rated) that ended more than KeepOrderDays ago,
+        /// with their goods, switch, sparring, take-away, return and wave-clock rows; logs instead of throwing.
+        /// </summary>
         public void ClearOldOrders()
         {
-            throw new NotImplementedException();
+            try
+            {
+                DateTime cutoff = CacheData.StampToDateTime().AddDays(-KeepOrderDays);
+                var orders = DataStore.Table<OrdersModel>();
+                List<Guid> ids = orders.Find(o => (o.Status == 1 || o.Status == 3 || o.Status == 4) && o.EndTime != null && o.EndTime < cutoff)
+                    .Select(o => o.OrId).ToList();
+                foreach (Guid id in ids)
+                {
+                    DataStore.Table<BuyModel>().DeleteMany(b => b.OrId == id);
+                    DataStore.Table<SwitchRecordModel>().DeleteMany(r => r.OrId == id);
+                    DataStore.Table<SparringRecordModel>().DeleteMany(r => r.OrId == id);
+                    DataStore.Table<BentoModel>().DeleteMany(r => r.OrId == id);
+                    DataStore.Table<RefundGoodsRecordModel>().DeleteMany(r => r.OrId == id);
+                    DataStore.Table<WaveClockModel>().DeleteMany(r => r.OrId == id);
+                    orders.Delete(id);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog("OrderBll->ClearOldOrders", ex);
+            }
         }
+
+        private const int KeepOrderDays = 90;
 
         public bool Update(OrdersModel order)
         {

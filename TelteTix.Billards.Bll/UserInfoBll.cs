@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Api;
 
@@ -10,9 +12,12 @@ namespace TelteTix.Billards.Bll
     /// </summary>
     public class UserInfoBll
     {
+        /// <summary>
+        /// The user of the merchant with that name and password hash, or null.
+        /// </summary>
         public UserInfoModel GetUserModel(string userName, string password, int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<UserInfoModel>().FindOne(u => u.UserName == userName && u.Password == password && u.MerId == merId);
         }
 
         public UserInfoModel GetUserModel(Guid gid)
@@ -35,19 +40,37 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Stores the new password hash of the user with that name.
+        /// </summary>
         public bool RegistPassword(string password, string userName)
         {
-            throw new NotImplementedException();
+            var users = DataStore.Table<UserInfoModel>();
+            UserInfoModel user = users.FindOne(u => u.UserName == userName);
+            if (user == null)
+            {
+                return false;
+            }
+            user.Password = password;
+            return users.Update(user);
         }
 
+        /// <summary>
+        /// The shift handed over last, or null.
+        /// </summary>
         public TransitionModel GetFinishedTrans(int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<TransitionModel>().Find(t => t.MerId == merId && t.Time != null)
+                .OrderByDescending(t => t.Time).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The shift opened last that is not handed over yet, or null.
+        /// </summary>
         public TransitionModel GetUnFinishedTrans(int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<TransitionModel>().Find(t => t.MerId == merId && t.OnTime != null && t.Time == null)
+                .OrderByDescending(t => t.OnTime).FirstOrDefault();
         }
 
         public TransitionModel GetTransition(Guid trId, int merId, int usId)
@@ -60,9 +83,25 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Stores a new shift (a new id when TrId is empty) and returns its id; Guid.Empty on failure.
+        /// </summary>
         public Guid AddTransition(TransitionModel transition)
         {
-            throw new NotImplementedException();
+            try
+            {
+                if (transition.TrId == Guid.Empty)
+                {
+                    transition.TrId = Guid.NewGuid();
+                }
+                DataStore.Table<TransitionModel>().Insert(transition);
+                return transition.TrId;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog("UserInfoBll->AddTransition", ex);
+                return Guid.Empty;
+            }
         }
 
         public bool UpdateTransition(TransitionModel transition)
