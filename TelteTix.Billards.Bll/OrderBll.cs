@@ -72,8 +72,8 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Deletes the closed orders (paid, zero fee or rated) that ended more than KeepOrderDays ago,
-        /// with their goods, switch, sparring, take-away, return and wave-clock rows; logs instead of throwing.
+        /// Deletes the closed orders (paid, zero fee or rated) that ended more than KeepOrderDays ago and are
+        /// uploaded to the platform (OptRecordBll's SyncLogModel entry), with their goods, switch, sparring, take-away, return and wave-clock rows; logs instead of throwing.
         /// </summary>
         public void ClearOldOrders()
         {
@@ -81,8 +81,9 @@ namespace TelteTix.Billards.Bll
             {
                 DateTime cutoff = CacheData.StampToDateTime().AddDays(-KeepOrderDays);
                 var orders = DataStore.Table<OrdersModel>();
+                var uploaded = DataStore.Table<SyncLogModel>();
                 List<Guid> ids = orders.Find(o => (o.Status == 1 || o.Status == 3 || o.Status == 4) && o.EndTime != null && o.EndTime < cutoff)
-                    .Select(o => o.OrId).ToList();
+                    .Select(o => o.OrId).Where(id => uploaded.FindById("OrdersModel:" + id) != null).ToList();
                 foreach (Guid id in ids)
                 {
                     DataStore.Table<BuyModel>().DeleteMany(b => b.OrId == id);

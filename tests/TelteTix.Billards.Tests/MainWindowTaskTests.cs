@@ -61,17 +61,22 @@ namespace TelteTix.Billards.Tests
         }
 
         [Fact]
-        public void ClearOldOrdersDeletesOnlyOldClosedOrdersWithTheirGoods()
+        public void ClearOldOrdersDeletesOnlyOldClosedUploadedOrdersWithTheirGoods()
         {
             DateTime old = DateTime.Now.AddDays(-200);
             OrdersModel oldPaid = Store(new OrdersModel { OrId = Guid.NewGuid(), Status = 1, EndTime = old });
             OrdersModel oldUnpaid = Store(new OrdersModel { OrId = Guid.NewGuid(), Status = 0, EndTime = old });
+            OrdersModel oldNotUploaded = Store(new OrdersModel { OrId = Guid.NewGuid(), Status = 1, EndTime = old });
+            foreach (OrdersModel order in new[] { oldPaid, oldUnpaid })
+            {
+                Store(new SyncLogModel { Id = "OrdersModel:" + order.OrId, Value = "" });
+            }
             OrdersModel recentPaid = Store(new OrdersModel { OrId = Guid.NewGuid(), Status = 1, EndTime = DateTime.Now.AddDays(-1) });
             Store(new BuyModel { Gid = Guid.NewGuid(), OrId = oldPaid.OrId });
             Store(new BuyModel { Gid = Guid.NewGuid(), OrId = recentPaid.OrId });
 
             new OrderBll().ClearOldOrders();
-            Assert.Equal(new[] { oldUnpaid.OrId, recentPaid.OrId }.OrderBy(g => g),
+            Assert.Equal(new[] { oldUnpaid.OrId, oldNotUploaded.OrId, recentPaid.OrId }.OrderBy(g => g),
                 DataStore.Table<OrdersModel>().FindAll().Select(o => o.OrId).OrderBy(g => g));
             Assert.Equal(recentPaid.OrId, DataStore.Table<BuyModel>().FindAll().Single().OrId);
         }

@@ -31,6 +31,7 @@ namespace TelteTix.Billards.Tests
         {
             DataStore.Close();
             File.Delete(CacheData.DbPath);
+            File.Delete(Path.ChangeExtension(CacheData.DbPath, null) + "-log.db");
         }
     }
 }
