@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -46,7 +48,17 @@ namespace TelteTix.Billards.Bll
 
         public bool Update(OrdersModel order)
         {
-            throw new NotImplementedException();
+            // Only the status and who changed it when: the caller's order may carry list-only fields.
+            var table = DataStore.Table<OrdersModel>();
+            OrdersModel stored = table.FindById(order.OrId);
+            if (stored == null)
+            {
+                return false;
+            }
+            stored.Status = order.Status;
+            stored.ModifiedBy = order.ModifiedBy;
+            stored.ModifiedOn = order.ModifiedOn;
+            return table.Update(stored);
         }
 
         public int GetMergeToStatus(Guid orId)
@@ -69,9 +81,12 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The orders merged into this one (not the order itself).
+        /// </summary>
         public List<OrdersModel> GetMergeLst(Guid orId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<OrdersModel>().FindAll().Where(o => o.MergeToOrder == orId).ToList();
         }
 
         public bool SaveO2ONo(Guid[] orIds, string payNumber, int status)
@@ -89,19 +104,46 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The ids of the orders paid on that day.
+        /// </summary>
         public List<Guid> GetSettlementedOrdersByTime(DateTime day)
         {
-            throw new NotImplementedException();
+            return PaidOn(day).Select(o => o.OrId).ToList();
         }
 
+        /// <summary>
+        /// Orders paid (status 1, or 4 once rated) on the day of the given time, newest first; the paid time is ModifiedOn.
+        /// </summary>
+        private static List<ExtendOrdersModel> PaidOn(DateTime day)
+        {
+            return DataStore.Db.GetCollection<ExtendOrdersModel>(nameof(OrdersModel)).FindAll()
+                .Where(o => (o.Status == 1 || o.Status == 4) && o.ModifiedOn.HasValue && o.ModifiedOn.Value.Date == day.Date)
+                .OrderByDescending(o => o.ModifiedOn).ToList();
+        }
+
+        /// <summary>
+        /// One page of today's settled table orders; orders merged into another are shown through that one.
+        /// </summary>
         public List<ExtendOrdersModel> GetTodayPaidOrderList(int pageSize, int pageIndex, out int total)
         {
-            throw new NotImplementedException();
+            List<ExtendOrdersModel> list = PaidOn(CacheData.StampToDateTime())
+                .Where(o => o.BtId != Guid.Empty && o.MergeToOrder.GetValueOrDefault() == Guid.Empty).ToList();
+            total = list.Count;
+            return list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
         }
 
+        /// <summary>
+        /// One page of today's paid walk-in sales (orders without a table), each with its goods lines.
+        /// </summary>
         public List<ExtendOrdersModel> GetTodaySanDanList(int pageSize, int pageIndex, out int total)
         {
-            throw new NotImplementedException();
+            List<ExtendOrdersModel> list = PaidOn(CacheData.StampToDateTime()).Where(o => o.BtId == Guid.Empty).ToList();
+            total = list.Count;
+            list = list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
+            BuyBll buyBll = new BuyBll();
+            list.ForEach(o => o.BuyModelList = buyBll.GetBuyModelListByOrid(o.OrId));
+            return list;
         }
     }
 }

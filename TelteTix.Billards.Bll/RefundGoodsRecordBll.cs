@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Extend;
 
@@ -15,9 +16,24 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// One page of the merchant's return records, newest first, with the goods' name and price and the table.
+        /// </summary>
         public List<ExtendRefundGoodsRecordModel> GetReturnRecList(int merId, int pageSize, int pageIndex, out int total)
         {
-            throw new NotImplementedException();
+            List<ExtendRefundGoodsRecordModel> list = DataStore.Db.GetCollection<ExtendRefundGoodsRecordModel>(nameof(RefundGoodsRecordModel))
+                .FindAll().Where(r => r.MerId == merId).OrderByDescending(r => r.CreatedOn).ToList();
+            total = list.Count;
+            list = list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
+            foreach (ExtendRefundGoodsRecordModel rec in list)
+            {
+                GoodsModel goods = DataStore.Table<GoodsModel>().FindById(rec.GoId);
+                OrdersModel order = DataStore.Table<OrdersModel>().FindById(rec.OrId);
+                rec.Name = goods?.Name;
+                rec.Price = goods?.SellPrice;
+                rec.TableName = order?.TableName;
+            }
+            return list;
         }
     }
 }

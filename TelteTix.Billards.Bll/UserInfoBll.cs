@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Api;
 
@@ -10,9 +12,12 @@ namespace TelteTix.Billards.Bll
     /// </summary>
     public class UserInfoBll
     {
+        /// <summary>
+        /// The user of the merchant with that name and password hash, or null.
+        /// </summary>
         public UserInfoModel GetUserModel(string userName, string password, int merId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<UserInfoModel>().FindOne(u => u.UserName == userName && u.Password == password && u.MerId == merId);
         }
 
         public UserInfoModel GetUserModel(Guid gid)

@@ -10,6 +10,7 @@ namespace TelteTix.Billards.Model
         public Guid Gid { get; set; }
         public Guid OrId { get; set; }
         public Guid MastId { get; set; }
+        public string MastName { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime? EndTime { get; set; }
         public double? MastRate { get; set; }

@@ -5,5 +5,8 @@ namespace TelteTix.Billards.Model.Extend
     /// </summary>
     public class ExtendRefundGoodsRecordModel : RefundGoodsRecordModel
     {
+        public string Name { get; set; }
+        public double? Price { get; set; }
+        public string TableName { get; set; }
     }
 }

@@ -10,6 +10,7 @@ namespace TelteTix.Billards.Model.Extend
         public Guid Gid { get; set; }
         public Guid OrId { get; set; }
         public Guid BabyId { get; set; }
+        public string BabyName { get; set; }
         public bool WatchType { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime? EndTime { get; set; }

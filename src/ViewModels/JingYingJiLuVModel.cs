@@ -91,7 +91,7 @@ namespace TelteTix.Billards.PC.ViewModels
         }
         private void WaiMaiJiLuVM_load()
         {
-            WaiMaiJiLuVM.InitializeData(null, null, NavBackCmd, null);
+            WaiMaiJiLuVM.InitializeData(null, null, NavBackCmd, null, null);
         }
         #endregion
 
