@@ -40,7 +40,7 @@ namespace TelteTix.Billards.Bll
         {
             var masts = DataStore.Table<BillardMastModel>();
             BillardMastModel stored = masts.FindById(mast.MastId);
-            if (stored == null || stored.MastStatus != 0 || !mast.OrId.HasValue)
+            if (stored == null || stored.MastStatus != 0 || DataStore.Table<OrdersModel>().FindById(mast.OrId.GetValueOrDefault()) == null)
             {
                 return false;
             }
@@ -54,7 +54,7 @@ namespace TelteTix.Billards.Bll
             DataStore.Table<SparringRecordModel>().Insert(new SparringRecordModel
             {
                 Gid = Guid.NewGuid(),
-                OrId = mast.OrId.Value,
+                OrId = stored.OrId.Value,
                 MastId = mast.MastId,
                 MastName = stored.Name,
                 StartTime = now,
