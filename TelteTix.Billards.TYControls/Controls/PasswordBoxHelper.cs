@@ -5,12 +5,13 @@ namespace TelteTix.Billards.TYControls.Controls
 {
     /// <summary>
     /// Attached Password property that a PasswordBox keeps in step with its own password, so it can be bound.
+    /// Its default is empty, so that a bound null (a view model's unset password) still hooks the box.
     /// </summary>
     public static class PasswordBoxHelper
     {
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.RegisterAttached(
             "Password", typeof(string), typeof(PasswordBoxHelper),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordPropertyChanged));
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordPropertyChanged));
 
         public static string GetPassword(DependencyObject obj)
         {
