@@ -86,6 +86,7 @@ namespace TelteTix.Billards.Bll
                     table.LastSwitchId = Guid.Empty;
                     table.TimingTime = 0;
                     table.IsTiming = false;
+                    table.IsWaveClock = false;
                     DataStore.Table<BallTablesModel>().Update(table);
                 }
                 LightRelay.Switch(btId, false);
@@ -152,9 +153,70 @@ namespace TelteTix.Billards.Bll
             return OrderCaculate.PauseMinutes(DataStore.Table<SwitchRecordModel>().Find(r => r.OrId == orId), from, to);
         }
 
+        /// <summary>
+        /// Moves the running order to a free table: a switch record (SwitchType 1) from the old table's name to
+        /// the new one's at switchTime, ending the previous switch and an open pause; the order takes the new
+        /// table and its name, the new table the status of the open type from switchTime, the old one is freed;
+        /// the reminders and lights follow. The new switch id, Guid.Empty when refused.
+        /// </summary>
         public Guid SwitchBallTable(Guid fromBtId, Guid toBtId, Guid lastSwitchId, DateTime switchTime, Guid orId)
         {
-            throw new NotImplementedException();
+            lock (_tableLock)
+            {
+                OrdersModel order = DataStore.Table<OrdersModel>().FindById(orId);
+                BallTablesModel from = DataStore.Table<BallTablesModel>().FindById(fromBtId);
+                BallTablesModel to = DataStore.Table<BallTablesModel>().FindById(toBtId);
+                if (order == null || order.EndTime != null || order.BtId != fromBtId || from == null || to == null
+                    || fromBtId == toBtId || to.OrderId != Guid.Empty || to.Status != (byte)TableStatus.STATUS_FREE)
+                {
+                    return Guid.Empty;
+                }
+                LiteDB.ILiteCollection<SwitchRecordModel> records = DataStore.Table<SwitchRecordModel>();
+                foreach (SwitchRecordModel open in records.Find(r => r.OrId == orId && r.EndTime == null && (r.SwitchType == 2 || r.Gid == lastSwitchId)))
+                {
+                    open.EndTime = switchTime;
+                    records.Update(open);
+                }
+                SwitchRecordModel record = new SwitchRecordModel
+                {
+                    Gid = Guid.NewGuid(),
+                    OrId = orId,
+                    SwitchType = 1,
+                    FromNo = from.Name,
+                    ToNo = to.Name,
+                    StartTime = switchTime
+                };
+                records.Insert(record);
+                order.BtId = toBtId;
+                order.TableName = to.Name;
+                order.ModifiedBy = Cache.UserInfo?.UserName;
+                order.ModifiedOn = switchTime;
+                DataStore.Table<OrdersModel>().Update(order);
+                to.Status = (byte)TableStatusManagement.ReturnTableStatus((OpenTableTypeTemp)order.OpenTableType);
+                to.OrderId = orId;
+                to.OrderModelInfo = order;
+                to.StartTime = switchTime;
+                to.LastSwitchId = record.Gid;
+                to.IsWaveClock = from.IsWaveClock;
+                to.TimingTime = from.TimingTime;
+                to.IsTiming = from.IsTiming;
+                from.Status = (byte)TableStatus.STATUS_FREE;
+                from.OrderId = Guid.Empty;
+                from.OrderModelInfo = null;
+                from.StartTime = null;
+                from.LastSwitchId = Guid.Empty;
+                from.IsWaveClock = false;
+                from.TimingTime = 0;
+                from.IsTiming = false;
+                DataStore.Table<BallTablesModel>().Update(new[] { to, from });
+                List<NotifiesModel> notifies = DataStore.Table<NotifiesModel>().Find(n => n.BtId == fromBtId && (n.TypeId == 0 || n.TypeId == 12)).ToList();
+                notifies.ForEach(n => n.BtId = toBtId);
+                DataStore.Table<NotifiesModel>().Update(notifies);
+                Cache.IsRefreshNotifies = true;
+                LightRelay.Switch(fromBtId, false);
+                LightRelay.Switch(toBtId, true);
+                return record.Gid;
+            }
         }
 
         public bool LinShiOpenLight(Guid reId)

@@ -44,9 +44,12 @@ namespace TelteTix.Billards.Bll
             return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && (n.TypeId == 0 || n.TypeId == 12) && n.NotifyStatus <= 2);
         }
 
+        /// <summary>
+        /// The table's fixed timer (TypeId 0) that is running or paused, or null.
+        /// </summary>
         public NotifiesModel GetTimingNotifyByBtid(Guid btId)
         {
-            throw new NotImplementedException();
+            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && n.TypeId == 0 && n.NotifyStatus <= 2);
         }
 
         /// <summary>

@@ -85,9 +85,41 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Attaches closed unpaid orders to a running order: each takes MergeRole Party1, MergeToOrder = the
+        /// running order and a MergeMessage; the running order takes MergeRole Parent. count is the number of
+        /// orders merged into it in all; more than five are refused (count then above five), as is any order
+        /// not closed and unpaid or already in a merge (count then left as it was).
+        /// </summary>
         public bool MergeOrder(List<Guid> sourceOrIds, Guid targetOrId, ref int count)
         {
-            throw new NotImplementedException();
+            LiteDB.ILiteCollection<OrdersModel> orders = DataStore.Table<OrdersModel>();
+            OrdersModel target = orders.FindById(targetOrId);
+            List<OrdersModel> sources = (sourceOrIds ?? new List<Guid>()).Distinct().Select(id => orders.FindById(id)).ToList();
+            if (target == null || target.Status != 0 || target.EndTime != null || target.MergeToOrder != null || sources.Count == 0
+                || sources.Any(o => o == null || o.OrId == targetOrId || o.Status != 0 || o.EndTime == null || o.MergeToOrder != null
+                    || orders.Exists(c => c.MergeToOrder == o.OrId)))
+            {
+                return false;
+            }
+            count = orders.Count(o => o.MergeToOrder == targetOrId) + sources.Count;
+            if (count > 5)
+            {
+                return false;
+            }
+            DateTime now = CacheData.StampToDateTime();
+            foreach (OrdersModel source in sources)
+            {
+                source.MergeRole = (int)MergeRole.Party1;
+                source.MergeToOrder = targetOrId;
+                source.MergeMessage = "并入" + target.TableName;
+                source.ModifiedBy = Cache.UserInfo?.UserName;
+                source.ModifiedOn = now;
+            }
+            target.MergeRole = (int)BallMergeRole.Parent;
+            target.ModifiedOn = now;
+            sources.Add(target);
+            return orders.Update(sources) == sources.Count;
         }
 
         public bool CancelMergeRelation(IEnumerable<OrdersModel> orders)
