@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using LiteDB;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
 {
@@ -30,7 +31,14 @@ namespace TelteTix.Billards.Bll
                 {
                     if (_db == null)
                     {
-                        _db = new LiteDatabase(new ConnectionString { Filename = FilePath, Connection = ConnectionType.Direct }, new KeyMapper());
+                        KeyMapper mapper = new KeyMapper();
+                        // LiteDB maps a type on its first use, which is not safe across threads: map every model now.
+                        foreach (Type type in typeof(OrdersModel).Assembly.GetTypes()
+                            .Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+                        {
+                            mapper.ToDocument(type, Activator.CreateInstance(type));
+                        }
+                        _db = new LiteDatabase(new ConnectionString { Filename = FilePath, Connection = ConnectionType.Direct }, mapper);
                     }
                     return _db;
                 }

@@ -187,9 +187,6 @@ namespace TelteTix.Billards.Tests
             DateTime start = Cached(a1).StartTime.Value;
             Store(new SwitchRecordModel { Gid = Guid.NewGuid(), OrId = orId, SwitchType = 2, FromNo = "A1", StartTime = start.AddMinutes(10), EndTime = start.AddMinutes(25) });
 
-            // LiteDB maps a type on first use, not safely across threads: this read maps NotifiesModel
-            // before InitializeWin reads the timer on a pool thread.
-            Assert.Null(_notifies.GetSingleNotify(a1.Gid));
             DingShiVModel vm = new DingShiVModel();
             vm.InitializeWin(Cached(a1), null, new Dictionary<string, object> { { "parentVM", null }, { "refreshName", "SetCurrentModel" } });
             Assert.Equal(25, vm.UsedTimeLength);
