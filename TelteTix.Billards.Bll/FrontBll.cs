@@ -239,19 +239,147 @@ namespace TelteTix.Billards.Bll
                 .Select(o => o.PayNumber).Distinct().ToList();
         }
 
+        /// <summary>
+        /// One page (zero-based) of the merchant's closed table orders not paid yet (Status 0, or 2 while an online
+        /// payment is open), last closed first, each with its goods lines; total is their count.
+        /// </summary>
         public List<ExtendOrdersModel> GetNonPaymentListByPager(int merId, int pageIndex, int pageSize, out int total)
         {
-            throw new NotImplementedException();
+            List<ExtendOrdersModel> list = DataStore.Db.GetCollection<ExtendOrdersModel>(typeof(OrdersModel).Name)
+                .Find(o => o.MerId == merId && o.EndTime != null && (o.Status == 0 || o.Status == 2))
+                .OrderByDescending(o => o.EndTime).ToList();
+            total = list.Count;
+            list = list.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+            foreach (ExtendOrdersModel order in list)
+            {
+                Guid? orId = order.OrId;
+                order.BuyModelList = DataStore.Table<BuyModel>().Find(b => b.OrId == orId).ToList();
+            }
+            return list;
         }
 
+        /// <summary>
+        /// The pay number of an online payment already begun for one of these orders, else null.
+        /// </summary>
         public string GetPayNumByGid(List<Guid> orIds)
         {
-            throw new NotImplementedException();
+            return orIds.Select(id => DataStore.Table<OrdersModel>().FindById(id))
+                .Where(o => o != null && !string.IsNullOrEmpty(o.PayNumber)).Select(o => o.PayNumber).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Settles the orders (the chosen ones and those merged into them) as pay gives: each takes its pay type,
+        /// terminal, customer, discount, shift, pay number, phone and signer, the status given and the amounts it
+        /// was priced at. The first order takes pay's paid amount less the others' (each paid its own amount) and
+        /// the change; the card and signed parts are spread over them in turn. Paid now (status 1, mode 0) by store
+        /// card (PayType 2, 3), RecCardMoney comes off the card of MobileNum, principal first, then donated money,
+        /// as CacheData.CheckCardPay splits it; a printed-QR bill (mode 1) is saved unpaid. The orders passed take
+        /// the same values (for the receipt). False, and nothing saved, when an order is missing or paid already,
+        /// or the card is missing or too small. Coupons are not touched here.
+        /// </summary>
         public bool SettleBall(OrdersModel pay, List<OrdersModel> orders, int status, int mode)
         {
-            throw new NotImplementedException();
+            LiteDB.LiteDatabase db = DataStore.Db;
+            db.BeginTrans();
+            try
+            {
+                List<OrdersModel> group = orders.GroupBy(o => o.OrId).Select(g => g.First()).ToList();
+                double others = group.Skip(1).Sum(o => o.AccountsAmounts ?? 0);
+                double card = mode == 1 ? 0 : pay.RecCardMoney ?? 0;
+                double margin = mode == 1 ? 0 : pay.Margin ?? 0;
+                DateTime now = CacheData.StampToDateTime();
+                bool isOk = group.Count > 0;
+                for (int i = 0; i < group.Count && isOk; i++)
+                {
+                    OrdersModel order = group[i];
+                    OrdersModel stored = DataStore.Table<OrdersModel>().FindById(order.OrId);
+                    if (stored == null || stored.Status == 1 || stored.Status == 4)
+                    {
+                        isOk = false;
+                        break;
+                    }
+                    stored.RateAmounts = order.RateAmounts;
+                    stored.DrinkAmounts = order.DrinkAmounts;
+                    stored.MasterAmmount = order.MasterAmmount;
+                    stored.StandAmount = order.StandAmount;
+                    stored.BentoAmount = order.BentoAmount;
+                    stored.AccountsAmounts = order.AccountsAmounts;
+                    stored.TeBi = order.TeBi;
+                    stored.GoTebi = order.GoTebi;
+                    stored.PaidAmounts = mode == 1 ? 0 : i == 0 ? Math.Round((pay.PaidAmounts ?? 0) - others, 2) : order.AccountsAmounts ?? 0;
+                    stored.Change = mode == 1 || i > 0 ? 0 : pay.Change ?? 0;
+                    double net = stored.PaidAmounts.Value - stored.Change.Value;
+                    stored.RecCardMoney = Math.Round(i == group.Count - 1 ? card : Math.Min(card, net), 2);
+                    stored.Margin = Math.Round(i == group.Count - 1 ? margin : Math.Min(margin, Math.Max(net - stored.RecCardMoney.Value, 0)), 2);
+                    card -= stored.RecCardMoney.Value;
+                    margin -= stored.Margin.Value;
+                    TakePayment(stored, pay, status, now);
+                    isOk = DataStore.Table<OrdersModel>().Update(stored);
+                    order.PaidAmounts = stored.PaidAmounts;
+                    order.Change = stored.Change;
+                    order.RecCardMoney = stored.RecCardMoney;
+                    order.Margin = stored.Margin;
+                    TakePayment(order, pay, status, now);
+                }
+                if (isOk && status == 1 && mode == 0 && (pay.PayType == 2 || pay.PayType == 3))
+                {
+                    isOk = DebitCard(pay.MobileNum, pay.RecCardMoney ?? 0);
+                }
+                if (isOk)
+                {
+                    db.Commit();
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("FrontBll->SettleBall", ex);
+            }
+            db.Rollback();
+            return false;
+        }
+
+        /// <summary>
+        /// The pay details of pay on the order, with the status.
+        /// </summary>
+        private static void TakePayment(OrdersModel order, OrdersModel pay, int status, DateTime now)
+        {
+            order.PayType = pay.PayType;
+            order.PayTerminal = pay.PayTerminal;
+            order.Customer = pay.Customer;
+            order.CustomerType = pay.CustomerType;
+            order.BaseDiscountRate = pay.BaseDiscountRate;
+            order.TranNo = pay.TranNo;
+            order.ModifiedBy = pay.ModifiedBy;
+            order.ModifiedOn = now;
+            order.PayNumber = pay.PayNumber;
+            order.MobileNum = pay.MobileNum;
+            order.MarginId = pay.MarginId;
+            order.MarginName = pay.MarginName;
+            order.CardBalance = pay.CardBalance;
+            order.Status = status;
+        }
+
+        /// <summary>
+        /// Takes amount off the card of this phone: from its principal first, then from its donated money (the
+        /// split of CacheData.CheckCardPay); false when there is no such card or its balance is too small.
+        /// </summary>
+        private static bool DebitCard(string phone, double amount)
+        {
+            if (amount <= 0)
+            {
+                return true;
+            }
+            OpenCardRecordModel card = DataStore.Table<OpenCardRecordModel>().FindOne(c => c.PhoneNum == phone);
+            if (card == null || Math.Round((card.CardBalance ?? 0) + card.TotalDonateMoney - amount, 2) < 0)
+            {
+                return false;
+            }
+            double principal = Math.Min(Math.Max(card.CardBalance ?? 0, 0), amount);
+            card.CardBalance = Math.Round((card.CardBalance ?? 0) - principal, 2);
+            card.TotalDonateMoney = Math.Round(card.TotalDonateMoney - (amount - principal), 2);
+            card.ModifiedOn = CacheData.StampToDateTime();
+            return DataStore.Table<OpenCardRecordModel>().Update(card);
         }
     }
 }

@@ -80,9 +80,17 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The lowest status among the orders of the merge this order belongs to (its main order and those merged
+        /// into it); -1 when it is unknown.
+        /// </summary>
         public int GetMergeToStatus(Guid orId)
         {
-            throw new NotImplementedException();
+            OrdersModel order = DataStore.Table<OrdersModel>().FindById(orId);
+            Guid mainId = order != null && order.MergeToOrder != null ? order.MergeToOrder.Value : orId;
+            Guid? main = mainId;
+            return DataStore.Table<OrdersModel>().Find(o => o.OrId == mainId || o.MergeToOrder == main)
+                .Select(o => o.Status).DefaultIfEmpty(-1).Min();
         }
 
         public bool MergeOrder(List<Guid> sourceOrIds, Guid targetOrId, ref int count)
@@ -90,14 +98,53 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Undoes the merges of these orders: an order merged into another is detached from it, a main order from
+        /// all merged into it. Each detached order is an unpaid order of its own again (Status 0), and a main order
+        /// left with none loses its role and message. False when none of them was merged.
+        /// </summary>
         public bool CancelMergeRelation(IEnumerable<OrdersModel> orders)
         {
-            throw new NotImplementedException();
+            LiteDB.ILiteCollection<OrdersModel> table = DataStore.Table<OrdersModel>();
+            List<OrdersModel> detached = new List<OrdersModel>();
+            HashSet<Guid> mains = new HashSet<Guid>();
+            foreach (OrdersModel order in orders)
+            {
+                Guid id = order.OrId;
+                Guid? orId = id;
+                detached.AddRange(table.Find(o => (o.OrId == id && o.MergeToOrder != null) || o.MergeToOrder == orId));
+            }
+            foreach (OrdersModel order in detached.GroupBy(o => o.OrId).Select(g => g.First()))
+            {
+                mains.Add(order.MergeToOrder.Value);
+                order.MergeToOrder = null;
+                order.MergeRole = 0;
+                order.MergeMessage = null;
+                order.Status = order.Status == 3 ? 0 : order.Status;
+                order.ModifiedOn = CacheData.StampToDateTime();
+                table.Update(order);
+            }
+            foreach (Guid mainId in mains)
+            {
+                OrdersModel main = table.FindById(mainId);
+                Guid? id = mainId;
+                if (main != null && !table.Exists(o => o.MergeToOrder == id))
+                {
+                    main.MergeRole = 0;
+                    main.MergeMessage = null;
+                    table.Update(main);
+                }
+            }
+            return detached.Count > 0;
         }
 
+        /// <summary>
+        /// The orders merged into this one.
+        /// </summary>
         public List<OrdersModel> GetExtendListFromId(Guid orId)
         {
-            throw new NotImplementedException();
+            Guid? id = orId;
+            return DataStore.Table<OrdersModel>().Find(o => o.MergeToOrder == id).ToList();
         }
 
         public List<OrdersModel> GetMergeLst(Guid orId)
@@ -105,22 +152,39 @@ namespace TelteTix.Billards.Bll
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Gives these orders, and those merged into them, the pay number and status of their online payment.
+        /// </summary>
         public bool SaveO2ONo(Guid[] orIds, string payNumber, int status)
         {
-            throw new NotImplementedException();
+            LiteDB.ILiteCollection<OrdersModel> table = DataStore.Table<OrdersModel>();
+            List<OrdersModel> list = table.FindAll().Where(o => orIds.Contains(o.OrId) || (o.MergeToOrder != null && orIds.Contains(o.MergeToOrder.Value))).ToList();
+            foreach (OrdersModel order in list)
+            {
+                order.PayNumber = payNumber;
+                order.Status = status;
+                order.ModifiedOn = CacheData.StampToDateTime();
+            }
+            return list.Count > 0 && table.Update(list) == list.Count;
         }
 
         /// <summary>
-        /// Saves the online payment of the orders with this pay number (the amount on the one not merged into another).
+        /// Saves the online payment of the orders with this pay number: their status and, on a bill saved unpaid
+        /// (a printed QR), the amount: each order merged in or paid with it its own, the main one the rest.
         /// </summary>
         public bool SaveO2OPayType(string payNumber, double payAmount, int status)
         {
             LiteDB.ILiteCollection<OrdersModel> orders = DataStore.Table<OrdersModel>();
-            List<OrdersModel> list = orders.Find(o => o.PayNumber == payNumber).ToList();
-            foreach (OrdersModel order in list)
+            List<OrdersModel> list = orders.Find(o => o.PayNumber == payNumber).OrderBy(o => o.MergeToOrder != null).ToList();
+            bool isUnpaid = list.All(o => (o.PaidAmounts ?? 0) == 0);
+            for (int i = 0; i < list.Count; i++)
             {
+                OrdersModel order = list[i];
                 order.Status = status;
-                order.PaidAmounts = order.MergeToOrder == null ? payAmount : order.PaidAmounts;
+                if (isUnpaid)
+                {
+                    order.PaidAmounts = i == 0 ? Math.Round(payAmount - list.Skip(1).Sum(o => o.AccountsAmounts ?? 0), 2) : order.AccountsAmounts ?? 0;
+                }
                 order.ModifiedOn = CacheData.StampToDateTime();
             }
             return list.Count > 0 && orders.Update(list) == list.Count;

@@ -91,9 +91,80 @@ namespace TelteTix.Billards.Bll
             return minutes;
         }
 
+        /// <summary>
+        /// Prices each (unpaid) order for its CustomerType as stored up to its EndTime: 1 the normal price; 2 the member
+        /// price, goods at their cash part with their coupons in GoTebi; 3 the advanced-member discount named by its
+        /// BaseDiscountRate off table time and goods. Sparring, stand and takeaway stay as the order holds them. The
+        /// figures are summed into total, reset first (an order listed twice counts once), which takes the first
+        /// order's open type and in BaseDiscountRate the package (for a package) or the discount ("0" for none).
+        /// </summary>
         public void GetOrderModelAccount(List<OrdersModel> orders, OrdersModel total)
         {
-            throw new NotImplementedException();
+            total.RateAmounts = total.DrinkAmounts = total.MasterAmmount = total.AccountsAmounts = 0;
+            total.StandAmount = total.BentoAmount = 0;
+            total.TeBi = total.GoTebi = total.TotalTime = 0;
+            total.BaseDiscountRate = "0";
+            HashSet<Guid> counted = new HashSet<Guid>();
+            foreach (OrdersModel order in orders)
+            {
+                ExtendOrdersModel info = (ExtendOrdersModel)new ProductBll().GetOrderInfo(order.OrId);
+                if (info == null)
+                {
+                    continue;
+                }
+                BallAccountModel account = GetOrderAccount(info, 1);
+                double goods = account.Buy ?? 0;
+                double table = Math.Round(account.Account - goods, 2);
+                double rate = 1;
+                order.TeBi = 0;
+                order.GoTebi = 0;
+                if (order.CustomerType == (byte)CustomerType.MemberPrice)
+                {
+                    goods = account.paidTeRmb - table;
+                    order.GoTebi = account.paidTeBi;
+                }
+                else if (order.CustomerType == (byte)CustomerType.AdvancedMember)
+                {
+                    BaseDiscountModel discount = Cache.BaseDiscountInfo.FirstOrDefault(d => d.Name == order.BaseDiscountRate);
+                    rate = discount == null ? 1 : discount.Rate ?? 1;
+                    total.BaseDiscountRate = order.BaseDiscountRate;
+                }
+                order.RateAmounts = Math.Round(table * rate, 2);
+                order.DrinkAmounts = Math.Round(goods * rate, 2);
+                order.MasterAmmount = account.MasterAmmount ?? 0;
+                order.StandAmount = account.StandAmount;
+                order.BentoAmount = account.BentoAmount;
+                order.AccountsAmounts = Math.Round(order.RateAmounts.Value + order.DrinkAmounts.Value + order.MasterAmmount.Value + order.StandAmount + order.BentoAmount, 2);
+                order.TotalTime = info.TotalTime ?? 0;
+                order.PaidAmounts = 0;
+                order.Change = 0;
+                if (counted.Add(order.OrId))
+                {
+                    total.RateAmounts = Math.Round(total.RateAmounts.Value + order.RateAmounts.Value, 2);
+                    total.DrinkAmounts = Math.Round(total.DrinkAmounts.Value + order.DrinkAmounts.Value, 2);
+                    total.MasterAmmount = Math.Round(total.MasterAmmount.Value + order.MasterAmmount.Value, 2);
+                    total.StandAmount = Math.Round(total.StandAmount + order.StandAmount, 2);
+                    total.BentoAmount = Math.Round(total.BentoAmount + order.BentoAmount, 2);
+                    total.AccountsAmounts = Math.Round(total.AccountsAmounts.Value + order.AccountsAmounts.Value, 2);
+                    total.GoTebi += order.GoTebi;
+                    total.TotalTime += order.TotalTime;
+                }
+            }
+            if (orders.Count > 0)
+            {
+                total.OpenTableType = orders[0].OpenTableType;
+                ComboModel combo = total.OpenTableType == (int)OpenTableType.OpenMeal ? new ComboBll().GetComboModel(TableTypeId(orders[0].BtId)) : null;
+                total.BaseDiscountRate = combo == null ? total.BaseDiscountRate : combo.TotalHours + "小时" + combo.Price + "元";
+            }
+        }
+
+        /// <summary>
+        /// The type of this table; Guid.Empty when it is unknown.
+        /// </summary>
+        private static Guid TableTypeId(Guid btId)
+        {
+            BallTablesModel table = DataStore.Table<BallTablesModel>().FindById(btId);
+            return table == null ? Guid.Empty : table.BatId;
         }
 
         /// <summary>

@@ -9,5 +9,6 @@ namespace TelteTix.Billards.Model
     {
         public Guid Gid { get; set; }
         public string Name { get; set; }
+        public double? Rate { get; set; }
     }
 }

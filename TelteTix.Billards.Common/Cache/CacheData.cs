@@ -131,12 +131,24 @@ namespace TelteTix.Billards.Common.Cache
         }
 
         /// <summary>
-        /// 按充值卡支付设置计算各消费类型可用卡支付的金额
+        /// 按充值卡支付设置（CardPayment，0 为该类不可卡付；台费总可卡付）计算一单中卡可支付的金额及其本金、赠送金部分。
+        /// 传入各类应收：商品、陪练、外卖、看台、台费；传出 productAmount 为本金支付部分，masterAmount 为赠送金支付的商品部分，
+        /// bentoAmount 为赠送金支付的其余部分（三者之和即卡可付总额，本金先付），kanTaiAmount、ballAmount 为看台、台费中可卡付的部分。
+        /// 卡余额（本金+赠送金）不足以支付可卡付总额时 isEnough 为 false。
         /// </summary>
         public static void CheckCardPay(OpenCardRecordModel card, OrdersModel order, ref double productAmount, ref double masterAmount,
             ref double bentoAmount, ref double kanTaiAmount, ref double ballAmount, ref bool isEnough)
         {
-            throw new NotImplementedException();
+            double goods = CardPayment.GoodsCost == 0 ? 0 : productAmount;
+            kanTaiAmount = CardPayment.KantaiCost == 0 ? 0 : kanTaiAmount;
+            double others = (CardPayment.SparringCost == 0 ? 0 : masterAmount) + (CardPayment.TakeawayCost == 0 ? 0 : bentoAmount) + kanTaiAmount + ballAmount;
+            double principal = Math.Max(card.CardBalance ?? 0, 0);
+            double donated = Math.Max(card.TotalDonateMoney, 0);
+            productAmount = Math.Round(Math.Min(principal, goods + others), 2);
+            double goodsLeft = Math.Max(goods - productAmount, 0);
+            masterAmount = Math.Round(Math.Min(donated, goodsLeft), 2);
+            bentoAmount = Math.Round(Math.Max(Math.Min(donated - masterAmount, goods + others - productAmount - goodsLeft), 0), 2);
+            isEnough = Math.Round(productAmount + masterAmount + bentoAmount, 2) >= Math.Round(goods + others, 2);
         }
 
         private static Dictionary<string, string> ReadSettings(string path)

@@ -474,7 +474,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 if ((CardRecModel != null) && (CardRecModel.PhoneNum != null))  //判断手机号是否验证
                 {
                     VerifyScancodeCard();
-                    double rechargeCard = this.JieSModel.RecCardMoney + this.InputCash ?? 0;
+                    double rechargeCard = this.JieSModel.RecCardMoney + (this.InputCash ?? 0);
                     double chargesAmount = rechargeCard;
                     this.JieSModel.ZhaoLAccount = Plug.DoubleFormatDount(chargesAmount - this.JieSModel.YingSAmount); //找零
                     this.JieSModel.ShiSAmount = chargesAmount;//** 充值金额 
@@ -805,7 +805,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private void CanclePay(object para)
         {
             string selectedIndex = GetSelectedIndex();
-            DealSwitchPayInfo(selectedIndex);
+            DealSwitchPayInfo(string.IsNullOrEmpty(selectedIndex) ? "0" : selectedIndex.Split(',').Last());
         }
         #endregion
 
@@ -1071,7 +1071,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("请扫取APP二维码!");
                 return;
             }
-            if ("4,3".Contains(result3) && (CardRecModel != null))
+            if ((result3.Contains("4") || result3.Contains("3")) && (CardRecModel != null))
             {
                 if (string.IsNullOrEmpty(this.JieSModel.MobileNum))
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -127,15 +128,22 @@ namespace TelteTix.Billards.Tests
             }
         }
 
+        /// <summary>
+        /// A printed-QR bill of two merged orders (JieSuanVModel.SaveOrderInfo) is saved unpaid, then paid online.
+        /// </summary>
         [Fact]
         public void QrPaymentStaysUnpaidUntilMarkedPaidThenO2OPaymentProcessSavesIt()
         {
             Store(new SysSettingModel { Gid = Guid.NewGuid(), MerId = 7 });
             Assert.Equal(7, Cache.SysSettings.MerId);
-            CreatResModel trade = PaymentBll.Instance.NewCreate(new MerchantOrderModel { orderNumber = OrderHelperUtil.GenerateOrderNo("P"), Amount = 30 }, 0, 0, 0, 0);
+            CreatResModel trade = PaymentBll.Instance.NewCreate(new MerchantOrderModel { orderNumber = OrderHelperUtil.GenerateOrderNo("P"), Amount = 40 }, 0, 0, 0, 0);
             string payNumber = trade.O2O_trade_no;
             Assert.False(string.IsNullOrEmpty(payNumber));
-            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, Status = 2, PayNumber = payNumber, AccountsAmounts = 30 });
+            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 30, MergeRole = 2 });
+            OrdersModel merged = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 10, MergeToOrder = order.OrId });
+            OrdersModel bill = new OrdersModel { PayType = 9, PayTerminal = 1, Change = 0, PaidAmounts = 40, RecCardMoney = 40, PayNumber = payNumber };
+            Assert.True(new FrontBll().SettleBall(bill, new List<OrdersModel> { order, merged }, 0, 1));
+            Assert.Equal(0, DataStore.Table<OrdersModel>().FindById(merged.OrId).PaidAmounts);
 
             O2OPaymentProcess.DispatherO2OInfo = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
             O2OPaymentProcess.GoToMaintake();
@@ -143,7 +151,7 @@ namespace TelteTix.Billards.Tests
             {
                 Pump(() => false, 300);
                 Assert.Equal(0, PaymentBll.Instance.GetOrderStatus(payNumber, "0"));
-                Assert.Equal(2, DataStore.Table<OrdersModel>().FindById(order.OrId).Status);
+                Assert.Equal(0, DataStore.Table<OrdersModel>().FindById(order.OrId).Status);
 
                 ApiHelper.Post("MarkPaid", new { payNumber });
                 Assert.NotEqual(0, PaymentBll.Instance.GetOrderStatus(payNumber, "0"));
@@ -151,6 +159,7 @@ namespace TelteTix.Billards.Tests
                 OrdersModel saved = DataStore.Table<OrdersModel>().FindById(order.OrId);
                 Assert.Equal(1, saved.Status);
                 Assert.Equal(30, saved.PaidAmounts);
+                Assert.Equal(10, DataStore.Table<OrdersModel>().FindById(merged.OrId).PaidAmounts);
             }
             finally
             {
