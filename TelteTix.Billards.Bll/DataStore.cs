@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using LiteDB;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 
 namespace TelteTix.Billards.Bll
@@ -39,6 +40,9 @@ namespace TelteTix.Billards.Bll
                             mapper.ToDocument(type, Activator.CreateInstance(type));
                         }
                         _db = new LiteDatabase(new ConnectionString { Filename = FilePath, Connection = ConnectionType.Direct }, mapper);
+                        // No checkpoint while open (the log is written into the file when it is opened or closed):
+                        // under Mono a checkpoint while open leaves the engine reading stale pages.
+                        _db.CheckpointSize = 0;
                     }
                     return _db;
                 }
@@ -48,6 +52,30 @@ namespace TelteTix.Billards.Bll
         public static ILiteCollection<T> Table<T>()
         {
             return Db.GetCollection<T>(typeof(T).Name);
+        }
+
+        /// <summary>
+        /// Runs a change of the store as one transaction: all of it is kept when it returns true, none otherwise
+        /// (an exception is logged under where).
+        /// </summary>
+        public static bool InTransaction(string where, Func<bool> change)
+        {
+            LiteDatabase db = Db;
+            db.BeginTrans();
+            try
+            {
+                if (change())
+                {
+                    db.Commit();
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog(where, ex);
+            }
+            db.Rollback();
+            return false;
         }
 
         /// <summary>

@@ -341,9 +341,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public bool SettleBall(OrdersModel pay, List<OrdersModel> orders, int status, int mode)
         {
-            LiteDB.LiteDatabase db = DataStore.Db;
-            db.BeginTrans();
-            try
+            return DataStore.InTransaction("FrontBll->SettleBall", () =>
             {
                 List<OrdersModel> group = orders.GroupBy(o => o.OrId).Select(g => g.First()).ToList();
                 double others = group.Skip(1).Sum(o => o.AccountsAmounts ?? 0);
@@ -385,20 +383,10 @@ namespace TelteTix.Billards.Bll
                 }
                 if (isOk && status == 1 && mode == 0 && (pay.PayType == 2 || pay.PayType == 3))
                 {
-                    isOk = DebitCard(pay.MobileNum, pay.RecCardMoney ?? 0);
+                    isOk = OpenCardRecordBll.DebitCard(pay.MobileNum, pay.RecCardMoney ?? 0);
                 }
-                if (isOk)
-                {
-                    db.Commit();
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("FrontBll->SettleBall", ex);
-            }
-            db.Rollback();
-            return false;
+                return isOk;
+            });
         }
 
         /// <summary>
@@ -420,28 +408,6 @@ namespace TelteTix.Billards.Bll
             order.MarginName = pay.MarginName;
             order.CardBalance = pay.CardBalance;
             order.Status = status;
-        }
-
-        /// <summary>
-        /// Takes amount off the card of this phone: from its principal first, then from its donated money (the
-        /// split of CacheData.CheckCardPay); false when there is no such card or its balance is too small.
-        /// </summary>
-        private static bool DebitCard(string phone, double amount)
-        {
-            if (amount <= 0)
-            {
-                return true;
-            }
-            OpenCardRecordModel card = DataStore.Table<OpenCardRecordModel>().FindOne(c => c.PhoneNum == phone);
-            if (card == null || Math.Round((card.CardBalance ?? 0) + card.TotalDonateMoney - amount, 2) < 0)
-            {
-                return false;
-            }
-            double principal = Math.Min(Math.Max(card.CardBalance ?? 0, 0), amount);
-            card.CardBalance = Math.Round((card.CardBalance ?? 0) - principal, 2);
-            card.TotalDonateMoney = Math.Round(card.TotalDonateMoney - (amount - principal), 2);
-            card.ModifiedOn = CacheData.StampToDateTime();
-            return DataStore.Table<OpenCardRecordModel>().Update(card);
         }
     }
 }

@@ -86,32 +86,35 @@ namespace TelteTix.Billards.Bll
             {
                 return false;
             }
-            return Write("OpenCardRecordBll.Add", () =>
+            return DataStore.InTransaction("OpenCardRecordBll.Add", () =>
             {
                 DataStore.Table<OpenCardRecordModel>().Insert(card);
                 record.OcrId = card.OcrId;
                 DataStore.Table<RechargeRecordModel>().Insert(record);
+                return true;
             });
         }
 
         /// <summary>
-        /// Runs the writes in one transaction; false (and logged) when one fails.
+        /// Takes amount off the card of this phone: from its principal first, then from its donated money (the
+        /// split of CacheData.CheckCardPay); false when there is no such card or its balance is too small.
         /// </summary>
-        private static bool Write(string where, Action write)
+        internal static bool DebitCard(string phone, double amount)
         {
-            DataStore.Db.BeginTrans();
-            try
+            if (amount <= 0)
             {
-                write();
-                DataStore.Db.Commit();
                 return true;
             }
-            catch (Exception ex)
+            OpenCardRecordModel card = DataStore.Table<OpenCardRecordModel>().FindOne(c => c.PhoneNum == phone);
+            if (card == null || Math.Round((card.CardBalance ?? 0) + card.TotalDonateMoney - amount, 2) < 0)
             {
-                DataStore.Db.Rollback();
-                LogHelper.ErrorLog(where, ex);
                 return false;
             }
+            double principal = Math.Min(Math.Max(card.CardBalance ?? 0, 0), amount);
+            card.CardBalance = Math.Round((card.CardBalance ?? 0) - principal, 2);
+            card.TotalDonateMoney = Math.Round(card.TotalDonateMoney - (amount - principal), 2);
+            card.ModifiedOn = CacheData.StampToDateTime();
+            return DataStore.Table<OpenCardRecordModel>().Update(card);
         }
 
         /// <summary>
@@ -127,10 +130,11 @@ namespace TelteTix.Billards.Bll
             stored.CardBalance = card.CardBalance;
             stored.TotalDonateMoney = card.TotalDonateMoney;
             stored.ModifiedOn = CacheData.StampToDateTime();
-            return Write("OpenCardRecordBll.AddRechargeRecord", () =>
+            return DataStore.InTransaction("OpenCardRecordBll.AddRechargeRecord", () =>
             {
                 DataStore.Table<RechargeRecordModel>().Insert(record);
                 DataStore.Table<OpenCardRecordModel>().Update(stored);
+                return true;
             });
         }
 
@@ -159,7 +163,7 @@ namespace TelteTix.Billards.Bll
                 }
             }
             DateTime now = CacheData.StampToDateTime();
-            bool saved = Write("OpenCardRecordBll.MemberImport", () =>
+            bool saved = DataStore.InTransaction("OpenCardRecordBll.MemberImport", () =>
             {
                 foreach (OpenCardRecordModel card in cards)
                 {
@@ -191,6 +195,7 @@ namespace TelteTix.Billards.Bll
                         });
                     }
                 }
+                return true;
             });
             if (!saved)
             {

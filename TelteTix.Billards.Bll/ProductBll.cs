@@ -34,7 +34,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public bool GetTableBuy(List<BuyModel> buys, int merId)
         {
-            return InTransaction(() =>
+            return DataStore.InTransaction("ProductBll", () =>
             {
                 ILiteCollection<BuyModel> lines = DataStore.Table<BuyModel>();
                 foreach (BuyModel buy in buys)
@@ -72,29 +72,6 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Runs a change of the store as one transaction: all of it is kept when it returns true, none otherwise.
-        /// </summary>
-        private static bool InTransaction(Func<bool> change)
-        {
-            LiteDatabase db = DataStore.Db;
-            db.BeginTrans();
-            try
-            {
-                if (change())
-                {
-                    db.Commit();
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                TelteTix.Billards.Common.Util.LogHelper.ErrorLog("ProductBll", ex);
-            }
-            db.Rollback();
-            return false;
-        }
-
-        /// <summary>
         /// Adds increment to the stock of the goods with this number (the cached goods reload); false when
         /// there is no such goods.
         /// </summary>
@@ -117,7 +94,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public bool GetReturnGoods(string code, int number, Guid buyGid, bool isReturn, int merId)
         {
-            return InTransaction(() =>
+            return DataStore.InTransaction("ProductBll", () =>
             {
                 BuyModel saved = DataStore.Table<BuyModel>().FindById(buyGid);
                 return saved != null
@@ -135,7 +112,7 @@ namespace TelteTix.Billards.Bll
         public bool GetSandanBuy(OrdersModel order)
         {
             List<BuyModel> buys = order.BuyModelList;
-            bool result = InTransaction(() =>
+            bool result = DataStore.InTransaction("ProductBll", () =>
             {
                 ILiteCollection<OrdersModel> orders = DataStore.Table<OrdersModel>();
                 OrdersModel saved = orders.FindById(order.OrId);
@@ -154,7 +131,7 @@ namespace TelteTix.Billards.Bll
                     }
                 }
                 if (order.Status == 1 && (saved == null || saved.Status != 1) && (order.PayType == 2 || order.PayType == 3)
-                    && !PayByCard(order.MobileNum, order.RecCardMoney ?? 0))
+                    && !OpenCardRecordBll.DebitCard(order.MobileNum, order.RecCardMoney ?? 0))
                 {
                     return false;
                 }
@@ -164,25 +141,6 @@ namespace TelteTix.Billards.Bll
             });
             order.BuyModelList = buys;
             return result;
-        }
-
-        /// <summary>
-        /// Takes amount from the card of this phone, from its principal first, then from its donated money;
-        /// false when there is no such card or its balance is too small.
-        /// </summary>
-        private static bool PayByCard(string phone, double amount)
-        {
-            ILiteCollection<OpenCardRecordModel> cards = DataStore.Table<OpenCardRecordModel>();
-            OpenCardRecordModel card = cards.FindOne(c => c.PhoneNum == phone);
-            if (card == null || Math.Round((card.CardBalance ?? 0) + card.TotalDonateMoney - amount, 2) < 0)
-            {
-                return false;
-            }
-            double principal = Math.Min(card.CardBalance ?? 0, amount);
-            card.CardBalance = Math.Round((card.CardBalance ?? 0) - principal, 2);
-            card.TotalDonateMoney = Math.Round(card.TotalDonateMoney - (amount - principal), 2);
-            card.ModifiedOn = DateTime.Now;
-            return cards.Update(card);
         }
     }
 }

@@ -15,8 +15,9 @@ namespace TelteTix.Billards.Tests
     {
         protected StoreTest()
         {
-            DataStore.Close();
+            // The path first: a pool thread of an earlier test that opens the store after Close opens this one.
             CacheData.DbPath = Path.Combine(Path.GetTempPath(), "billiard-test-" + Guid.NewGuid().ToString("N") + ".db");
+            DataStore.Close();
             Cache.IsRefreshBallTables = Cache.IsRefreshGoods = Cache.IsRefreshNotifies = true;
             Cache.IsRefreshSetting = Cache.IsRefreshUserInfo = Cache._IsRefreshAuth = true;
         }
