@@ -132,6 +132,8 @@ namespace TelteTix.Billards.CloudPlatform
                 case "GetTshUserInfo":
                 case "GetUserFromQR":
                     return Result("0", "no partner member", null);
+                case "GetTshTeBi":
+                    return Result("0", "no coupons", 0);
                 case "NewCreate":
                     JObject order = (JObject)request["order"];
                     string tradeNo = (string)order["orderNumber"];
