@@ -83,7 +83,7 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Ends the hostess's open record on the order now, prices it and adds it to the order's stand total.
+        /// Ends the hostess's open record on the order now, prices it (its time less the order's pauses) and adds it to the order's stand total.
         /// </summary>
         public bool EndWatchTable(Guid orId, Guid babyId)
         {
@@ -93,7 +93,7 @@ namespace TelteTix.Billards.Bll
                 return false;
             }
             rec.EndTime = CacheData.StampToDateTime();
-            rec.TempTotalTime = (rec.EndTime.Value - rec.StartTime).TotalMinutes;
+            rec.TempTotalTime = new DiscountBll().GetAllUsingTime(orId, rec.StartTime, rec.EndTime.Value);
             rec.WatchAmount = (decimal)CalculateUnEndAttend(babyId, rec.WatchType, rec.TempTotalTime);
             DataStore.Table<ExtendWatchBallRecordModel>().Update(rec);
             var orders = DataStore.Table<OrdersModel>();

@@ -11,7 +11,8 @@ namespace TelteTix.Billards.Bll
 {
     /// <summary>
     /// Data loaded from the local store and kept for the whole process; a list is reloaded on its
-    /// next read once its IsRefresh… flag is set.
+    /// next read once its IsRefresh… flag is set. A reloaded table takes its timer length and mark
+    /// from its running or paused timer.
     /// </summary>
     public static class Cache
     {
@@ -162,6 +163,8 @@ namespace TelteTix.Billards.Bll
                 if (IsRefreshBallTables || _ballTablesList == null)
                 {
                     _ballTablesList = DataStore.Table<BallTablesModel>().FindAll().ToList();
+                    NotifiesBll notifies = new NotifiesBll();
+                    _ballTablesList.ForEach(t => { NotifiesModel timer = notifies.GetTimingNotifyByBtid(t.Gid); t.TimingTime = timer?.TimeLength ?? 0; t.IsTiming = timer != null; });
                     _dicBallTypeInfo = DataStore.Table<BallTypeModel>().FindAll().ToDictionary(t => t.Gid);
                     IsRefreshBallTables = false;
                 }

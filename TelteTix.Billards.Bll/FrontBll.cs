@@ -157,7 +157,8 @@ namespace TelteTix.Billards.Bll
         /// Moves the running order to a free table: a switch record (SwitchType 1) from the old table's name to
         /// the new one's at switchTime, ending the previous switch and an open pause; the order takes the new
         /// table and its name, the new table the status of the open type from switchTime, the old one is freed;
-        /// the reminders and lights follow. The new switch id, Guid.Empty when refused.
+        /// the reminders (a paused one runs again, moved by the pause) and lights follow. The new switch id,
+        /// Guid.Empty when refused.
         /// </summary>
         public Guid SwitchBallTable(Guid fromBtId, Guid toBtId, Guid lastSwitchId, DateTime switchTime, Guid orId)
         {
@@ -212,6 +213,7 @@ namespace TelteTix.Billards.Bll
                 List<NotifiesModel> notifies = DataStore.Table<NotifiesModel>().Find(n => n.BtId == fromBtId && (n.TypeId == 0 || n.TypeId == 12)).ToList();
                 notifies.ForEach(n => n.BtId = toBtId);
                 DataStore.Table<NotifiesModel>().Update(notifies);
+                notifies.Where(n => n.NotifyStatus == 2).ToList().ForEach(n => new NotifiesBll().ChangeNotifyStatus(n.Gid, NotifyType.启动台桌, GetTotalPauseTime(orId, n.CreatedOn.Value, switchTime)));
                 Cache.IsRefreshNotifies = true;
                 LightRelay.Switch(fromBtId, false);
                 LightRelay.Switch(toBtId, true);

@@ -83,7 +83,7 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Ends the open session now, prices it, adds it to the order's sparring total and frees the partner.
+        /// Ends the open session now, prices it (its time less the order's pauses), adds it to the order's sparring total and frees the partner.
         /// </summary>
         public bool EndMastOrder(SparringRecordModel record)
         {
@@ -94,7 +94,7 @@ namespace TelteTix.Billards.Bll
                 return false;
             }
             stored.EndTime = CacheData.StampToDateTime();
-            stored.MastRate = CalculateUnEndSparring(stored.MastId, (stored.EndTime.Value - stored.StartTime).TotalMinutes) ?? 0;
+            stored.MastRate = CalculateUnEndSparring(stored.MastId, new DiscountBll().GetAllUsingTime(stored.OrId, stored.StartTime, stored.EndTime.Value)) ?? 0;
             records.Update(stored);
             var orders = DataStore.Table<OrdersModel>();
             OrdersModel order = orders.FindById(stored.OrId);

@@ -26,11 +26,12 @@ namespace TelteTix.Billards.Bll
                  && n.NotifyTime <= CacheData.StampToDateTime().AddSeconds(5);
 
         /// <summary>
-        /// Stores a timer or package reminder in place of the table's earlier ones.
+        /// Stores a timer or package reminder in place of the table's earlier ones, with no pause moved into it yet.
         /// </summary>
         public bool FixedTbTime(NotifiesModel notify)
         {
             DeleteNotifies(DataStore.Table<NotifiesModel>().Find(n => n.BtId == notify.BtId && (n.TypeId == 0 || n.TypeId == 12)).ToList());
+            notify.PauseMinutes = 0;
             DataStore.Table<NotifiesModel>().Insert(notify);
             Cache.IsRefreshNotifies = true;
             return true;

@@ -55,7 +55,7 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Table, order number, times and goods lines of an order.
+        /// Table, order number, times (用时 less the pauses) and goods lines of an order.
         /// </summary>
         private static void OrderHead(StringBuilder slip, OrdersModel order)
         {
@@ -65,7 +65,7 @@ namespace TelteTix.Billards.Bll
             PrintHelper.Row(slip, "结束", PrintHelper.Time(order.EndTime));
             if (order.StartTime.HasValue && order.EndTime.HasValue)
             {
-                int minutes = order.TotalTime ?? (int)(order.EndTime.Value - order.StartTime.Value).TotalMinutes;
+                int minutes = order.TotalTime ?? (int)new DiscountBll().GetAllUsingTime(order.OrId, order.StartTime, order.EndTime.Value);
                 PrintHelper.Row(slip, "用时", Plug.TimeSpanFullFormat(TimeSpan.FromMinutes(minutes)));
             }
             PrintHelper.Lines(slip, BuyLines(order));

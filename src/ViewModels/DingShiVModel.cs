@@ -312,9 +312,9 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             DateTime serverTime = CacheData.StampToDateTime();
             NotifiedModel.TimeLength = TianXieTotalMins;
-            // The notify time is counted from the table's start time; with no start time it counts
-            // from DateTime.MinValue.
-            NotifiedModel.NotifyTime= (CurrentBallTableModel.StartTime != null ? CurrentBallTableModel.StartTime.Value : DateTime.MinValue).AddMinutes(TianXieTotalMins);
+            // The notify time is when the page's countdown ends: now plus the length less the
+            // minutes used (pauses left out).
+            NotifiedModel.NotifyTime= serverTime.AddMinutes(TianXieTotalMins - TotalTimeLength);
             NotifiedModel.ModifiedBy = CacheData.UserInfo.UserName.ToString();
             NotifiedModel.ModifiedOn = serverTime;
             NotifiedModel.NotifyStatus = 0;
@@ -331,6 +331,7 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 Messages.ShowMessage("定时成功！");
                 CurrentBallTableModel.TimingTime = (int)NotifiedModel.TimeLength;
+                CurrentBallTableModel.IsTiming = true;
                 IsEdit = true;
                 // The parent's refresh method is found by name via reflection and must be public
                 // and accept the table model and the parent view model.
@@ -369,6 +370,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     IsAdd = true;
                     TimingLength = null;
                     CurrentBallTableModel.TimingTime = 0;
+                    CurrentBallTableModel.IsTiming = false;
                     // Stops the shared timer, which also stops the countdown for any other
                     // instance using it.
                     CountDownTimer.IsEnabled = false;//取消一分钟定时器

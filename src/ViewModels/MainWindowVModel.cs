@@ -564,9 +564,8 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             Dictionary<string, object> dicParaEntity = (Dictionary<string, object>)para;
             // The order list is found by its runtime type rather than by key, so the first entry
-            // whose value is a List<OrdersModel> wins. An entry with a null value would throw on
-            // GetType.
-            KeyValuePair<string, object> orderPair = dicParaEntity.Where(d => d.Value.GetType() == typeof(List<OrdersModel>)).FirstOrDefault();
+            // whose value is a List<OrdersModel> wins; entries with a null value are skipped.
+            KeyValuePair<string, object> orderPair = dicParaEntity.Where(d => d.Value is List<OrdersModel>).FirstOrDefault();
             // FirstOrDefault on KeyValuePair returns a default pair with a null Value when nothing
             // matches, so this check is what detects "no order list passed".
             if (orderPair.Value != null)
@@ -886,7 +885,8 @@ namespace TelteTix.Billards.PC.ViewModels
             List<BallTablesModel> listopentables = new List<BallTablesModel>();
             List<BallTablesModel> listclosetables = new List<BallTablesModel>();
             // The two filters are exact complements: tables that are paying or card-closed get
-            // their lights switched off, and all others get them switched on.
+            // their lights switched off, and all others get the light their status calls for
+            // (free tables off).
             listopentables = (TelteTix.Billards.Bll.Cache.BallTablesList.Where((BallTablesModel b) => { return b.Status != (byte)EnBallTable.Paying && b.Status != (byte)EnBallTable.CardClose; })).ToList();
             listclosetables = (TelteTix.Billards.Bll.Cache.BallTablesList.Where((BallTablesModel b) => { return b.Status == (byte)EnBallTable.Paying || b.Status == (byte)EnBallTable.CardClose; })).ToList();
             // Light switching runs on the thread pool so that device I/O does not block the UI

@@ -232,10 +232,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     ClearBallInfo(TableInfo);
                     TableInfo.IsWaveClock = false;
                     TableInfo.Status = (Byte)TableStatus.STATUS_FREE;
-                    // OrderId is cleared and then set straight to the settled order id, so the
-                    // table ends up free but still points at that order.
                     TableInfo.OrderId = Guid.Empty;
-                    TableInfo.OrderId = (Guid)collectOrderInfo.OrId;
                     // When the order carries no charge, the page goes back instead of opening the
                     // settlement screen; the segment has already been saved and the table already
                     // marked free.
@@ -317,6 +314,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     if (notify.ChangeNotifyStatus(tableReleaseModel.Gid, NotifyType.NOTIFY_TIMING_TIME, 0))
                     {
                         TableInfo.TimingTime = 0;
+                        TableInfo.IsTiming = false;
                     }
                 }
 

@@ -79,6 +79,7 @@ namespace TelteTix.Billards.PC.ViewModels
             IEnumerable<BallTablesModel> ballTables = (IEnumerable<BallTablesModel>)dict["balltables"];
             ObservBallTables = new ObservableCollection<BallTablesModel>(ballTables);
             OriginalTableInfo = (BallTablesModel)dict["currentball"];
+            CurrentTableInfo = null;
             parentVM = (BaseVModel)dict["parentVM"];
             methodName = (string)dict["refreshName"];
         }
@@ -119,10 +120,9 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return;
             }
-            // A second click toggles the selection off, but CurrentTableInfo still keeps the
-            // table, so a switch can still target it.
+            // A second click toggles the selection off and leaves no destination.
             model.IsSelected = !model.IsSelected;
-            CurrentTableInfo = model;
+            CurrentTableInfo = model.IsSelected ? model : null;
             //将之前选择的台取消选择
             ObservBallTables.Where(b => b.Gid != model.Gid && b.IsSelected == true).AsParallel().ForAll(x => { x.IsSelected = false; });
         }

@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using TelteTix.Billards.Bll;
+using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Devices;
 using TelteTix.Billards.Model;
+using TelteTix.Billards.Model.Extend;
 using Xunit;
 
 namespace TelteTix.Billards.Tests
@@ -84,6 +87,50 @@ namespace TelteTix.Billards.Tests
             pause.EndTime = null;
             DataStore.Table<SwitchRecordModel>().Update(pause);
             Assert.Equal(60, _front.GetTotalPauseTime(orId, start, start.AddMinutes(90)), 3);
+        }
+
+        [Fact]
+        public void TemporaryBillsTimeLeavesThePauseOutAsItsCharge()
+        {
+            Guid orId = Open(OpenTableTypeTemp.时租开台);
+            DateTime start = StartedAgo(orId, 90);
+            Store(new SwitchRecordModel { Gid = Guid.NewGuid(), OrId = orId, SwitchType = 2, FromNo = "A1", StartTime = start.AddMinutes(30), EndTime = start.AddMinutes(50) });
+
+            // HomeVModel.TemporaryPrint: the order billed up to now, then its slip.
+            ExtendOrdersModel order = (ExtendOrdersModel)new ProductBll().GetOrderInfo(orId);
+            order.EndTime = start.AddMinutes(90);
+            string folder = CacheData.PrintFolder;
+            CacheData.PrintFolder = Path.Combine(Path.GetTempPath(), "print-test-" + Guid.NewGuid().ToString("N"));
+            new PrintBll().PrintFillOrder(order, new OrderCaculate().GetOrderAccount(order, 1));
+            string slip = File.ReadAllText(Directory.GetFiles(CacheData.PrintFolder).Single());
+            Directory.Delete(CacheData.PrintFolder, true);
+            CacheData.PrintFolder = folder;
+            Assert.Contains("用时: 1小时10分", slip);
+            Assert.Contains("应付: 35.00", slip);
+        }
+
+        [Fact]
+        public void EndedSparringAndSpectatorSessionsArePricedWithoutThePause()
+        {
+            Guid orId = Open(OpenTableTypeTemp.时租开台);
+            BillardMastModel partner = Store(new BillardMastModel { MastId = Guid.NewGuid(), Name = "小王", Rate = 60, OrId = orId });
+            BilliardsBabyModel baby = Store(new BilliardsBabyModel { BabyId = Guid.NewGuid(), Name = "小李", FullTimeRate = 60 });
+            Assert.True(new MastBll().AddMastOrder(partner));
+            Assert.True(new BillradsBabyBll().AddRecord(orId, baby, true));
+            // Both began an hour ago; the table was paused for 30 minutes of it.
+            SparringRecordModel sparring = DataStore.Table<SparringRecordModel>().FindAll().Single();
+            sparring.StartTime = DateTime.Now.AddMinutes(-60);
+            Store(sparring);
+            ExtendWatchBallRecordModel watching = DataStore.Table<ExtendWatchBallRecordModel>().FindAll().Single();
+            watching.StartTime = sparring.StartTime;
+            Store(watching);
+            Store(new SwitchRecordModel { Gid = Guid.NewGuid(), OrId = orId, SwitchType = 2, FromNo = "A1", StartTime = DateTime.Now.AddMinutes(-50), EndTime = DateTime.Now.AddMinutes(-20) });
+
+            Assert.True(new MastBll().EndMastOrder(sparring));
+            Assert.True(new BillradsBabyBll().EndWatchTable(orId, baby.BabyId));
+            OrdersModel order = DataStore.Table<OrdersModel>().FindById(orId);
+            Assert.Equal(30, order.MasterAmmount.Value, 1);
+            Assert.Equal(30, order.StandAmount, 1);
         }
 
         [Fact]

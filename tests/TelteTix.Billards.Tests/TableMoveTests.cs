@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Devices;
@@ -53,7 +54,7 @@ namespace TelteTix.Billards.Tests
             return Cache.BallTablesList.Single(t => t.Gid == table.Gid);
         }
 
-        // DingShiVModel.Timing: the reminder it stores.
+        // The reminder DingShiVModel.Timing stores on a table without pauses or switches: due at its start plus minutes.
         private bool SetTimer(BallTablesModel table, int minutes)
         {
             return _notifies.FixedTbTime(new NotifiesModel
@@ -61,6 +62,26 @@ namespace TelteTix.Billards.Tests
                 Gid = Guid.NewGuid(), BtId = table.Gid, TypeId = 0, NotifyStatus = 0, TimeLength = minutes,
                 NotifyTime = Cached(table).StartTime.Value.AddMinutes(minutes), CreatedOn = DateTime.Now
             });
+        }
+
+        // A step that ends in a Messages box, which cannot load PresentationFramework under Mono.
+        private static void UpToMessageBox(Action step)
+        {
+            Exception ex = Record.Exception(step);
+            Assert.True(ex != null && ex.ToString().Contains("PresentationFramework"), ex == null ? "no message box" : ex.ToString());
+        }
+
+        // DingShiVModel: InitializeWin, then, once LoadDingShiData has read the table's timer, Timing up to "定时成功！".
+        private DingShiVModel Timing(BallTablesModel table, string minutes)
+        {
+            DingShiVModel vm = new DingShiVModel();
+            bool edit = _notifies.GetSingleNotify(table.Gid) != null;
+            vm.InitializeWin(Cached(table), null, new Dictionary<string, object> { { "parentVM", null }, { "refreshName", "SetCurrentModel" } });
+            FieldInfo read = typeof(DingShiVModel).GetField("_notifiesModel", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(SpinWait.SpinUntil(() => read.GetValue(vm) != null && vm.IsEdit == edit, 5000));
+            vm.TimingLength = minutes;
+            UpToMessageBox(() => vm.TimingBtnCmd.Execute(null));
+            return vm;
         }
 
         // HomeVModel.DealWithNotifies: the reminders that close their table now.
@@ -108,6 +129,43 @@ namespace TelteTix.Billards.Tests
             Assert.Equal(50 + 60, new OrderCaculate().GetOrderAccount(order, 1).Account);
             OrdersModel closed = null;
             Assert.Equal(1, _front.CollectTable(a2.Gid, orId, 7, ref closed, TerminalType.收银前台, ""));
+        }
+
+        [Fact]
+        public void SwitchHasNoDestinationAfterASecondClickOrOnANewOpening()
+        {
+            BallTablesModel a1 = Table("A1", 60), a2 = Table("A2", 60);
+            OpenAgo(a1, 10);
+            ZhuanTaiVModel vm = new ZhuanTaiVModel();
+            Dictionary<string, object> para = new Dictionary<string, object>
+            {
+                { "balltables", new[] { Cached(a2) } }, { "currentball", Cached(a1) }, { "parentVM", null }, { "refreshName", "SetCurrentModel" }
+            };
+            vm.LoadData(null, para);
+            vm.MouseDownCommand.Execute(Cached(a2));
+            Assert.Same(Cached(a2), vm.CurrentTableInfo);
+            vm.MouseDownCommand.Execute(Cached(a2));
+            Assert.Null(vm.CurrentTableInfo);
+            vm.MouseDownCommand.Execute(Cached(a2));
+            vm.LoadData(null, para);
+            Assert.Null(vm.CurrentTableInfo);
+        }
+
+        [Fact]
+        public void SwitchedPausedTableRunsItsTimerOnMovedByThePause()
+        {
+            BallTablesModel a1 = Table("A1", 60), a2 = Table("A2", 60);
+            Guid orId = OpenAgo(a1, 30);
+            Assert.True(SetTimer(a1, 60));
+            NotifiesModel timer = _notifies.GetSingleNotify(a1.Gid);
+            // HomeVModel.DealWithSuspend, then the switch 20 minutes into the pause.
+            Assert.True(_front.SuspendBall(orId, a1.Gid));
+            Assert.True(_notifies.ChangeNotifyStatus(timer.Gid, NotifyType.挂起台桌, 0));
+            Assert.NotEqual(Guid.Empty, _front.SwitchBallTable(a1.Gid, a2.Gid, Guid.Empty, DateTime.Now.AddMinutes(20), orId));
+
+            NotifiesModel moved = _notifies.GetSingleNotify(a2.Gid);
+            Assert.Equal(0, moved.NotifyStatus);
+            Assert.Equal(timer.NotifyTime.Value.AddMinutes(20), moved.NotifyTime.Value, TimeSpan.FromSeconds(1));
         }
 
         [Fact]
@@ -180,27 +238,61 @@ namespace TelteTix.Billards.Tests
         }
 
         [Fact]
-        public void FixedTimerIsStoredWithItsDueTimeAndACancelledOneNoLongerClosesTheTable()
+        public void FixedTimerIsDueWhenThePagesCountdownEndsAndACancelledOneNoLongerClosesTheTable()
         {
             BallTablesModel a1 = Table("A1", 60);
             Guid orId = OpenAgo(a1, 40);
             DateTime start = Cached(a1).StartTime.Value;
             Store(new SwitchRecordModel { Gid = Guid.NewGuid(), OrId = orId, SwitchType = 2, FromNo = "A1", StartTime = start.AddMinutes(10), EndTime = start.AddMinutes(25) });
 
-            DingShiVModel vm = new DingShiVModel();
-            vm.InitializeWin(Cached(a1), null, new Dictionary<string, object> { { "parentVM", null }, { "refreshName", "SetCurrentModel" } });
+            DingShiVModel vm = Timing(a1, "30");
             Assert.Equal(25, vm.UsedTimeLength);
             Assert.Equal(25, vm.TotalTimeLength);
-
-            Assert.True(SetTimer(a1, 30));
             NotifiesModel timer = _notifies.GetSingleNotify(a1.Gid);
             Assert.Equal(30, timer.TimeLength);
-            Assert.Equal(start.AddMinutes(30), timer.NotifyTime);
+            // The countdown's 30 less the 25 used, from now (not 30 from the start).
+            Assert.Equal(DateTime.Now.AddMinutes(5), timer.NotifyTime.Value, TimeSpan.FromSeconds(5));
+            Assert.Empty(DueToClose(a1));
+
+            timer.NotifyTime = DateTime.Now;
+            Store(timer);
+            Cache.IsRefreshNotifies = true;
             Assert.Single(DueToClose(a1));
 
             Assert.True(_notifies.ChangeNotifyStatus(timer.Gid, NotifyType.ChuLi, 0));
             Assert.Empty(DueToClose(a1));
             Assert.Null(_notifies.GetSingleNotify(a1.Gid));
+        }
+
+        [Fact]
+        public void ChangedTimerIsMovedOnlyByPausesTakenSinceItWasSet()
+        {
+            BallTablesModel a1 = Table("A1", 60);
+            OpenAgo(a1, 10);
+            Timing(a1, "60");
+            // HomeVModel.DealWithSuspend on a resume: 15 minutes paused since the timer was set.
+            Assert.True(_notifies.ChangeNotifyStatus(_notifies.GetSingleNotify(a1.Gid).Gid, NotifyType.启动台桌, 15));
+            Timing(a1, "90");
+            NotifiesModel changed = _notifies.GetSingleNotify(a1.Gid);
+            Assert.True(_notifies.ChangeNotifyStatus(changed.Gid, NotifyType.启动台桌, 5));
+            Assert.Equal(changed.NotifyTime.Value.AddMinutes(5), _notifies.GetSingleNotify(a1.Gid).NotifyTime.Value, TimeSpan.FromMilliseconds(1));
+        }
+
+        [Fact]
+        public void ReloadedTableShowsItsTimerUntilAWaveClockSegmentEndsIt()
+        {
+            BallTablesModel a1 = Table("A1", 60);
+            OpenAgo(a1, 10);
+            Assert.True(SetTimer(a1, 60));
+            Cache.IsRefreshBallTables = true;
+            Assert.True(Cached(a1).IsTiming);
+            Assert.Equal(60, Cached(a1).TimingTime);
+
+            WaveClockVModel vm = new WaveClockVModel();
+            vm.LoadData(Cached(a1), null, null, new Dictionary<string, object>());
+            Assert.True(Segment(vm, "A"));
+            Assert.Equal(0, Cached(a1).TimingTime);
+            Assert.False(Cached(a1).IsTiming);
         }
 
         // WaveClockVModel.WaveClock up to its message: YanZhen, AddWaveClock, ClearItem.

@@ -138,9 +138,9 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                 WaveClockList = new ObservableCollection<WaveClockModel>(tempList);
                 // Row numbers continue across pages, e.g. page 2 with size 10 starts at 21.
                 AddRowNumbers(WaveClockList, PagerVModel.PageSize * PagerVModel.PageIndex);
-                // An empty page means the table has no clock charges left, so the flag is cleared
-                // and the parent is told to refresh.
-                if (tempList.Count == 0)
+                // No records left on any page means the table has no clock charges left, so the
+                // flag is cleared and the parent is told to refresh.
+                if (PagerVModel.PageDataCount == 0)
                 {
                     if (ballModel != null)
                     {
