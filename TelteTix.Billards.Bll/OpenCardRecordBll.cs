@@ -78,7 +78,8 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Stores a new card with its opening recharge record; false when the phone has a card already.
+        /// Stores a new card with its opening recharge record, which takes the card's id, phone, card number and
+        /// name; false when the phone has a card already.
         /// </summary>
         public bool Add(OpenCardRecordModel card, RechargeRecordModel record)
         {
@@ -90,6 +91,9 @@ namespace TelteTix.Billards.Bll
             {
                 DataStore.Table<OpenCardRecordModel>().Insert(card);
                 record.OcrId = card.OcrId;
+                record.PhoneNum = card.PhoneNum;
+                record.CardNum = card.CardNum;
+                record.Name = card.Name;
                 DataStore.Table<RechargeRecordModel>().Insert(record);
                 return true;
             });
@@ -171,7 +175,6 @@ namespace TelteTix.Billards.Bll
                     card.CardBalance = Plug.DoubleFormatDount(card.CardBalance ?? 0.0);
                     card.CreatedOn = card.CreatedOn ?? now;
                     card.ModifiedOn = card.ModifiedOn ?? now;
-                    card.TranNo = card.TranNo ?? CacheData.TranNo;
                     card.CreatedBy = card.CreatedBy ?? CacheData.UserInfo?.UserName;
                     DataStore.Table<OpenCardRecordModel>().Insert(card);
                     if (card.CardBalance > 0 || card.TotalDonateMoney > 0)

@@ -296,6 +296,7 @@ namespace TelteTix.Billards.Bll
         {
             List<ExtendOrdersModel> list = PaidOn(CacheData.StampToDateTime())
                 .Where(o => o.BtId != Guid.Empty && o.MergeToOrder.GetValueOrDefault() == Guid.Empty).ToList();
+            list.ForEach(o => o.PayTypeName = GetPayTypeName(o));
             total = list.Count;
             return list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
         }
@@ -309,7 +310,7 @@ namespace TelteTix.Billards.Bll
             total = list.Count;
             list = list.Skip(pageSize * pageIndex).Take(pageSize).ToList();
             BuyBll buyBll = new BuyBll();
-            list.ForEach(o => o.BuyModelList = buyBll.GetBuyModelListByOrid(o.OrId));
+            list.ForEach(o => { o.BuyModelList = buyBll.GetBuyModelListByOrid(o.OrId); o.PayTypeName = GetPayTypeName(o); });
             return list;
         }
     }

@@ -44,12 +44,12 @@ namespace TelteTix.Billards.PC.ViewModels
 
         #region 方法
         /// <summary>
-        /// The phone filter is cleared after the base load.
+        /// The phone filter is cleared before the base load.
         /// </summary>
         public override void LoadData()
         {
-            base.LoadData();
             this.PhoneNumber = string.Empty;
+            base.LoadData();
         }
         /// <summary>
         /// 分页获取数据
@@ -116,12 +116,12 @@ namespace TelteTix.Billards.PC.ViewModels
             if (string.IsNullOrEmpty(this.PhoneNumber))
             {
                 Messages.ShowMessage("请输入手机号！");
-                this.PagerVModel.AcPageIndex.BeginInvoke(null, null, null);
+                this.PagerVModel.PageIndex = 0;
                 return;
             }
-            // The pager's page action is invoked asynchronously, so the reload happens after this
-            // method returns.
-            this.PagerVModel.AcPageIndex.BeginInvoke(null, null, null);
+            // A search starts on the first page, which loads on a pool thread after this method
+            // returns.
+            this.PagerVModel.PageIndex = 0;
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace TelteTix.Billards.PC.ViewModels
         {            
             IsLogined = false;
             PrintInvoice(WareHousingRec);
-            NavBackCmd.Execute(null);     
+            OnNavhomeCommand(null);
         }
 
         private void PrintInvoice(List<ExtendWarehousingRecordModel> wareHousingRec)
@@ -477,7 +477,7 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             PrintInvoice(WareHousingRec);  //打印凭条记录 
             WareHousingRec = null; //清空历史记录
-            NavBackCmd.Execute(null);            
+            OnNavhomeCommand(null);
         }
         #endregion
 

@@ -261,7 +261,7 @@ namespace TelteTix.Billards.PC.ViewModels
             var DicStringPara = (Dictionary<string, int>)para;
             int pageSize = DicStringPara["PageSize"];
             int pageIndex = DicStringPara["PageIndex"];
-
+            GetData();
         }
         /// <summary>
         /// 获取数据
@@ -270,7 +270,6 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             _data = data;
             this.PagerVModel.PageIndex = 0;
-            GetData();
         }
 
         private void GetData()
@@ -308,7 +307,7 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 buyList.AddRange(cpBuyList);
                 this.PagerVModel.PageDataCount = buyList.Count;
-                // The purchases are paged in memory. Page changes do not reload them.
+                // The purchases are paged in memory; each page change reloads them.
                 buyList = buyList.Skip(this.PagerVModel.PageIndex * this.PagerVModel.PageSize).Take(this.PagerVModel.PageSize).ToList();
                 this.BuyList = new ObservableCollection<BuyModel>(buyList);
                 this.AddRowNumbers(this.BuyList, this.PagerVModel.PageSize * this.PagerVModel.PageIndex);

@@ -37,6 +37,7 @@ namespace TelteTix.Billards.PC.ViewModels
             // of null.
             WatchBallRecordList = null;
             EntranceJudge();
+            PagerVModel.PageIndex = 0;
         }
 
         #region 数据列表分页支持

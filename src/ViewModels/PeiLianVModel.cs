@@ -38,8 +38,8 @@ namespace TelteTix.Billards.PC.ViewModels
 
         private void LoadMasterData(int PageSize, int PageIndex, out int RowCount)
         {
-            // The free-status filter runs after paging, so a page may show fewer than PageSize
-            // rows while RowCount still reflects the unfiltered total.
+            // MastBll.GetMastList already pages and counts free partners only, so the status filter
+            // here keeps every row.
             BillardMastList = new ObservableCollection<BillardMastModel>(MastBll.GetMastList(Cache.Merchant.MerId, PageSize, PageIndex, out RowCount).Where(m=>m.MastStatus==0).ToList());
         }
         public override void InitializeData(BallTablesModel balltablemodel, RelayCommand BackCmd)

@@ -97,10 +97,10 @@ namespace TelteTix.Billards.PC.ViewModels
             //如果是球台
             IsShowDeleteBtn = CurrentBallTableModel == null && NoStatusOrderList == null ? false : true;
             IsShowPrintBtn = !IsShowDeleteBtn;
-            // Reset to the first page before loading, so reopening for another table never starts
-            // on a stale page.
-            PagerVModel.PageIndex = 0;
             EntranceJudge();
+            // The first page loads once the order ids are known, so reopening for another table never
+            // starts on a stale page.
+            PagerVModel.PageIndex = 0;
         }
 
         #region 删除外卖记录

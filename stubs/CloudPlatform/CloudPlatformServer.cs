@@ -1,9 +1,9 @@
 // Stand-in for the maker's cloud platform (heartbeat, data sync, process centre, update check, licence
 // verification, password reset, invite code, the partner member platform and QR/O2O payment).
 // It listens on 127.0.0.1 only and answers plainly: heartbeat ok, upload accepted and counted, download
-// with no changes, no commands, no newer version, licence verification refused, password reset refused,
-// no invite code, no partner member, member registration accepted, pushed results accepted, and every
-// payment unpaid until a "MarkPaid" call marks it paid.
+// with no changes, no commands, no update allowed, no newer version, licence verification refused, password
+// reset refused, no invite code, no partner member, member registration accepted, pushed results accepted,
+// and every payment unpaid until a "MarkPaid" call marks it paid.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -100,7 +100,6 @@ namespace TelteTix.Billards.CloudPlatform
             switch (method)
             {
                 case "Heartbeat":
-                case "IsAllowUpdate":
                 case "SaveProcessResult":
                 case "SaveOrdersResult":
                 case "AddTshTeBi":
@@ -121,6 +120,8 @@ namespace TelteTix.Billards.CloudPlatform
                     return Result("0", "no changes", new JObject { { "tables", new JObject() }, { "time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") } });
                 case "GetProcessCenterData":
                     return Result("0", "no commands", new JArray());
+                case "IsAllowUpdate":
+                    return Result("0", "no update allowed", false);
                 case "GetLatestVersion":
                     return Result("0", "no newer version", new JObject { { "version", request["version"] }, { "isMandatory", false } });
                 case "VerificationMerInfo":

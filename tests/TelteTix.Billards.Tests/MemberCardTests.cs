@@ -114,10 +114,14 @@ namespace TelteTix.Billards.Tests
             Assert.Contains("13700137000", message);
             Assert.Empty(Records("13700137000"));
 
-            // Another merchant's card does not count; the platform-user branch stores the card with its record.
+            // Another merchant's card does not count; the platform-user branch stores the card with its record, which
+            // SetRecharge built from the empty look-up: it takes the card's phone, card number and name.
             card.PhoneNum = "13600136000";
-            Assert.True(_bll.Add(card, new RechargeRecordModel { RecId = Guid.NewGuid(), PhoneNum = card.PhoneNum, RechargeMoney = 50, CreatedOn = DateTime.Now }));
-            Assert.Equal(card.OcrId, Records("13600136000").Single().OcrId);
+            card.CardNum = "T01";
+            card.Name = "会员";
+            Assert.True(_bll.Add(card, new RechargeRecordModel { RecId = Guid.NewGuid(), RechargeMoney = 50, CreatedOn = DateTime.Now }));
+            ExtendRechargeRecordModel record = Records("13600136000").Single();
+            Assert.Equal(new object[] { card.OcrId, "T01", "会员" }, new object[] { record.OcrId, record.CardNum, record.Name });
             Assert.Equal(2, DataStore.Table<OpenCardRecordModel>().Count(c => c.PhoneNum == "13600136000"));
         }
 
@@ -162,6 +166,7 @@ namespace TelteTix.Billards.Tests
                 Assert.True(npoi.VerificationMerid(path, out msg));
                 List<double[]> progress = new List<double[]>();
                 CacheData.ProgressMsgAction = (done, total) => progress.Add(new[] { done, total });
+                TransitionModel shift = Store(new TransitionModel { TrId = Guid.NewGuid(), TranNo = Cache.TranNo });
 
                 Assert.True(_bll.OpenImportFile(path, out msg));
                 Assert.Equal(3, _bll.ImportTotal);
@@ -173,6 +178,8 @@ namespace TelteTix.Billards.Tests
                 Assert.Equal("13400134000", _bll.IsExitCardByPhone("13400134000", 1001).CardNum);
                 Assert.Single(Records("13100131000"));
                 Assert.Empty(Records("13200132000"));
+                // A sheet import takes no cash: the handover's expected till cash stays as it was.
+                Assert.Equal(0, new UserInfoBll().GetTransition(shift.TrId, 1001, 1).CounterCash);
 
                 CacheData.MerchantID = "2002";
                 Assert.False(npoi.VerificationMerid(path, out msg));
@@ -185,6 +192,33 @@ namespace TelteTix.Billards.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void RechargeRecordsOpenUnfilteredAndASearchStartsOnItsFirstPage()
+        {
+            DateTime day = new DateTime(2024, 1, 1);
+            for (int i = 0; i < 25; i++)
+            {
+                Store(new RechargeRecordModel { RecId = Guid.NewGuid(), OcrId = Card("1390000" + (1000 + i), 0, day).OcrId,
+                    PhoneNum = "1390000" + (1000 + i), RechargeMoney = i, CreatedOn = day.AddDays(i) });
+            }
+            ChongZhiJiLuVModel vm = new ChongZhiJiLuVModel { PhoneNumber = "13900001024" };
+            ManualResetEventSlim loaded = new ManualResetEventSlim();
+            vm.PagerVModel.PropertyChanged += (s, e) => { if (e.PropertyName == "PageDataCount") loaded.Set(); };
+            vm.LoadData();
+            Assert.True(loaded.Wait(5000));
+            Assert.Equal(25, vm.PagerVModel.PageDataCount);
+
+            loaded.Reset();
+            vm.PagerVModel.PageIndex = 2;
+            Assert.True(loaded.Wait(5000));
+            loaded.Reset();
+            vm.PhoneNumber = "1390000101";
+            vm.SearchRechargeCommand.Execute(null);
+            Assert.True(loaded.Wait(5000));
+            Assert.Equal(0, vm.PagerVModel.PageIndex);
+            Assert.Equal(10, vm.RechargeRecordModelList.Count);
         }
 
         [Fact]

@@ -32,6 +32,17 @@ namespace TelteTix.Billards.Tests
             return DataStore.Table<OrdersModel>().FindById(orId);
         }
 
+        /// <summary>
+        /// Opens a record page and waits for the pool-thread load of its page to end (it sets the pager's count last).
+        /// </summary>
+        private static void Open(SubViewBaseVModel page, Action open)
+        {
+            ManualResetEventSlim loaded = new ManualResetEventSlim();
+            page.PagerVModel.PropertyChanged += (s, e) => { if (e.PropertyName == "PageDataCount") loaded.Set(); };
+            open();
+            Assert.True(loaded.Wait(5000));
+        }
+
         [Fact]
         public void StockPutInAndTakenOutChangesTheGoodsAndListsBothRecords()
         {
@@ -80,11 +91,11 @@ namespace TelteTix.Billards.Tests
         {
             DateTime now = DateTime.Now, yesterday = now.AddDays(-1);
             Guid paid = Guid.NewGuid(), walkIn = Guid.NewGuid();
-            Store(new OrdersModel { OrId = paid, BtId = _table.Gid, Status = 1, ModifiedOn = now });
+            Store(new OrdersModel { OrId = paid, BtId = _table.Gid, Status = 1, ModifiedOn = now, PayType = 6 });
             Store(new OrdersModel { OrId = Guid.NewGuid(), BtId = _table.Gid, Status = 1, ModifiedOn = now, MergeToOrder = paid });
             Store(new OrdersModel { OrId = Guid.NewGuid(), BtId = _table.Gid, Status = 1, ModifiedOn = yesterday });
             Store(new OrdersModel { OrId = Guid.NewGuid(), BtId = _table.Gid, Status = 0, ModifiedOn = now });
-            Store(new OrdersModel { OrId = walkIn, Status = 1, ModifiedOn = now });
+            Store(new OrdersModel { OrId = walkIn, Status = 1, ModifiedOn = now, PayType = 3 });
             Store(new OrdersModel { OrId = Guid.NewGuid(), Status = 1, ModifiedOn = yesterday });
             Store(new BuyModel { Gid = Guid.NewGuid(), OrId = walkIn, Code = "A01", Number = 2, Price = 3 });
 
@@ -92,12 +103,67 @@ namespace TelteTix.Billards.Tests
             settlements.LoadData();
             Assert.Equal(new[] { paid }, settlements.ExtendOrdersModelList.Select(o => o.OrId));
             Assert.Equal(1, settlements.ExtendOrdersModelList[0].ShowPageIndex);
+            Assert.Equal("扫码支付", settlements.ExtendOrdersModelList[0].PayTypeName);
             Assert.Single(new OrderBll().GetMergeLst(paid));
 
             int total;
             List<ExtendOrdersModel> sales = new OrderBll().GetTodaySanDanList(10, 0, out total);
             Assert.Equal(new[] { walkIn }, sales.Select(o => o.OrId));
             Assert.Equal(2, sales[0].BuyModelList.Single().Number);
+            Assert.Equal("充值卡+现金", sales[0].PayTypeName);
+        }
+
+        [Fact]
+        public void RecordPagesOpenWithTheRowsOfTheirOrders()
+        {
+            // 经营记录's takeaway page lists the takeaways of today's settled orders; a table's pages those of its order.
+            Guid paid = Guid.NewGuid();
+            Store(new OrdersModel { OrId = paid, Status = 1, ModifiedOn = DateTime.Now });
+            Store(new BentoModel { BentoId = Guid.NewGuid(), OrId = paid, BentoAmount = 12m, CreatedOn = DateTime.Now });
+            Store(new SparringRecordModel { Gid = Guid.NewGuid(), OrId = _table.OrderId, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now, MastRate = 40 });
+
+            var takeaways = new WaiMaiJiLuVModel();
+            Open(takeaways, () => takeaways.InitializeData(null, null, null, null, null));
+            Assert.Equal(12m, takeaways.ExtendBentoRecordList.Single().BentoAmount);
+            var sparring = new PeiLianJiLuVModel();
+            Open(sparring, () => sparring.InitializeData(_table, new List<OrdersModel> { Order(_table.OrderId) }, null, null));
+            Assert.Equal(40, sparring.SparringRecordList.Single().MastRate);
+        }
+
+        [Fact]
+        public void TheGoodsRecordsAddButtonShowsAgainForATable()
+        {
+            var orders = new List<OrdersModel> { Order(_table.OrderId) };
+            var goods = new ShangPinJiLuVModel();
+            Open(goods, () => goods.InitializeData(null, null, null, orders, null));
+            Assert.False(goods.IsShowAddBtn);
+            Open(goods, () => goods.InitializeData(_table, orders, null, null, null));
+            Assert.True(goods.IsShowAddBtn);
+        }
+
+        [Fact]
+        public void TheBillDetailWindowShowsTheLinesOfTheChosenPage()
+        {
+            for (int i = 0; i < 12; i++)
+            {
+                Store(new BuyModel { Gid = Guid.NewGuid(), OrId = _table.OrderId, Code = "A" + i, Number = 1, Price = 5 });
+            }
+            var detail = new BuyRecordDetailVModel();
+            detail.LoadData(new Dictionary<string, object> { { "value1", new ExtendOrdersModel { OrId = _table.OrderId } } });
+            Assert.Equal(10, detail.BuyList.Count);
+            detail.PagerVModel.PageIndex = 1;
+            Assert.Equal(new[] { 11, 12 }, detail.BuyList.Select(b => b.ShowPageIndex));
+        }
+
+        [Fact]
+        public void InventorysBackAndLogOutGoToTheHomePage()
+        {
+            // MainWindowVModel hands InitWindow its NavAllCmd, which ignores anything but a navid dictionary.
+            var navIds = new List<object>();
+            var inventory = new InventoryVModel { NavBackCmd = new RelayCommand(p => navIds.Add((p as Dictionary<string, object>)?["navid"])) };
+            inventory.MyNavBackCmd.Execute(null);
+            inventory.LogOutCmd.Execute(null);
+            Assert.Equal(new object[] { "H001001", "H001001" }, navIds);
         }
 
         [Fact]

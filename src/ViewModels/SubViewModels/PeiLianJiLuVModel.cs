@@ -48,6 +48,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             // Cleared so the previous table's rows do not show while the new ones load.
             SparringRecordList = null;
             EntranceJudge();
+            PagerVModel.PageIndex = 0;
         }
 
         /// <summary>

@@ -89,12 +89,14 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             base.InitializeData(balltablemodel, OrdersList, BackCmd, NoStatusOrderList);
             BuyRecordList = null;
             WindowType = 0;
+            IsShowAddBtn = true;
             if (this.CurrentBallTableModel == null)//表示未开台
             {
                 this.IsShowAddBtn = false;
                 this.WindowType = 1;
             }
             EntranceJudge();
+            PagerVModel.PageIndex = 0;
         }
 
         /// <summary>

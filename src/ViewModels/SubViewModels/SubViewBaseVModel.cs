@@ -106,7 +106,6 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             this.OrdersList = OrdersList;
             NavBackCmd = BackCmd;
             this.NoStatusOrderList = NoStatusOrderList;
-            this.PagerVModel.PageIndex = 0;
         }
 
         /// <summary>
