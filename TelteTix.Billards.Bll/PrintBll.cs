@@ -100,10 +100,11 @@ namespace TelteTix.Billards.Bll
         }
 
         /// <summary>
-        /// Each order with its amounts, the bill's total, then how it was paid (from the main order).
+        /// Each order (once) with its amounts, the bill's total, then how it was paid (the pay type from the main order).
         /// </summary>
         private static StringBuilder SettlementSlip(string title, List<OrdersModel> orders, OrdersModel main)
         {
+            orders = orders.GroupBy(o => o.OrId).Select(g => g.First()).ToList();
             StringBuilder slip = OrdersSlip(title, orders);
             if (!string.IsNullOrEmpty(main.BaseDiscountRate) && main.BaseDiscountRate != "0")
             {
@@ -112,18 +113,19 @@ namespace TelteTix.Billards.Bll
             PrintHelper.Row(slip, "支付方式", string.IsNullOrEmpty(main.PayTypeName) ? OrderBll.GetPayTypeName(main) : main.PayTypeName);
             PrintHelper.Row(slip, "实收", PrintHelper.Money(orders.Sum(o => o.PaidAmounts ?? o.AccountsAmounts ?? 0)));
             PrintHelper.Row(slip, "找零", PrintHelper.Money(orders.Sum(o => o.Change ?? 0)));
-            PrintHelper.Row(slip, "卡付", PrintHelper.NonZero(main.RecCardMoney));
+            PrintHelper.Row(slip, "卡付", PrintHelper.NonZero(orders.Sum(o => o.RecCardMoney ?? 0)));
             PrintHelper.Row(slip, "卡余额", main.CardBalance.HasValue ? PrintHelper.Money((double)main.CardBalance.Value) : null);
-            PrintHelper.Row(slip, "签单", PrintHelper.NonZero(main.Margin));
+            PrintHelper.Row(slip, "签单", PrintHelper.NonZero(orders.Sum(o => o.Margin ?? 0)));
             PrintHelper.Row(slip, "签单人", main.MarginName);
             return slip;
         }
 
         /// <summary>
-        /// Each order with its amounts, then the total due.
+        /// Each order (once) with its amounts, then the total due.
         /// </summary>
         private static StringBuilder OrdersSlip(string title, List<OrdersModel> orders)
         {
+            orders = orders.GroupBy(o => o.OrId).Select(g => g.First()).ToList();
             StringBuilder slip = PrintHelper.Head(MerchantName(), title);
             foreach (OrdersModel order in orders)
             {

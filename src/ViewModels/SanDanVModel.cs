@@ -575,8 +575,7 @@ namespace TelteTix.Billards.PC.ViewModels
             this.SetTotal();
             // Gives the returned quantity back to the stock count shown in the goods list.
             this.UpdateStock(buy.Code, buy.Number.Value);
-            // Only writes a return record when the line belongs to an order. See
-            // AddRefundGoodsRec.
+            // A saved line (with a Gid) gets a return record for the quantity saved on it.
             if (buy.Gid != Guid.Empty)
             {
                 this.AddRefundGoodsRec(buy, buy.OldNumber ?? buy.Number.Value);
@@ -772,13 +771,14 @@ namespace TelteTix.Billards.PC.ViewModels
 
             if (type == "normal")
             {
-                // In normal mode a newly picked line is pushed onto the visible page. When the
-                // page is full, the last shown entry is dropped to keep at most pageSize entries.
+                // In normal mode a newly picked line is put first on the visible page, as in
+                // DicSelectedGoods. When the page is full, the last shown entry is dropped to keep
+                // at most pageSize entries.
                 if (DicShowGoods.Count == pageSize)
                 {
                      DicShowGoods.Remove(DicShowGoods.Last().Key);
                 }
-                DicShowGoods.Add(DicSelectedGoods.First());
+                DicShowGoods.Insert(DicSelectedGoods.First().Key, DicSelectedGoods.First().Value);
             }
             else
             {
@@ -803,6 +803,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private void GetGoodsList(string condition, Guid productTypeId, int index)
         {
             searchCondition = condition;
+            SelectedProductTypeId = productTypeId;
             int pageSize = PagerVModel.PageSize;
             int pageIndex = PagerVModel.PageIndex;
             // An index of 0 resets to the first page. Category changes pass 0 so the new list does
@@ -829,7 +830,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     ListSelctGoodsModel =
                   new ObservableCollection<GoodsModel>(
                       Cache.ProductListByNotDelete.Where(t => ( !string.IsNullOrEmpty(t.ShortCode)
-                              && t.ShortCode.ToLower().IndexOf(condition) >= 0)
+                              && t.ShortCode.ToLower().IndexOf(condition.ToLower()) >= 0)
                            && t.TypeId == productTypeId)
                            .OrderBy(t => t.TypeOrderBy)
                            .ThenBy(t => t.OrderBy)
@@ -840,7 +841,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 // filtered goods.
                 PagerVModel.PageDataCount = Cache.ProductListByNotDelete.Where(t => t.TypeId == productTypeId
                     && (string.IsNullOrEmpty(condition)
-                        || !string.IsNullOrEmpty(t.ShortCode) && t.ShortCode.ToLower().IndexOf(condition) >= 0)).Count();
+                        || !string.IsNullOrEmpty(t.ShortCode) && t.ShortCode.ToLower().IndexOf(condition.ToLower()) >= 0)).Count();
             }
             else
             {//商品ID为空
@@ -862,7 +863,7 @@ namespace TelteTix.Billards.PC.ViewModels
                           || t.Number.EndsWith(condition) 
                           || t.Name.IndexOf(condition) >= 0 
                           || !string.IsNullOrEmpty(t.ShortCode)
-                           && t.ShortCode.ToLower().IndexOf(condition) >= 0)
+                           && t.ShortCode.ToLower().IndexOf(condition.ToLower()) >= 0)
                                .OrderBy(t => t.TypeOrderBy)
                                .ThenBy(t => t.OrderBy)
                           .Skip(pageIndex * pageSize)
@@ -870,7 +871,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     PagerVModel.PageDataCount = Cache.ProductListByNotDelete.Where(t => t.Number.StartsWith(condition)
                         || t.Number.EndsWith(condition) || t.Name.IndexOf(condition) >= 0 
                         || !string.IsNullOrEmpty(t.ShortCode)
-                           && t.ShortCode.ToLower().IndexOf(condition) >= 0).Count();
+                           && t.ShortCode.ToLower().IndexOf(condition.ToLower()) >= 0).Count();
                 }
 
             }

@@ -1026,10 +1026,11 @@ namespace TelteTix.Billards.PC.ViewModels
             }
 
 
-            // Status 0 and status 2 only store the order as pending or on hold; the payment checks
-            // in SaveOrder are skipped.
+            // Status 0 (a printed QR bill, pay type 9) and status 2 (a scan, pay type 6) store the
+            // order unpaid with its pay type; the payment checks in SaveOrder are skipped.
             if ((int)status == 2 || (int)status == 0)  //如果订单状态 是待结账 或 挂单中
             {
+                SdOrderInfo.PayType = (int)status == 0 ? 9 : PayTypes;
                 new ProductBll().GetSandanBuy(SdOrderInfo);
                
                 return;
@@ -1357,9 +1358,6 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception)
             {
-                // _printLock is never entered in this method, so Monitor.Exit throws
-                // SynchronizationLockException, which replaces the original exception.
-                Monitor.Exit(_printLock);
                 throw;
             }
 

@@ -3,10 +3,13 @@
 // It listens on 127.0.0.1 only and answers plainly: heartbeat ok, upload accepted and counted, download
 // with no changes, no commands, no newer version, licence verification refused, password reset refused,
 // no invite code, no partner member, member registration accepted, pushed results accepted, and every
-// payment unpaid until a "MarkPaid" call marks it paid.
+// payment unpaid until a "MarkPaid" call marks it paid; a paid one answers the amount created for its pay
+// number, or else the sum of the orders uploaded with it.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -23,7 +26,7 @@ namespace TelteTix.Billards.CloudPlatform
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, double> _trades = new ConcurrentDictionary<string, double>();
         private readonly ConcurrentDictionary<string, bool> _paid = new ConcurrentDictionary<string, bool>();
-        private readonly ConcurrentDictionary<string, bool> _uploadedPayNumbers = new ConcurrentDictionary<string, bool>();
+        private readonly ConcurrentDictionary<string, JObject> _uploadedRows = new ConcurrentDictionary<string, JObject>();
         private int _uploaded;
 
         public static void Main(string[] args)
@@ -110,11 +113,8 @@ namespace TelteTix.Billards.CloudPlatform
                     JArray rows = (JArray)request["rows"] ?? new JArray();
                     foreach (JToken row in rows)
                     {
-                        string number = (string)JObject.Parse((string)row)["PayNumber"];
-                        if (!string.IsNullOrEmpty(number))
-                        {
-                            _uploadedPayNumbers[number] = true;
-                        }
+                        JObject record = JObject.Parse((string)row);
+                        _uploadedRows[request["table"] + ":" + record["_id"]] = record;
                     }
                     return Result("0", "ok", Interlocked.Add(ref _uploaded, rows.Count));
                 case "AsyncGetUnSyncDataList":
@@ -146,17 +146,28 @@ namespace TelteTix.Billards.CloudPlatform
                     return Result("0", "ok", _paid.ContainsKey(payNumber) ? 1 : 0);
                 case "GetOrderPayInfo":
                     double amount;
-                    _trades.TryGetValue(payNumber, out amount);
+                    if (!_trades.TryGetValue(payNumber, out amount))
+                    {
+                        amount = Uploaded(payNumber).Sum(r => (double?)r["AccountsAmounts"] ?? 0);
+                    }
                     bool paid = _paid.ContainsKey(payNumber);
                     return Result("0", "ok", new JObject { { "payAmount", paid ? amount : 0 }, { "status", paid ? 1 : 0 }, { "payWay", paid ? 6 : -1 } });
                 case "CancelOrder":
                     double removed;
                     return Result("0", "ok", !_paid.ContainsKey(payNumber) && _trades.TryRemove(payNumber, out removed) ? 1 : 0);
                 case "GetPayNumSyncStatus":
-                    return Result("0", "ok", new JObject { { "IsSynch", _uploadedPayNumbers.ContainsKey(payNumber) } });
+                    return Result("0", "ok", new JObject { { "IsSynch", Uploaded(payNumber).Any() } });
                 default:
                     return Result("404", "unknown method " + method, null);
             }
+        }
+
+        /// <summary>
+        /// The uploaded rows (the last sent of each) that carry this pay number.
+        /// </summary>
+        private IEnumerable<JObject> Uploaded(string payNumber)
+        {
+            return _uploadedRows.Values.Where(r => !string.IsNullOrEmpty(payNumber) && (string)r["PayNumber"] == payNumber);
         }
 
         private static JObject Result(string code, string msg, object data)

@@ -129,21 +129,21 @@ namespace TelteTix.Billards.Tests
         }
 
         /// <summary>
-        /// A printed-QR bill of two merged orders (JieSuanVModel.SaveOrderInfo) is saved unpaid, then paid online.
+        /// A printed-QR bill of two merged orders (JieSuanVModel.SaveOrderInfo) is saved unpaid and uploaded, then paid
+        /// online for the amount uploaded.
         /// </summary>
         [Fact]
         public void QrPaymentStaysUnpaidUntilMarkedPaidThenO2OPaymentProcessSavesIt()
         {
             Store(new SysSettingModel { Gid = Guid.NewGuid(), MerId = 7 });
             Assert.Equal(7, Cache.SysSettings.MerId);
-            CreatResModel trade = PaymentBll.Instance.NewCreate(new MerchantOrderModel { orderNumber = OrderHelperUtil.GenerateOrderNo("P"), Amount = 40 }, 0, 0, 0, 0);
-            string payNumber = trade.O2O_trade_no;
-            Assert.False(string.IsNullOrEmpty(payNumber));
+            string payNumber = "Z" + OrderHelperUtil.GenerateOrderNo("P");
             OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 30, MergeRole = 2 });
             OrdersModel merged = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 10, MergeToOrder = order.OrId });
             OrdersModel bill = new OrdersModel { PayType = 9, PayTerminal = 1, Change = 0, PaidAmounts = 40, RecCardMoney = 40, PayNumber = payNumber };
             Assert.True(new FrontBll().SettleBall(bill, new List<OrdersModel> { order, merged }, 0, 1));
             Assert.Equal(0, DataStore.Table<OrdersModel>().FindById(merged.OrId).PaidAmounts);
+            Assert.True(new OptRecordBll().AsyncUploadLocalList(false) > 0);
 
             O2OPaymentProcess.DispatherO2OInfo = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
             O2OPaymentProcess.GoToMaintake();

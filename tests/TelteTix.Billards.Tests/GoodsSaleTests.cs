@@ -204,6 +204,61 @@ namespace TelteTix.Billards.Tests
             Assert.Equal("2", vm.CostModel.TSHCost);
         }
 
+        /// <summary>
+        /// SdSettlementVModel's walk-in QR bill (OnSettlementCommand(0), then O2OPaymentProcess's SaveO2OPayType once paid)
+        /// and scan sale (PayThread's OnSettlementCommand(2), then WrapOrder's SaveO2ONo): each keeps the pay type it chose.
+        /// </summary>
+        [Fact]
+        public void AWalkInQrBillAndScanSaleKeepTheirPayTypeOncePaidAndAreNoTillCash()
+        {
+            var qr = new OrdersModel
+            {
+                OrId = Guid.NewGuid(), TranNo = Cache.TranNo, BuyModelList = new List<BuyModel> { new BuyModel { Code = "1001", Number = 2, Price = 10 } },
+                AccountsAmounts = 20, PaidAmounts = 0, RecCardMoney = 0, PayTerminal = 1, PayType = 9, PayNumber = "ZP1", Status = 0
+            };
+            var scan = new OrdersModel
+            {
+                OrId = Guid.NewGuid(), TranNo = Cache.TranNo, BuyModelList = new List<BuyModel> { new BuyModel { Code = "1002", Number = 1, Price = 5.5 } },
+                AccountsAmounts = 5.5, PaidAmounts = 5.5, RecCardMoney = 5.5, PayTerminal = 1, PayType = 6, Status = 2
+            };
+            Assert.True(new ProductBll().GetSandanBuy(qr) && new ProductBll().GetSandanBuy(scan));
+            Assert.True(new OrderBll().SaveO2OPayType("ZP1", 20, 1));
+            Assert.True(new OrderBll().SaveO2ONo(new[] { scan.OrId }, "P2", 1));
+
+            Assert.Equal(new[] { "二维码支付", "扫码支付" }, new[] { qr, scan }.Select(o => OrderBll.GetPayTypeName(new ProductBll().GetOrderInfo(o.OrId))));
+            TransitionModel shift = Store(new TransitionModel { TrId = Guid.NewGuid(), TranNo = Cache.TranNo });
+            Assert.Equal(0, new UserInfoBll().GetTransition(shift.TrId, 1, 1).CounterCash);
+        }
+
+        [Fact]
+        public void AfterAnArrowThePagesAndASearchStayInThatCategoryAndAShortCodeIsFoundInAnyCase()
+        {
+            var snacks = Store(new ProductTypeModel { Gid = Guid.NewGuid(), TypeName = "零食" });
+            Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "2001", Name = "薯片", ShortCode = "sp", TypeId = snacks.Gid, SellPrice = 8, Inventory = 5 });
+            Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "2002", Name = "虾条", ShortCode = "xt", TypeId = snacks.Gid, SellPrice = 6, Inventory = 5 });
+            var vm = SalePage();
+            vm.PrevProduceTypeName = new List<ProductTypeModel> { new ProductTypeModel { TypeName = "全部" }, snacks };
+
+            vm.PrevTypeCommand.Execute(null);
+            vm.PagerVModel.PageIndex = 0;
+            Assert.Equal(new[] { "2001", "2002" }, vm.ListGoodsModel.Select(g => g.Number).OrderBy(n => n));
+            vm.Condition = "SP";
+            vm.SearchGoodsCommand.Execute(null);
+            Assert.Equal("薯片", vm.ListGoodsModel.Single().Name);
+        }
+
+        [Fact]
+        public void ANewBoughtLineGoesFirstOnTheShownPageAndAFullPageKeepsTheOnePickedBefore()
+        {
+            Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "1003", Name = "雪碧", SellPrice = 6, Inventory = 10 });
+            var vm = SalePage();
+            vm.PagerVModelBuyed.PageSize = 2;
+            Pick(vm, "1001");
+            Pick(vm, "1002");
+            Pick(vm, "1003");
+            Assert.Equal(new[] { "1003", "1002" }, vm.DicShowGoods.Select(x => x.Key));
+        }
+
         [Fact]
         public void APrintedQrOrderGetsAPngOfItsPayLink()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
@@ -220,6 +221,33 @@ namespace TelteTix.Billards.Tests
             Assert.Equal(2, rows.Count);
             Assert.All(rows, o => Assert.True(o.MergeToOrder == null && o.MergeRole == 0 && o.Status == 0));
             Assert.Single(Bill(new OrdersModel(), 1, main));
+        }
+
+        /// <summary>
+        /// JieSuanVModel on a merged bill whose main and merged orders were both chosen in 买单未结: SettleBall by card, then
+        /// PrintInfo's slip (OrderListPrint).
+        /// </summary>
+        [Fact]
+        public void AMergedBillChosenWithItsMergedOrderPrintsEachOrderOnceAndTheBillsCardPart()
+        {
+            OpenCardRecordModel card = Store(new OpenCardRecordModel { OcrId = Guid.NewGuid(), MerId = 1, PhoneNum = "13800000000", CardNum = "C1", CardBalance = 200, TotalDonateMoney = 0 });
+            Guid child = Close(_a1, 60);
+            Guid main = Open(_a2);
+            Merge(child, main);
+            Close(_a2, 30, main);
+            OrdersModel total = new OrdersModel();
+            List<OrdersModel> orders = Bill(total, (byte)CustomerType.GeneralCustomers, main, child);
+            Assert.True(_front.SettleBall(Pay(total, orders, 2, 130, 130, card.PhoneNum), orders, 1, 0));
+
+            string folder = CacheData.PrintFolder;
+            CacheData.PrintFolder = Path.Combine(Path.GetTempPath(), "slips-" + Guid.NewGuid().ToString("N"));
+            new PrintBll().OrderListPrint(orders);
+            string slip = File.ReadAllText(Directory.GetFiles(CacheData.PrintFolder).Single());
+            Directory.Delete(CacheData.PrintFolder, true);
+            CacheData.PrintFolder = folder;
+            Assert.Equal(2, slip.Split(new[] { "球台:" }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("应收: 130.00", slip);
+            Assert.Contains("卡付: 130.00", slip);
         }
 
         /// <summary>
