@@ -117,6 +117,14 @@ namespace TelteTix.Billards.Tests
         }
 
         [Fact]
+        public void WhileThePlatformAnswersTheStartsUpdateCheckAllowsNoUpdate()
+        {
+            // App.CheckUpdate: were an update allowed, it would warn that the updater, which does not ship, is missing.
+            Assert.NotNull(ApiHelper.Post("Heartbeat", new { }));
+            Assert.False(MerchantBll.IsAllowUpdate());
+        }
+
+        [Fact]
         public void LicenceVerificationIsRefusedWithTips()
         {
             foreach (string url in new[] { UpUrl, DownUrl })

@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using TelteTix.Billards.Bll;
-using TelteTix.Billards.CloudPlatform;
 using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
@@ -80,32 +77,6 @@ namespace TelteTix.Billards.Tests
             Assert.Equal(5, shift.TranNo);
             Assert.Equal(50.0, shift.Balances);
             Assert.Null(shift.Time);
-        }
-
-        [Fact]
-        public void WhileThePlatformAnswersTheStartsUpdateCheckAllowsNoUpdate()
-        {
-            // App.IsAllowUpdate: were an update allowed, CheckUpdate would warn that the updater, which does not ship, is missing.
-            string url = Environment.GetEnvironmentVariable("CLOUD_PLATFORM_URL");
-            if (string.IsNullOrEmpty(url))
-            {
-                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                new CloudPlatformServer(port).Start();
-                url = "http://127.0.0.1:" + port + "/";
-            }
-            CacheData.ApiUrl = url;
-            try
-            {
-                Assert.NotNull(ApiHelper.Post("Heartbeat", new { }));
-                Assert.False(MerchantBll.IsAllowUpdate());
-            }
-            finally
-            {
-                CacheData.ApiUrl = "";
-            }
         }
 
         [Theory]
