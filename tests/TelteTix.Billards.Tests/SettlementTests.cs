@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
@@ -239,12 +238,7 @@ namespace TelteTix.Billards.Tests
             List<OrdersModel> orders = Bill(total, (byte)CustomerType.GeneralCustomers, main, child);
             Assert.True(_front.SettleBall(Pay(total, orders, 2, 130, 130, card.PhoneNum), orders, 1, 0));
 
-            string folder = CacheData.PrintFolder;
-            CacheData.PrintFolder = Path.Combine(Path.GetTempPath(), "slips-" + Guid.NewGuid().ToString("N"));
-            new PrintBll().OrderListPrint(orders);
-            string slip = File.ReadAllText(Directory.GetFiles(CacheData.PrintFolder).Single());
-            Directory.Delete(CacheData.PrintFolder, true);
-            CacheData.PrintFolder = folder;
+            string slip = PrintedSlip(() => new PrintBll().OrderListPrint(orders));
             Assert.Equal(2, slip.Split(new[] { "球台:" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("应收: 130.00", slip);
             Assert.Contains("卡付: 130.00", slip);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
 using Xunit;
@@ -26,6 +27,25 @@ namespace TelteTix.Billards.Tests
         {
             DataStore.Table<T>().Upsert(model);
             return model;
+        }
+
+        /// <summary>
+        /// The one slip that print sends to the receipt printer, in a print folder of its own.
+        /// </summary>
+        protected static string PrintedSlip(Action print)
+        {
+            string folder = CacheData.PrintFolder;
+            CacheData.PrintFolder = Path.Combine(Path.GetTempPath(), "slips-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                print();
+                return File.ReadAllText(Directory.GetFiles(CacheData.PrintFolder).Single());
+            }
+            finally
+            {
+                Directory.Delete(CacheData.PrintFolder, true);
+                CacheData.PrintFolder = folder;
+            }
         }
 
         public void Dispose()

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using TelteTix.Billards.Bll;
-using TelteTix.Billards.Common.Cache;
 using TelteTix.Billards.Devices;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Extend;
@@ -99,12 +97,7 @@ namespace TelteTix.Billards.Tests
             // HomeVModel.TemporaryPrint: the order billed up to now, then its slip.
             ExtendOrdersModel order = (ExtendOrdersModel)new ProductBll().GetOrderInfo(orId);
             order.EndTime = start.AddMinutes(90);
-            string folder = CacheData.PrintFolder;
-            CacheData.PrintFolder = Path.Combine(Path.GetTempPath(), "print-test-" + Guid.NewGuid().ToString("N"));
-            new PrintBll().PrintFillOrder(order, new OrderCaculate().GetOrderAccount(order, 1));
-            string slip = File.ReadAllText(Directory.GetFiles(CacheData.PrintFolder).Single());
-            Directory.Delete(CacheData.PrintFolder, true);
-            CacheData.PrintFolder = folder;
+            string slip = PrintedSlip(() => new PrintBll().PrintFillOrder(order, new OrderCaculate().GetOrderAccount(order, 1)));
             Assert.Contains("用时: 1小时10分", slip);
             Assert.Contains("应付: 35.00", slip);
         }
