@@ -98,8 +98,10 @@ namespace TelteTix.Billards.PC
                 string path = System.AppDomain.CurrentDomain.BaseDirectory;
                 // The path is relative to the executable folder. A missing log4net_local.config
                 // throws here and Check returns false.
-                FileStream fs = File.Open(path + "/config/log4net_local.config", FileMode.Open);
-                log4net.Config.XmlConfigurator.Configure(fs);
+                using (FileStream fs = File.Open(path + "/config/log4net_local.config", FileMode.Open))
+                {
+                    log4net.Config.XmlConfigurator.Configure(fs);
+                }
 
                 // The handlers are bound only after logging is configured, so anything they catch
                 // can be written to the log.

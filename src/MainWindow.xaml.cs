@@ -130,7 +130,7 @@ namespace TelteTix.Billards.PC
         private bool IsLocationOnPrimaryScreen()
         {
             // True when the top-left corner is inside the primary screen's bounds.
-            return this.Left < SystemParameters.PrimaryScreenWidth && this.Top < SystemParameters.PrimaryScreenHeight;
+            return this.Left >= 0 && this.Left < SystemParameters.PrimaryScreenWidth && this.Top >= 0 && this.Top < SystemParameters.PrimaryScreenHeight;
         }
 
         private void PART_RestoreButton_OnChecked(object sender, RoutedEventArgs e)

@@ -90,9 +90,9 @@ namespace TelteTix.Billards.PC
             // Uses the navid from the latest NavigateToPager call, not the id the page was opened
             // with.
             Action<object> _temAction = DicNavUri[navid].Item2;
-            // The loader runs on a pool thread while DataContext is set at once. The page
-            // therefore binds before its data arrives and relies on property change notifications.
-            _temAction.BeginInvoke(e.ExtraData, null, null);
+            // The loader runs on the UI thread before DataContext is set, so the page binds to
+            // loaded data and a loader's exception reaches the dispatcher's handler.
+            _temAction(e.ExtraData);
             _ChildPage.DataContext = DicNavUri[navid].Item1;
         }
 

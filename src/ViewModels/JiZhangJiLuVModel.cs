@@ -14,11 +14,6 @@ namespace TelteTix.Billards.PC.ViewModels
     {
         #region 私有字段
 
-        /// <summary>
-        /// A shared instance that the loaded handler uses instead of the bound one.
-        /// </summary>
-        private static JiZhangJiLuVModel _JiZhangJiLuVModel = new JiZhangJiLuVModel();
-
         private BaseMultiPagerVModel _PagerVModel;
         private ObservableCollection<ExtendRecordAccountDetailModel> _RecordAccountDetailList;
 
@@ -56,7 +51,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void JiZhangJiLuVModel_Loaded()
         {
-            _JiZhangJiLuVModel.LoadData();
+            this.LoadData();
         }
 
         #endregion

@@ -408,12 +408,12 @@ namespace TelteTix.Billards.PC.ViewModels
                     
                     rmodel.Amount =Convert.ToDecimal(AccoutMount);
                     rmodel.OweCash = ueser.OweCashAmount;
-                    // The detail row is written first and the person's balances only if it
-                    // succeeds; the result of the balance update is not checked.
-                    var successdetail = _recordAccountDetailBll.AddRecord(rmodel);
+                    // The detail row and the person's balances are kept together or not at all,
+                    // and success is shown only when both are written.
+                    var successdetail = DataStore.InTransaction("JiZhangVModel->QueDing", () =>
+                        _recordAccountDetailBll.AddRecord(rmodel) && new UserInfoBll().UpdateRecordAccountInfo(ueser));
                     if (successdetail)
                     {
-                        var success = new UserInfoBll().UpdateRecordAccountInfo(ueser);
                         Messages.ShowMessage("记账成功！");
                         // 导航到首页
                         ClearText();

@@ -337,6 +337,9 @@ namespace TelteTix.Billards.PC.ViewModels
 
         private void GetOweCash()
         {
+            // Text that is not a number (e.g. a symbol left after the letters are taken out) leaves
+            // the figures as they are.
+            if (!CaptchaLibrary.IsNumber(ShangJiaoCash ?? "") || !CaptchaLibrary.IsNumber(XiaFangCash ?? "")) return;
             TransitionModel.OweCash = 0;
             TransitionModel.PaidCash = string.IsNullOrEmpty(ShangJiaoCash) ? 0 : Convert.ToDouble(ShangJiaoCash);
             TransitionModel.PaidBalances = string.IsNullOrEmpty(XiaFangCash) ? 0 : Convert.ToDouble(XiaFangCash);
@@ -349,7 +352,7 @@ namespace TelteTix.Billards.PC.ViewModels
 
         private void ClearText() {
             Username = string.Empty;
-            pw = string.Empty;
+            Pw = string.Empty;
             ShangJiaoCash = string.Empty;
             XiaFangCash = string.Empty;
         }

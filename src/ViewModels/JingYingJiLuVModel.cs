@@ -200,12 +200,14 @@ namespace TelteTix.Billards.PC.ViewModels
 
             try
             {
-                // The Navigated handler is attached only when the frame changes, so the same frame
-                // never gets it twice; a missing "frame" key throws KeyNotFoundException.
+                // The Navigated handler is attached only when the frame changes, and taken off
+                // first, so the same frame never gets it twice; a missing "frame" key throws
+                // KeyNotFoundException.
                 if (frame != dic["frame"])
                 {
                     frame = dic["frame"] as Frame;
 
+                    frame.Navigated -= frame_Navigated;
                     frame.Navigated += frame_Navigated;
                 }
                 frame.Visibility = Visibility.Visible;

@@ -124,7 +124,7 @@ namespace TelteTix.Billards.PC.ViewModels
 
         private string GetVersionNo()
         {
-            string strVersion = "";
+            string strVersion = null;
             string configFileName = AppDomain.CurrentDomain.BaseDirectory + "UpdateConfig.xml";//配置文件
             if (File.Exists(configFileName))
             {

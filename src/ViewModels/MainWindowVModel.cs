@@ -606,9 +606,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <param name="para"></param>
         private void MarginCustVM_Loaded(object para)
         {
-            // This passes the backing field rather than the NavBackCmd property, so it is null
-            // unless NavBackCmd has already been read once.
-            _MarginCustVM.LoadData(para, _NavBackCmd);
+            _MarginCustVM.LoadData(para, NavBackCmd);
         }
 
         #endregion 页面加载

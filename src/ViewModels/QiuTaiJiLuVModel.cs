@@ -216,11 +216,12 @@ namespace TelteTix.Billards.PC.ViewModels
 
             try
             {
-                // The Navigated handler is attached only when a different frame arrives, so one
-                // frame never gets it twice.
+                // The Navigated handler is attached only when a different frame arrives, and taken
+                // off first, so one frame never gets it twice.
                 if (frame != parameter["frame"])
                 {
                     frame = parameter["frame"] as Frame;
+                    frame.Navigated -= new System.Windows.Navigation.NavigatedEventHandler(frame_Navigated);
                     frame.Navigated += new System.Windows.Navigation.NavigatedEventHandler(frame_Navigated);
                 }
                 string tempNavId = parameter["navid"].ToString();

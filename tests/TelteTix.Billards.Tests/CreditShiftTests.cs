@@ -113,6 +113,7 @@ namespace TelteTix.Billards.Tests
             vm.LoadData(new RelayCommand(p => { }));
             vm.ShangJiaoCash = "300";
             vm.XiaFangCash = "50";
+            vm.XiaFangCash = "50#";
 
             Assert.Equal(400.0, vm.TransitionModel.CounterCash);
             Assert.Equal(50.0, vm.TransitionModel.OweCash);
