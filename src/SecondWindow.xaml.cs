@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.PC.ViewModels;
 using System.Windows.Navigation;
 
@@ -90,9 +91,20 @@ namespace TelteTix.Billards.PC
             // Uses the navid from the latest NavigateToPager call, not the id the page was opened
             // with.
             Action<object> _temAction = DicNavUri[navid].Item2;
-            // The loader runs on the UI thread before DataContext is set, so the page binds to
-            // loaded data and a loader's exception reaches the dispatcher's handler.
-            _temAction(e.ExtraData);
+            // The loader runs on a pool thread while DataContext is set at once. The page
+            // therefore binds before its data arrives and relies on property change notifications.
+            // A loader's exception is taken with EndInvoke and logged.
+            _temAction.BeginInvoke(e.ExtraData, iar =>
+            {
+                try
+                {
+                    _temAction.EndInvoke(iar);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.ErrorLog("SecondWindow->frameSecond_Navigated", ex);
+                }
+            }, null);
             _ChildPage.DataContext = DicNavUri[navid].Item1;
         }
 
