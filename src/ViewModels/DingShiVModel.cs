@@ -21,9 +21,10 @@ namespace TelteTix.Billards.PC.ViewModels
         #region 私有字段
         /// <summary>
         /// Static, so one timer is shared by every instance and is created only once for the
-        /// process.
+        /// process; its tick goes to the instance opened last (TickTarget).
         /// </summary>
         private static DispatcherTimer CountDownTimer;
+        private static DingShiVModel TickTarget;
         private Bll.NotifiesBll _fixedTimeBll;
         private ProductBll _productBll = new ProductBll();
         private OrderCaculate _orCaculate = new OrderCaculate();
@@ -73,10 +74,10 @@ namespace TelteTix.Billards.PC.ViewModels
                 // Total time includes minutes used before a table switch, e.g. 30 used plus 15
                 // switched is 45; with a timing length of 60 the countdown is 15.
                 TotalTimeLength = UsedTimeLength + TotalSwtichTime;
-                if (string.IsNullOrEmpty(TimingLength))
+                if (!int.TryParse(TimingLength, out int timing))
                     CountDownTime = 0;
                 else
-                    CountDownTime = Convert.ToInt32(TimingLength) - TotalTimeLength;
+                    CountDownTime = timing - TotalTimeLength;
                 OnPropertyChanged("UsedTimeLength");
 
             }
@@ -213,11 +214,12 @@ namespace TelteTix.Billards.PC.ViewModels
             // 球台使用时长
             GetUsedTime();
             // Created and enabled only the first time; later calls reuse the existing timer.
+            TickTarget = this;
             if (CountDownTimer == null)
             {
                 CountDownTimer = new DispatcherTimer();
                 CountDownTimer.Interval = new TimeSpan(0, 1, 0);                     // 设置器周期是一分钟
-                CountDownTimer.Tick += new EventHandler(timeCycle);             // 设置事件
+                CountDownTimer.Tick += (s, e) => TickTarget.timeCycle(s, e);            // 设置事件
                 CountDownTimer.IsEnabled = true;                                // 使能使能一分钟定时器
             }
             LoadDingShiData();
@@ -303,7 +305,11 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("请输入定时时长！");
                 return;
             }
-            int TianXieTotalMins = Convert.ToInt32(TimingLength);
+            if (!int.TryParse(TimingLength, out int TianXieTotalMins))
+            {
+                Messages.ShowMessage("定时时长须为整数！");
+                return;
+            }
             // The new length must exceed the minutes already used, counting time before a switch.
             if (TotalTimeLength >= TianXieTotalMins)
             {
@@ -371,8 +377,8 @@ namespace TelteTix.Billards.PC.ViewModels
                     TimingLength = null;
                     CurrentBallTableModel.TimingTime = 0;
                     CurrentBallTableModel.IsTiming = false;
-                    // Stops the shared timer, which also stops the countdown for any other
-                    // instance using it.
+                    // Stops the shared timer; LoadDingShiData starts it again for a table with
+                    // a timer.
                     CountDownTimer.IsEnabled = false;//取消一分钟定时器
                     Messages.ShowMessage("取消定时成功!");
                 }     

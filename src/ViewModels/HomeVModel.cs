@@ -148,7 +148,8 @@ namespace TelteTix.Billards.PC.ViewModels
                     }
                 };
             // Reminders are polled every 2 seconds, starting after 1 second, on a thread-pool
-            // timer.
+            // timer; a later load replaces the earlier one.
+            _refreshnotifiesTimer?.Dispose();
             _refreshnotifiesTimer = new Timer((callback) =>
             {
                 RefreshNotifies();
@@ -284,11 +285,11 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             if (_orderExtInfo != null && _orderExtInfo.SwitchRecordList.Where(x => x.SwitchType == 1).Count() > 0)
             {
-                // The switch path starts with the first record's FromNo, followed by each
+                // The switch path starts with the first switch record's FromNo, followed by each
                 // non-empty ToNo in list order. For example, A then B then C shows as "A->B->C".
                 List<SwitchRecordModel> switchlistx = _orderExtInfo.SwitchRecordList.ToList();
                 List<string> namelist = switchlistx.Where(y => y.SwitchType == 1 && !string.IsNullOrEmpty(y.ToNo)).Select(x => x.ToNo).ToList();
-                namelist.Insert(0, switchlistx.First().FromNo);
+                namelist.Insert(0, switchlistx.First(x => x.SwitchType == 1).FromNo);
                 costPrtModel.SwitchHistory = string.Join("->", namelist);
             }
             else
@@ -506,8 +507,10 @@ namespace TelteTix.Billards.PC.ViewModels
                         break;
                 }
             }
+            else
+                errorMessage = "请选择一个球台进行操作！";
             // ic_BallModes is filled only when the table has an order.
-            if (ic_BallModes.Count() > 0)
+            if (ic_BallModes != null && ic_BallModes.Count() > 0)
             {
                 return true;
             }
@@ -941,7 +944,7 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 // The error text depends on the open type. Types outside the three listed leave
                 // the message empty.
-                if (!AllowLeisure())
+                if (MainWindowVModel.CurrentModel.OrderModelInfo != null && !AllowLeisure())
                 {
                     string msg = string.Empty;
                     OrdersModel orderModel = MainWindowVModel.CurrentModel.OrderModelInfo;

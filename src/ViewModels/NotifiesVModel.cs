@@ -99,9 +99,9 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             Guid gid = (Guid)value;
 
-            // SingleOrDefault throws when two tables share the Gid, and .Name throws
-            // NullReferenceException when no table matches.
-            return Cache.BallTablesList.SingleOrDefault(b => b.Gid == gid).Name;
+            // SingleOrDefault throws when two tables share the Gid; a table no longer in the list
+            // shows no name.
+            return Cache.BallTablesList.SingleOrDefault(b => b.Gid == gid)?.Name;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -254,6 +254,10 @@ namespace TelteTix.Billards.PC.ViewModels
                     Messages.ShowMessage("结算失败，请重试！");
                 }
             }
+            else
+            {
+                Messages.ShowMessage("刻钟失败!");
+            }
         }
 
         /// <summary>
@@ -433,6 +437,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void YanZhen()
         {
+            Custorm = "";
             foreach (var item in IsCheckedItems)
             {
                 if (item.Value)

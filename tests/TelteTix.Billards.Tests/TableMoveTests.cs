@@ -276,6 +276,15 @@ namespace TelteTix.Billards.Tests
             NotifiesModel changed = _notifies.GetSingleNotify(a1.Gid);
             Assert.True(_notifies.ChangeNotifyStatus(changed.Gid, NotifyType.启动台桌, 5));
             Assert.Equal(changed.NotifyTime.Value.AddMinutes(5), _notifies.GetSingleNotify(a1.Gid).NotifyTime.Value, TimeSpan.FromMilliseconds(1));
+
+            // A length that is no whole number is refused; the minute tick reaches the view opened last.
+            DingShiVModel latest = Timing(a1, "1.5");
+            Assert.Equal(changed.Gid, _notifies.GetSingleNotify(a1.Gid).Gid);
+            int used = latest.UsedTimeLength;
+            object timer = typeof(DingShiVModel).GetField("CountDownTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ((EventHandler)timer.GetType().GetField("Tick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer))(timer, EventArgs.Empty);
+            Assert.Equal(used + 1, latest.UsedTimeLength);
+            Assert.Equal(0, latest.CountDownTime);
         }
 
         [Fact]
