@@ -176,7 +176,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             else
             {
-                where = g => g.No.StartsWith(this.Condition) || g.No.EndsWith(this.Condition) || g.No.IndexOf(this.Condition) >= 0 || g.Name.IndexOf(Condition) >= 0;
+                where = g => g.No.StartsWith(realize) || g.No.EndsWith(realize) || g.No.IndexOf(realize) >= 0 || g.Name.IndexOf(realize) >= 0;
             }
             ResearchLogic();
         }

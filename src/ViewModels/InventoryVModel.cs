@@ -83,7 +83,7 @@ namespace TelteTix.Billards.PC.ViewModels
             set
             {
                  _userNumber = value;
-                 OnPropertyChanged("UserName");                
+                 OnPropertyChanged("UserNumber");                
             }
         }        
         #endregion
@@ -266,7 +266,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 //删除原有历史记录
                 WareHousingRec.Clear();
                 int num = OperationType ? SelectedGoods.Inventory - number : SelectedGoods.Inventory + number;
-                Resualt = new InventoryBll().InventoryChangeInventory(SelectedGoods.Gid, SelectedGoods.Inventory, num, Cache.UserInfo.UserName);
+                Resualt = new InventoryBll().InventoryChangeInventory(SelectedGoods.Gid, SelectedGoods.Inventory, num, UserName);
                 if (Resualt)
                 {
                     ListGoodsModel = new ObservableCollection<GoodsModel>(ListGoodsModel);
@@ -275,7 +275,7 @@ namespace TelteTix.Billards.PC.ViewModels
                         Name = SelectedGoods.Name,
                         HandleType = OperationType,
                         Remark = SelectedGoods.Inventory + "/" + num,
-                        CreatedBy = Cache.UserInfo.UserName,
+                        CreatedBy = UserName,
                         CreatedOn = CacheData.StampToDateTime(),
                         Number = number,
                     });
@@ -285,6 +285,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 }
 
                 PrintInvoice(WareHousingRec);  //打印凭条记录                
+                WareHousingRec = null; //已打印，清空历史记录
                 Number = string.Empty;
                 CloosDialogWin();  //关闭对话框 
                 ShowMessages(Resualt, SelectedGoods, OperationType, number);
@@ -365,7 +366,7 @@ namespace TelteTix.Billards.PC.ViewModels
             ListGoodsModel.AsParallel().ForAll(x =>
             {
                 x.IsGoodsSelected = false;
-                if (x.Gid == SelectedGoods.Gid)
+                if (x.Gid == SelectedGoods?.Gid)
                     x.IsGoodsSelected = true;
             });
 
@@ -503,7 +504,7 @@ namespace TelteTix.Billards.PC.ViewModels
             Dictionary<string, int> paras = (Dictionary<string, int>)para;
             int PageSize =  Convert.ToInt32(paras["PageSize"]);
             int PageIndex = Convert.ToInt32(paras["PageIndex"]);
-            SetPageControlUC();
+            PageIndexPrivate(para);
         }
 
         private  void SetPageControlUC()

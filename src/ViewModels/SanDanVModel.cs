@@ -327,10 +327,10 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 GetBuyList(sandanmodel);
             };
-             // Runs GetBuyList on a thread-pool thread, so LoadData returns before the table's
-             // existing purchases are loaded and totalled. It is queued after WindowType is set
+             // Runs GetBuyList on the calling (UI) thread, so the table's existing purchases are
+             // loaded and totalled before goods can be clicked. It runs after WindowType is set
              // because GetBuyList reads WindowType to decide whether to load the order.
-             GetBuyListAction.BeginInvoke(this, null,null);
+             GetBuyListAction(this);
  
         }
 
@@ -446,7 +446,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     if (goods == null || !Cache.DicProductListByNotDelete.ContainsKey(goods.Code))
                     {
-                        break;
+                        continue;
                     }
                    var pro = Cache.DicProductListByNotDelete[goods.Code];
 
@@ -558,7 +558,7 @@ namespace TelteTix.Billards.PC.ViewModels
                         DicShowGoods.Remove(key);
                         // Rebuilds the visible page of bought goods, which now has one entry
                         // fewer.
-                        PagerVModelBuyed.AcPageIndex.BeginInvoke(null, null, null);
+                        PagerVModelBuyed.AcPageIndex(null);
                         
                 }
 
@@ -568,6 +568,9 @@ namespace TelteTix.Billards.PC.ViewModels
                 var result = new ProductBll().GetReturnGoods(buy.Code, buy.Number.Value, buy.Gid, true, Cache.Merchant.MerId);
                 if (!result)
                 {
+                    // The line stays on the order, so it goes back on the screen.
+                    DicSelectedGoods.Insert(key, buy);
+                    PagerVModelBuyed.AcPageIndex(null);
                     Messages.ShowMessage("退货失败！");
                     return;
                 }

@@ -28,6 +28,7 @@ namespace TelteTix.Billards.PC.ViewModels
         }
 
         private WaiMaiBll _waiMainBll;
+        private bool _saving;
 
         private WaiMaiBll WaiMaiBll
         {
@@ -37,6 +38,7 @@ namespace TelteTix.Billards.PC.ViewModels
         public override void InitializeData(BallTablesModel balltablemodel, RelayCommand BackCmd)
         {
             base.InitializeData(balltablemodel, BackCmd);
+            _saving = false;
         }
         private RelayCommand _sureBtnCmd;
 
@@ -68,9 +70,19 @@ namespace TelteTix.Billards.PC.ViewModels
                 return;
             }
 
-            // Convert.ToDecimal throws on text that is not a number, such as "12a";
-            // whitespace-only input passes the empty check and fails here too.
-            decimal price = Convert.ToDecimal(BentoAmount.Trim());
+            // Text that is not a number, such as "12a" or only spaces, is refused with a message.
+            decimal price;
+            if (!decimal.TryParse(BentoAmount.Trim(), out price))
+            {
+                Messages.ShowMessage("请输入正确的外卖金额！");
+                return;
+            }
+            // One save at a time: a press while a save runs does nothing.
+            if (_saving)
+            {
+                return;
+            }
+            _saving = true;
 
             // Saving runs on a background delegate so the service call does not block the UI.
             Action<decimal> act = AddBentoRec;
@@ -95,6 +107,7 @@ namespace TelteTix.Billards.PC.ViewModels
             // and the page navigates back.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    _saving = false;
                     if (resualt)
                     {
                         Messages.ShowMessage("外卖添加成功！");

@@ -193,6 +193,8 @@ namespace TelteTix.Billards.Tests
         {
             var vm = SalePage();
             var line = Pick(vm, "1001");
+            // A line whose goods left the catalogue is left out of the totals, the lines after it are not.
+            vm.DicSelectedGoods.Insert("9999", new BuyModel { Code = "9999", Number = 1, Price = 3 });
             vm.MinusGoodsCommand.Execute(line);
             vm.AddGoodsCommand.Execute(line);
             vm.MinusGoodsCommand.Execute(line);

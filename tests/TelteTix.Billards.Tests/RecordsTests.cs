@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using TelteTix.Billards.Bll;
@@ -67,6 +68,14 @@ namespace TelteTix.Billards.Tests
             Assert.False(bll.InventoryChangeInventory(cola.Gid, 12, -1, "kc"));
             Assert.Equal(12, DataStore.Table<GoodsModel>().FindById(cola.Gid).Inventory);
             Assert.Equal(2, DataStore.Table<ExtendWarehousingRecordModel>().Count());
+
+            // The goods page asked for is the one listed.
+            for (int i = 0; i < 10; i++) Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "B" + i, Name = "b" });
+            Cache.IsRefreshGoods = true;
+            var goodsPage = new InventoryVModel();
+            goodsPage.PagerVModel.PageIndex = 1;
+            Assert.True(SpinWait.SpinUntil(() => goodsPage.ListGoodsModel != null, 5000));
+            Assert.Single(goodsPage.ListGoodsModel);
         }
 
         [Fact]
@@ -84,6 +93,15 @@ namespace TelteTix.Billards.Tests
             vm.UserNumber = "kc";
             vm.LoginCmd.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => vm.IsLogined, 5000));
+
+            // A stock change is recorded under the manager who logged in here, not the cashier.
+            Cache.UserInfo = new UserInfoModel { UsId = 9, UserName = "sy", MerId = 7 };
+            vm.SelectedGoods = Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "A01", Name = "可乐", Inventory = 10 });
+            vm.ListGoodsModel = new ObservableCollection<GoodsModel> { vm.SelectedGoods };
+            vm.Number = "3";
+            vm.OperationCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => DataStore.Table<ExtendWarehousingRecordModel>().Count() == 1, 5000));
+            Assert.Equal("kc", DataStore.Table<ExtendWarehousingRecordModel>().FindAll().Single().CreatedBy);
         }
 
         [Fact]
