@@ -93,8 +93,8 @@ namespace TelteTix.Billards.PC.Common
         /// <param name="e"></param>
         private static void AsyncGetOrderPayInfo(object sender, EventArgs e)
         {
-            // The lock only guards the handoff to BeginInvoke, not the pool-thread work, so two
-            // polls can still overlap when one takes over 5 s.
+            // The pool-thread poll holds the same lock, so a tick while a poll runs starts no
+            // second one.
             if (!Monitor.TryEnter(obj))
             {
                 return;//防止重入
@@ -103,7 +103,7 @@ namespace TelteTix.Billards.PC.Common
             {
                 if (Ac_AsyncGetOrderPayInfo == null)
                 {
-                    Ac_AsyncGetOrderPayInfo = new Action(GetOrderPayInfo);
+                    Ac_AsyncGetOrderPayInfo = new Action(() => { lock (obj) { GetOrderPayInfo(); } });
                 }
                 Ac_AsyncGetOrderPayInfo.BeginInvoke(null, null);
             }

@@ -136,9 +136,8 @@ namespace TelteTix.Billards.PC.Converters
                     d = Math.Round(t, 0);
                     break;
                 case BalanceType.Raise:
-                    // Raise rounds up through +0.5: 2.1 becomes 3. An exact 2.0 gives Round(2.5),
-                    // which is 2 under banker's rounding.
-                    d = Math.Round(t + 0.5);
+                    // Raise rounds up to the next whole amount: 2.1 becomes 3 and an exact 3 stays 3.
+                    d = Math.Ceiling(t);
                     break;
                 default:
                     d = Math.Round(t, 2);

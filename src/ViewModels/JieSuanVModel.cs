@@ -127,7 +127,7 @@ namespace TelteTix.Billards.PC.ViewModels
             set
             {
                 _InputCash = value;
-                if (_InputCash != (string.IsNullOrEmpty(_InputCashStr) ? 0 : Convert.ToDouble(_InputCashStr)) || (!_InputCash.HasValue))
+                if (!CaptchaLibrary.IsNumber(_InputCashStr ?? "") || _InputCash != (string.IsNullOrEmpty(_InputCashStr) ? 0 : Convert.ToDouble(_InputCashStr)) || (!_InputCash.HasValue))
                 {
                     this.InputCashStr = _InputCash.ToString();
                 }
@@ -525,7 +525,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             if (AllOrderInfo.CustomerType == (int)CustomerType.MemberPrice)
             {
-                JieSModel.YingSTeBi = AllOrderInfo.TeBi.Value + AllOrderInfo.GoTebi.Value;
+                JieSModel.YingSTeBi = (AllOrderInfo.TeBi ?? 0) + (AllOrderInfo.GoTebi ?? 0);
             }
             else
             {
@@ -1118,7 +1118,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             if(JieSModel.ZhiFuType == "3" || JieSModel.ZhiFuType == "2")
             {
-                PayCashCoupons();
+                if (!PayCashCoupons(-1)) return;
             }
             #endregion
             {
@@ -1127,6 +1127,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 if ((int)status != 1) return;
                 if (!result)
                 {
+                    if (JieSModel.ZhiFuType == "3" || JieSModel.ZhiFuType == "2") PayCashCoupons(1); //退回已扣的现金券
                     Messages.ShowMessage("结算失败！请重试！");
                     return;
                 }
@@ -1266,7 +1267,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     var scanOrder = ScanPayHelper.GetUserFromQR(code);
 
-                    if (scanOrder != null && string.IsNullOrEmpty(scanOrder.UserName))
+                    if (scanOrder == null || string.IsNullOrEmpty(scanOrder.UserName))
                     {
                         this.JieSModel.ScanCodeInfo = "扫码失败  请重试！";
                         return;
@@ -1373,6 +1374,7 @@ namespace TelteTix.Billards.PC.ViewModels
             catch (Exception e)
             {
                 LogHelper.ErrorLog("frmSdSettlement->PayThread", e, true);
+                JieSModel.ScanCodeInfo = "扫码支付中断，请重试";
             }
         }
         #endregion
@@ -1556,9 +1558,10 @@ namespace TelteTix.Billards.PC.ViewModels
                     MainWindowVModel.DispatcherOrderStatus.Start();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Messages.ShowMessage("请检查默认打印机！");
+                LogHelper.ErrorLog("JieSuanVModel->OnCreatQrCodeCommand", ex, true);
+                Messages.ShowMessage("生成二维码失败！");
             }
 
         }
@@ -1603,18 +1606,20 @@ namespace TelteTix.Billards.PC.ViewModels
         }
 
 
-        private void PayCashCoupons()
+        private bool PayCashCoupons(int sign)
         {
             int tobi = Convert.ToInt32(this.JieSModel.YingSTeBi);
             if (tobi <= 0)
             {
-                return;
+                return true;
             }
-            int maxtobi = -tobi;
+            int maxtobi = sign * tobi;
             if (!O2OConnect.AddTshTeBi(CardRecModel.CardNum, MerchantBll.MerModel.MerNumber.ToString(), MerchantBll.MerModel.MerchantsName, Convert.ToString(maxtobi)))
             {
-                Messages.ShowMessage("扣除现金券失败！");
+                Messages.ShowMessage(sign < 0 ? "扣除现金券失败！" : "退回现金券失败！");
+                return false;
             }
+            return true;
         }
         #endregion
     }

@@ -261,15 +261,15 @@ namespace TelteTix.Billards.PC.ViewModels
         private void GetGoodOrder()
         {
             double total = 0;
-            // The loop stops at the first code missing from the product cache, so later lines are
-            // left out of the total. Prices and quantities that are null count as 0.
+            // A line whose code is missing from the product cache is skipped; the later lines still
+            // count. Prices and quantities that are null count as 0.
             if (BuyedList.Count > 0)
             {
                 foreach (var item in BuyedList)
                 {
                     if (!Cache.DicProductListByNotDelete.ContainsKey(item.Code))
                     {
-                        break;
+                        continue;
                     }
                     var p = Cache.DicProductListByNotDelete[item.Code];
                     total += (item.Number ?? 0) * (item.Price == null ? 0 : Convert.ToDouble(item.Price));
@@ -1394,9 +1394,10 @@ namespace TelteTix.Billards.PC.ViewModels
                     MainWindowVModel.DispatcherOrderStatus.Start();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Messages.ShowMessage("请检查默认打印机！");
+                LogHelper.ErrorLog("SdSettlementVModel->OnCreatQrCodeCommand", ex, true);
+                Messages.ShowMessage("生成二维码失败！");
                 return;
             }
 
@@ -1432,10 +1433,9 @@ namespace TelteTix.Billards.PC.ViewModels
                     if (isConnectedInternet)
                     {
                         var userOut = ScanPayHelper.GetUserFromQR(str);  //解析条形码 得到用户信息用户编码非法抛出异常
-                        // A result with an empty user name counts as a failed scan and keeps the
-                        // device open for another try. A null result passes this test and then
-                        // throws on the next access, which the empty catch below swallows.
-                        if (userOut != null && string.IsNullOrEmpty(userOut.UserName))
+                        // A null result or one with an empty user name counts as a failed scan and
+                        // keeps the device open for another try.
+                        if (userOut == null || string.IsNullOrEmpty(userOut.UserName))
                         {
                             OrderModel.ScanCodeInfo = "扫码失败  请重试！";
                             return;
@@ -1473,9 +1473,9 @@ namespace TelteTix.Billards.PC.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.ErrorLog("SdSettlementVModel->HandleScanCode", ex, true);
             }
             finally
             {

@@ -153,10 +153,24 @@ namespace TelteTix.Billards.Tests
             Assert.Equal(0, DataStore.Table<OrdersModel>().FindById(merged.OrId).PaidAmounts);
             Assert.True(new OptRecordBll().AsyncUploadLocalList(false) > 0);
 
+            // First a platform that never answers: a poll outlasting the timer is not started again while it runs.
+            TcpListener slow = new TcpListener(IPAddress.Loopback, 0);
+            slow.Start();
+            CacheData.ApiUrl = "http://127.0.0.1:" + ((IPEndPoint)slow.LocalEndpoint).Port + "/";
             O2OPaymentProcess.DispatherO2OInfo = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
             O2OPaymentProcess.GoToMaintake();
             try
             {
+                Pump(slow.Pending, 5000);
+                Pump(() => false, 500);
+                int polls = 0;
+                for (; slow.Pending(); polls++)
+                {
+                    slow.AcceptSocket().Close();
+                }
+                slow.Stop();
+                Assert.Equal(1, polls);
+                CacheData.ApiUrl = UpUrl;
                 Pump(() => false, 300);
                 Assert.Equal(0, PaymentBll.Instance.GetOrderStatus(payNumber, "0"));
                 Assert.Equal(0, DataStore.Table<OrdersModel>().FindById(order.OrId).Status);
