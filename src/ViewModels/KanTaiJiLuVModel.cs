@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TelteTix.Billards.Bll;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 using TelteTix.Billards.Model;
 using TelteTix.Billards.Model.Extend;
 using TelteTix.Billards.PC.ViewModels.SubViewModels;
@@ -97,7 +98,16 @@ namespace TelteTix.Billards.PC.ViewModels
             var logger = new Action(() =>
             {
                 var wModel = (ExtendWatchBallRecordModel)para;
-                var resualt = BabyBll.EndWatchTable(wModel.OrId, wModel.BabyId);
+                // A failure that throws is logged and shown as a failed end.
+                var resualt = false;
+                try
+                {
+                    resualt = BabyBll.EndWatchTable(wModel.OrId, wModel.BabyId);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.ErrorLog("KanTaiJiLuVModel->EndAttend", ex, true);
+                }
                 System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     if (resualt)

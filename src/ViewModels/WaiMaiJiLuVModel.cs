@@ -135,7 +135,16 @@ namespace TelteTix.Billards.PC.ViewModels
                     };
 
                     // A new WaiMaiBll instance is used here rather than the cached property.
-                    var resualt = new WaiMaiBll().DeleteRecord(delModel);
+                    // A failure that throws is logged and shown as a failed delete.
+                    var resualt = false;
+                    try
+                    {
+                        resualt = new WaiMaiBll().DeleteRecord(delModel);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.ErrorLog("WaiMaiJiLuVModel-->DeleteBento", ex, true);
+                    }
                     // Messages and the collection change must run on the dispatcher because
                     // ObservableCollection bound to the grid cannot be changed from the worker
                     // thread.

@@ -10,6 +10,7 @@ using TelteTix.Billards.TYControls;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using TelteTix.Billards.Common.Cache;
+using TelteTix.Billards.Common.Util;
 
 namespace TelteTix.Billards.PC.ViewModels.SubViewModels
 {
@@ -111,7 +112,16 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                    // The parameter must be a SparringRecordModel; any other type throws in this
                    // background action.
                    SparringRecordModel selectmast = (SparringRecordModel)para;
-                   var results = new MastBll().EndMastOrder(selectmast);
+                   // A failure that throws is logged and shown as a failed end.
+                   var results = false;
+                   try
+                   {
+                       results = new MastBll().EndMastOrder(selectmast);
+                   }
+                   catch (Exception ex)
+                   {
+                       LogHelper.ErrorLog("PeiLianJiLuVModel->EndTableMast", ex, true);
+                   }
                    // The message and the record update run on the UI thread through the
                    // dispatcher.
                    Application.Current.Dispatcher.BeginInvoke(new Action(
