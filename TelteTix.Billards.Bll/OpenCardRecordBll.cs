@@ -262,25 +262,25 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         private static OpenCardRecordModel ReadCard(IRow row)
         {
-            string[] v = Enumerable.Range(0, NPOIHelper.Columns.Length).Select(i => CellText(row.GetCell(i))).ToArray();
+            string[] cells = Enumerable.Range(0, NPOIHelper.Columns.Length).Select(i => CellText(row.GetCell(i))).ToArray();
             double balance = 0.0;
             double donate = 0.0;
             DateTime birthday = DateTime.MinValue;
-            if (!CaptchaLibrary.IsboolPhones(v[0]) || v[1].Length > 8
-                || (v[3] != "" && (!double.TryParse(v[3], NumberStyles.Float, CultureInfo.InvariantCulture, out balance) || balance < 0))
-                || (v[4] != "" && (!double.TryParse(v[4], NumberStyles.Float, CultureInfo.InvariantCulture, out donate) || donate < 0))
-                || (v[5] != "" && !DateTime.TryParse(v[5], out birthday)))
+            if (!CaptchaLibrary.IsboolPhones(cells[0]) || cells[1].Length > 8
+                || (cells[3] != "" && (!double.TryParse(cells[3], NumberStyles.Float, CultureInfo.InvariantCulture, out balance) || balance < 0))
+                || (cells[4] != "" && (!double.TryParse(cells[4], NumberStyles.Float, CultureInfo.InvariantCulture, out donate) || donate < 0))
+                || (cells[5] != "" && !DateTime.TryParse(cells[5], out birthday)))
             {
                 return null;
             }
             return new OpenCardRecordModel
             {
-                PhoneNum = v[0],
-                Name = v[1] == "" ? "无名" : v[1],
-                CardNum = v[2],
+                PhoneNum = cells[0],
+                Name = cells[1] == "" ? "无名" : cells[1],
+                CardNum = cells[2],
                 CardBalance = balance,
                 TotalDonateMoney = Plug.DoubleFormatDount(donate),
-                Birthday = v[5] == "" ? (DateTime?)null : birthday,
+                Birthday = cells[5] == "" ? (DateTime?)null : birthday,
                 MerId = CacheData.MerID,
                 OpenCardTerminal = 1,
                 DredgeStatus = 1
