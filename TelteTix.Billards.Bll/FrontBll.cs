@@ -79,7 +79,7 @@ namespace TelteTix.Billards.Bll
                 BallTablesModel table = DataStore.Table<BallTablesModel>().FindById(btId);
                 if (table != null)
                 {
-                    table.Status = 1;
+                    table.Status = (byte)TableStatus.STATUS_FREE;
                     table.OrderId = Guid.Empty;
                     table.OrderModelInfo = null;
                     table.StartTime = null;
