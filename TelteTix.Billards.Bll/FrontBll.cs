@@ -210,7 +210,7 @@ namespace TelteTix.Billards.Bll
                 from.TimingTime = 0;
                 from.IsTiming = false;
                 DataStore.Table<BallTablesModel>().Update(new[] { to, from });
-                List<NotifiesModel> notifies = DataStore.Table<NotifiesModel>().Find(n => n.BtId == fromBtId && (n.TypeId == 0 || n.TypeId == 12)).ToList();
+                List<NotifiesModel> notifies = DataStore.Table<NotifiesModel>().Find(n => n.BtId == fromBtId && (n.TypeId == (int)NotifyType.定时 || n.TypeId == 12)).ToList();
                 notifies.ForEach(n => n.BtId = toBtId);
                 DataStore.Table<NotifiesModel>().Update(notifies);
                 notifies.Where(n => n.NotifyStatus == 2).ToList().ForEach(n => new NotifiesBll().ChangeNotifyStatus(n.Gid, NotifyType.启动台桌, GetTotalPauseTime(orId, n.CreatedOn.Value, switchTime)));

@@ -18,10 +18,10 @@ namespace TelteTix.Billards.Bll
             n => n.NotifyStatus == 0 || n.NotifyStatus == 1;
 
         public static Expression<Func<NotifiesModel, bool>> NotifiesOfClosedTableCondition { get; } =
-            n => n.TypeId == 0 || n.TypeId == 12;
+            n => n.TypeId == (int)NotifyType.定时 || n.TypeId == 12;
 
         public static Expression<Func<NotifiesModel, bool>> TimingCloseTableCondition { get; } =
-            n => (n.TypeId == 0 || n.TypeId == 12)
+            n => (n.TypeId == (int)NotifyType.定时 || n.TypeId == 12)
                  && (n.NotifyStatus == 0 || n.NotifyStatus == 1)
                  && n.NotifyTime <= CacheData.StampToDateTime().AddSeconds(5);
 
@@ -30,7 +30,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public bool FixedTbTime(NotifiesModel notify)
         {
-            DeleteNotifies(DataStore.Table<NotifiesModel>().Find(n => n.BtId == notify.BtId && (n.TypeId == 0 || n.TypeId == 12)).ToList());
+            DeleteNotifies(DataStore.Table<NotifiesModel>().Find(n => n.BtId == notify.BtId && (n.TypeId == (int)NotifyType.定时 || n.TypeId == 12)).ToList());
             notify.PauseMinutes = 0;
             DataStore.Table<NotifiesModel>().Insert(notify);
             Cache.IsRefreshNotifies = true;
@@ -42,7 +42,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public NotifiesModel GetSingleNotify(Guid btId)
         {
-            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && (n.TypeId == 0 || n.TypeId == 12) && n.NotifyStatus <= 2);
+            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && (n.TypeId == (int)NotifyType.定时 || n.TypeId == 12) && n.NotifyStatus <= 2);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace TelteTix.Billards.Bll
         /// </summary>
         public NotifiesModel GetTimingNotifyByBtid(Guid btId)
         {
-            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && n.TypeId == 0 && n.NotifyStatus <= 2);
+            return DataStore.Table<NotifiesModel>().FindOne(n => n.BtId == btId && n.TypeId == (int)NotifyType.定时 && n.NotifyStatus <= 2);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace TelteTix.Billards.Bll
                     return;
                 }
                 BallTablesModel table = Cache.BallTablesList.FirstOrDefault(t => t.Gid == notify.BtId);
-                string text = notify.TypeId == 0 ? "定时时间到" : notify.TypeId == 12 ? "套餐时间到" : notify.NotiContent;
+                string text = notify.TypeId == (int)NotifyType.定时 ? "定时时间到" : notify.TypeId == 12 ? "套餐时间到" : notify.NotiContent;
                 Speech.Speak((table != null ? table.Name : "") + text);
             }
         }
