@@ -40,13 +40,13 @@ namespace TelteTix.Billards.Common.Util
                 string path = Path.Combine(folder == "" ? Path.GetTempPath() : folder, "会员导入模板" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xls");
                 HSSFWorkbook workbook = new HSSFWorkbook();
                 ISheet sheet = workbook.CreateSheet(SheetName);
-                ICellStyle text = workbook.CreateCellStyle();
-                text.DataFormat = workbook.CreateDataFormat().GetFormat("@");
+                ICellStyle textStyle = workbook.CreateCellStyle();
+                textStyle.DataFormat = workbook.CreateDataFormat().GetFormat("@");
                 IRow header = sheet.CreateRow(0);
                 for (int i = 0; i < Columns.Length; i++)
                 {
                     header.CreateCell(i).SetCellValue(Columns[i]);
-                    sheet.SetDefaultColumnStyle(i, text);
+                    sheet.SetDefaultColumnStyle(i, textStyle);
                     sheet.SetColumnWidth(i, 16 * 256);
                 }
                 using (FileStream stream = File.Create(path))
