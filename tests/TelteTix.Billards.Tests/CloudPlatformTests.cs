@@ -74,10 +74,10 @@ namespace TelteTix.Billards.Tests
             CacheData.ApiUrl = url;
             ManualResetEvent round = new ManualResetEvent(false);
             CommandBll.EventHeartbeat = round;
-            bool? isHas = CommandBll.Heartbeat();
-            if (isHas != null)
+            bool? hasHeartbeat = CommandBll.Heartbeat();
+            if (hasHeartbeat != null)
             {
-                CacheData.HasHeartbeat = isHas.Value;
+                CacheData.HasHeartbeat = hasHeartbeat.Value;
             }
             Assert.True(round.WaitOne(0));
         }

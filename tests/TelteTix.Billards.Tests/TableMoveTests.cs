@@ -77,8 +77,8 @@ namespace TelteTix.Billards.Tests
             DingShiVModel vm = new DingShiVModel();
             bool edit = _notifies.GetSingleNotify(table.Gid) != null;
             vm.InitializeWin(Cached(table), null, new Dictionary<string, object> { { "parentVM", null }, { "refreshName", "SetCurrentModel" } });
-            FieldInfo read = typeof(DingShiVModel).GetField("_notifiesModel", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(SpinWait.SpinUntil(() => read.GetValue(vm) != null && vm.IsEdit == edit, 5000));
+            FieldInfo notifyField = typeof(DingShiVModel).GetField("_notifiesModel", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(SpinWait.SpinUntil(() => notifyField.GetValue(vm) != null && vm.IsEdit == edit, 5000));
             vm.TimingLength = minutes;
             UpToMessageBox(() => vm.TimingBtnCmd.Execute(null));
             return vm;
