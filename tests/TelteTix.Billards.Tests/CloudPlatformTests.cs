@@ -146,7 +146,7 @@ namespace TelteTix.Billards.Tests
             Store(new SysSettingModel { Gid = Guid.NewGuid(), MerId = 7 });
             Assert.Equal(7, Cache.SysSettings.MerId);
             string payNumber = "Z" + OrderHelperUtil.GenerateOrderNo("P");
-            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 30, MergeRole = 2 });
+            OrdersModel order = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 30, MergeRole = (int)BallMergeRole.Parent });
             OrdersModel merged = Store(new OrdersModel { OrId = Guid.NewGuid(), MerId = 7, EndTime = DateTime.Now, PaidAmounts = 0, AccountsAmounts = 10, MergeToOrder = order.OrId });
             OrdersModel bill = new OrdersModel { PayType = 9, PayTerminal = 1, Change = 0, PaidAmounts = 40, RecCardMoney = 40, PayNumber = payNumber };
             Assert.True(new FrontBll().SettleBall(bill, new List<OrdersModel> { order, merged }, 0, 1));

@@ -112,7 +112,7 @@ namespace TelteTix.Billards.Tests
         public void AWalkInSalePaidInCashIsSavedOnceAsPaidWithChange()
         {
             Store(new OrdersModel { OrId = Guid.NewGuid(), OrderNumber = "7", CustomerType = (byte)CustomerType.Retails, Status = 1 });
-            Store(new OrdersModel { OrId = Guid.NewGuid(), OrderNumber = "99", CustomerType = 1, Status = 1 });
+            Store(new OrdersModel { OrId = Guid.NewGuid(), OrderNumber = "99", CustomerType = (byte)CustomerType.GeneralCustomers, Status = 1 });
             var vm = SalePage();
             vm.AddGoodsCommand.Execute(Pick(vm, "1001"));
             Pick(vm, "1002");

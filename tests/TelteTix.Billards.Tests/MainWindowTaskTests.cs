@@ -28,8 +28,8 @@ namespace TelteTix.Billards.Tests
         [Fact]
         public void ANoticeCancelledThroughTheViewModelLeavesTheList()
         {
-            NotifiesModel kept = Store(new NotifiesModel { Gid = Guid.NewGuid(), TypeId = 1, PhoneNo = "13800000000", CreatedOn = DateTime.Now.AddMinutes(-2) });
-            NotifiesModel cancelled = Store(new NotifiesModel { Gid = Guid.NewGuid(), TypeId = 0, CreatedOn = DateTime.Now.AddMinutes(-1) });
+            NotifiesModel kept = Store(new NotifiesModel { Gid = Guid.NewGuid(), TypeId = (int)NotifyType.预约, PhoneNo = "13800000000", CreatedOn = DateTime.Now.AddMinutes(-2) });
+            NotifiesModel cancelled = Store(new NotifiesModel { Gid = Guid.NewGuid(), TypeId = (int)NotifyType.定时, CreatedOn = DateTime.Now.AddMinutes(-1) });
             var vm = new NotifiesVModel();
             vm.LoadData();
             WaitFor(() => vm.ObservNotifyList != null && vm.ObservNotifyList.Count == 2);

@@ -219,7 +219,7 @@ namespace TelteTix.Billards.Tests
             List<ExtendOrdersModel> rows = Unpaid();
             Assert.Equal(2, rows.Count);
             Assert.All(rows, o => Assert.True(o.MergeToOrder == null && o.MergeRole == 0 && o.Status == 0));
-            Assert.Single(Bill(new OrdersModel(), 1, main));
+            Assert.Single(Bill(new OrdersModel(), (byte)CustomerType.GeneralCustomers, main));
         }
 
         /// <summary>

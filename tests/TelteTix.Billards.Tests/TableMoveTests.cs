@@ -59,7 +59,7 @@ namespace TelteTix.Billards.Tests
         {
             return _notifies.FixedTbTime(new NotifiesModel
             {
-                Gid = Guid.NewGuid(), BtId = table.Gid, TypeId = 0, NotifyStatus = 0, TimeLength = minutes,
+                Gid = Guid.NewGuid(), BtId = table.Gid, TypeId = (int)NotifyType.定时, NotifyStatus = 0, TimeLength = minutes,
                 NotifyTime = Cached(table).StartTime.Value.AddMinutes(minutes), CreatedOn = DateTime.Now
             });
         }
