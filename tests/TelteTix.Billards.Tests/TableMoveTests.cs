@@ -59,7 +59,7 @@ namespace TelteTix.Billards.Tests
         {
             return _notifies.FixedTbTime(new NotifiesModel
             {
-                Gid = Guid.NewGuid(), BtId = table.Gid, TypeId = 0, NotifyStatus = 0, TimeLength = minutes,
+                Gid = Guid.NewGuid(), BtId = table.Gid, TypeId = (int)NotifyType.定时, NotifyStatus = 0, TimeLength = minutes,
                 NotifyTime = Cached(table).StartTime.Value.AddMinutes(minutes), CreatedOn = DateTime.Now
             });
         }
@@ -77,8 +77,8 @@ namespace TelteTix.Billards.Tests
             DingShiVModel vm = new DingShiVModel();
             bool edit = _notifies.GetSingleNotify(table.Gid) != null;
             vm.InitializeWin(Cached(table), null, new Dictionary<string, object> { { "parentVM", null }, { "refreshName", "SetCurrentModel" } });
-            FieldInfo read = typeof(DingShiVModel).GetField("_notifiesModel", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(SpinWait.SpinUntil(() => read.GetValue(vm) != null && vm.IsEdit == edit, 5000));
+            FieldInfo notifyField = typeof(DingShiVModel).GetField("_notifiesModel", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(SpinWait.SpinUntil(() => notifyField.GetValue(vm) != null && vm.IsEdit == edit, 5000));
             vm.TimingLength = minutes;
             UpToMessageBox(() => vm.TimingBtnCmd.Execute(null));
             return vm;
