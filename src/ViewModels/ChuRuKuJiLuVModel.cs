@@ -164,19 +164,19 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return;
             }
-            var realize = Condition;
+            var condition = Condition;
             var regex = new Regex("^[a-zA-Z]+$");
             // A search made only of letters matches the short code case-insensitively. Records
             // with no short code are never matched.
             if (regex.IsMatch(Condition))
             {
                 //是英文字母 全部小写处理
-                realize = realize.ToLower();
-                where = x => !string.IsNullOrEmpty(x.ShortCode) && x.ShortCode.ToLower().IndexOf(realize) >= 0;
+                condition = condition.ToLower();
+                where = x => !string.IsNullOrEmpty(x.ShortCode) && x.ShortCode.ToLower().IndexOf(condition) >= 0;
             }
             else
             {
-                where = g => g.No.StartsWith(realize) || g.No.EndsWith(realize) || g.No.IndexOf(realize) >= 0 || g.Name.IndexOf(realize) >= 0;
+                where = g => g.No.StartsWith(condition) || g.No.EndsWith(condition) || g.No.IndexOf(condition) >= 0 || g.Name.IndexOf(condition) >= 0;
             }
             ResearchLogic();
         }
