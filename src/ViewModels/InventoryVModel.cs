@@ -130,20 +130,20 @@ namespace TelteTix.Billards.PC.ViewModels
                     return;
                 }
                 string pwd = Md5Manger.Md5Encrypt(Password, Md5EncryptType.Bit32);
-                UserInfoModel Userline = _userBll.GetUserModel(UserNumber, pwd, Convert.ToInt32(Cache.Merchant.MerId));
-                if (Userline == null)
+                UserInfoModel user = _userBll.GetUserModel(UserNumber, pwd, Cache.Merchant.MerId);
+                if (user == null)
                 {
                     ErrorMess = "密码或用户名错误！请重试！";
                     return;
                 }
-                if (Userline.Type != 6 ||
-                    Userline.Type == null)
+                if (user.Type != 6 ||
+                    user.Type == null)
                 {
                     ErrorMess = "您不是库存管理员，无法进行库存管理！";
                     return;
                 }
 
-                UserName = Userline.UserName;
+                UserName = user.UserName;
                 IsLogined = true;                
                 CloosDialogWin();
             };
@@ -265,8 +265,8 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 //删除原有历史记录
                 WareHousingRec.Clear();
-                int num = OperationType ? SelectedGoods.Inventory - number : SelectedGoods.Inventory + number;
-                Resualt = new InventoryBll().InventoryChangeInventory(SelectedGoods.Gid, SelectedGoods.Inventory, num, UserName);
+                int newInventory = OperationType ? SelectedGoods.Inventory - number : SelectedGoods.Inventory + number;
+                Resualt = new InventoryBll().InventoryChangeInventory(SelectedGoods.Gid, SelectedGoods.Inventory, newInventory, UserName);
                 if (Resualt)
                 {
                     ListGoodsModel = new ObservableCollection<GoodsModel>(ListGoodsModel);
@@ -274,13 +274,13 @@ namespace TelteTix.Billards.PC.ViewModels
                     {
                         Name = SelectedGoods.Name,
                         HandleType = OperationType,
-                        Remark = SelectedGoods.Inventory + "/" + num,
+                        Remark = SelectedGoods.Inventory + "/" + newInventory,
                         CreatedBy = UserName,
                         CreatedOn = CacheData.StampToDateTime(),
                         Number = number,
                     });
 
-                    SelectedGoods.Inventory = num;
+                    SelectedGoods.Inventory = newInventory;
                     Cache.IsRefreshGoods = true;  //通知其他界面刷新商品缓存
                 }
 
@@ -501,9 +501,6 @@ namespace TelteTix.Billards.PC.ViewModels
         #region 数据分页事件
         public void PageIndex(object para)
         {
-            Dictionary<string, int> paras = (Dictionary<string, int>)para;
-            int PageSize =  Convert.ToInt32(paras["PageSize"]);
-            int PageIndex = Convert.ToInt32(paras["PageIndex"]);
             PageIndexPrivate(para);
         }
 
