@@ -21,7 +21,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private BaseMultiPagerVModel _PagerVModel;
         private BaseMultiPagerVModel _PagerVModelBuyed;
         private Guid SelectedProductTypeId;
-        private int ProduceTypeIndex;
+        private int ProductTypeIndex;
         private int ProductTypeCount;
 
         CostPresentModel _CostModel;
@@ -53,14 +53,14 @@ namespace TelteTix.Billards.PC.ViewModels
         }
       
 
-        private List<ProductTypeModel> _prevProduceTypeName = new List<ProductTypeModel>();
-        public List<ProductTypeModel> PrevProduceTypeName
+        private List<ProductTypeModel> _productTypeList = new List<ProductTypeModel>();
+        public List<ProductTypeModel> ProductTypeList
         {
-            get { return _prevProduceTypeName ?? (_prevProduceTypeName = new List<ProductTypeModel>()); }
+            get { return _productTypeList ?? (_productTypeList = new List<ProductTypeModel>()); }
             set
             {
-                _prevProduceTypeName = value;
-                OnPropertyChanged("PrevProduceTypeName");
+                _productTypeList = value;
+                OnPropertyChanged("ProductTypeList");
             }
         }
 
@@ -289,7 +289,7 @@ namespace TelteTix.Billards.PC.ViewModels
             NavSandCommand = _navCommand;
             NavBackCommand = _navBack;
             NavBackCmd = _navBack;
-            ProductTypeCount = ProduceTypeIndex = 0;
+            ProductTypeCount = ProductTypeIndex = 0;
             Condition = string.Empty;
             ClearLocalData();
             // winType 1 means goods for an open table. Any other value starts a walk-in sale with
@@ -323,14 +323,10 @@ namespace TelteTix.Billards.PC.ViewModels
                 }
             }
 
-            Action<SanDanVModel> GetBuyListAction = (sandanmodel) =>
-            {
-                GetBuyList(sandanmodel);
-            };
              // Runs GetBuyList on the calling (UI) thread, so the table's existing purchases are
              // loaded and totalled before goods can be clicked. It runs after WindowType is set
              // because GetBuyList reads WindowType to decide whether to load the order.
-             GetBuyListAction(this);
+             GetBuyList(this);
  
         }
 
@@ -351,10 +347,10 @@ namespace TelteTix.Billards.PC.ViewModels
             // excludes the "全部" entry added at index 0, so indices 1 to ProductTypeCount map to
             // real categories.
             var list = Cache.ProductTypeList.OrderByDescending(o => o.TypeId).ThenBy(o => o.OrderBy).ToList();
-            PrevProduceTypeName.Clear();
+            ProductTypeList.Clear();
             ProductTypeName = "全部";
-            PrevProduceTypeName.Add(new ProductTypeModel { TypeName = "全部" });
-            PrevProduceTypeName.AddRange(list);
+            ProductTypeList.Add(new ProductTypeModel { TypeName = "全部" });
+            ProductTypeList.AddRange(list);
             ProductTypeCount = list.Count;
         }
 
@@ -643,10 +639,10 @@ namespace TelteTix.Billards.PC.ViewModels
                                 // saved line. For example, OldNumber 5 and Number 3 give -2, and 2
                                 // units are recorded as returned. Lines whose quantity went up
                                 // record nothing.
-                                int num = (buy.Number - buy.OldNumber).Value;
-                                if (num < 0)
+                                int difference = (buy.Number - buy.OldNumber).Value;
+                                if (difference < 0)
                                 {
-                                    AddRefundGoodsRec(buy, -num);
+                                    AddRefundGoodsRec(buy, -difference);
                                 }
                             }
                         }
@@ -736,13 +732,6 @@ namespace TelteTix.Billards.PC.ViewModels
 
         private void PageIndex(object para)
         {
-            if (para != null)
-            {
-                Dictionary<string, int> pagers = (Dictionary<string, int>)para;
-                int pageSize = pagers["PageSize"];//每页多少行
-                int pageIndex = pagers["PageIndex"];//第几页
-              
-            }
             // Paging reuses the last search condition, so moving between pages keeps the current
             // filter.
             GetGoodsList(searchCondition, this.SelectedProductTypeId, 1);
@@ -787,9 +776,9 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 // Page mode shows one slice of the selection. For example, pageSize 8 and
                 // pageIndex 2 skip 16 lines and show lines 17 to 24.
-                var temp = DicSelectedGoods.Skip(pageSize * pageIndex).Take(pageSize);
+                var pageLines = DicSelectedGoods.Skip(pageSize * pageIndex).Take(pageSize);
                 DicShowGoods.Clear();
-                foreach (var keyvalue in temp)
+                foreach (var keyvalue in pageLines)
                 {
 
                     DicShowGoods.Add(keyvalue);
@@ -923,46 +912,46 @@ namespace TelteTix.Billards.PC.ViewModels
         private void OnNextTypeCommand(object parameter)
         {
             // At the last category, "next" wraps round to the "全部" entry at index 0.
-            if( ProduceTypeIndex == ProductTypeCount)
+            if( ProductTypeIndex == ProductTypeCount)
             {
-                GetGoodsList(null, PrevProduceTypeName.First().Gid, 0);
+                GetGoodsList(null, ProductTypeList.First().Gid, 0);
                 ProductTypeName = "全部";
-                ProduceTypeIndex = 0;
+                ProductTypeIndex = 0;
                 return;
             }
            
             // When "全部" is showing, the next step always starts from index 0, whatever index was
             // kept before.
             if (ProductTypeName == "全部")
-                ProduceTypeIndex = 0;
-            ProductTypeName = PrevProduceTypeName[ProduceTypeIndex + 1].TypeName;
-            GetGoodsList(null, PrevProduceTypeName[ProduceTypeIndex + 1].Gid, 0);
-            ProduceTypeIndex++;
+                ProductTypeIndex = 0;
+            ProductTypeName = ProductTypeList[ProductTypeIndex + 1].TypeName;
+            GetGoodsList(null, ProductTypeList[ProductTypeIndex + 1].Gid, 0);
+            ProductTypeIndex++;
         }
 
         private void OnPrevTypeCommand(object parameter)
         {
             // At "全部", "previous" wraps round to the last category.
-            if (ProduceTypeIndex == 0)
+            if (ProductTypeIndex == 0)
             {
-                GetGoodsList(null, PrevProduceTypeName.Last().Gid, 0);
-                ProductTypeName = PrevProduceTypeName.Last().TypeName;
-                ProduceTypeIndex = PrevProduceTypeName.Count() - 1;
+                GetGoodsList(null, ProductTypeList.Last().Gid, 0);
+                ProductTypeName = ProductTypeList.Last().TypeName;
+                ProductTypeIndex = ProductTypeList.Count() - 1;
                 return;
             }
 
-            ProductTypeName = PrevProduceTypeName[ProduceTypeIndex - 1].TypeName;
+            ProductTypeName = ProductTypeList[ProductTypeIndex - 1].TypeName;
             // Stepping back from index 1 lands on "全部", which lists all goods with an empty type
             // id.
-            if (ProduceTypeIndex == 1)
+            if (ProductTypeIndex == 1)
             {
                 ProductTypeName = "全部";
                 GetGoodsList(null, Guid.Empty, 0);
-                ProduceTypeIndex = 0;
+                ProductTypeIndex = 0;
                 return;
             }
-            GetGoodsList(null, PrevProduceTypeName[ProduceTypeIndex - 1].Gid, 0);
-            ProduceTypeIndex--;
+            GetGoodsList(null, ProductTypeList[ProductTypeIndex - 1].Gid, 0);
+            ProductTypeIndex--;
         }
 
         private void OnSelectPrTypeCommand(object parameter)
@@ -972,17 +961,17 @@ namespace TelteTix.Billards.PC.ViewModels
                 return;
             }
 
-            var selectedPrTypeName = parameter as ProductTypeModel;
-            SelectedProductTypeId = selectedPrTypeName.Gid;
+            var selectedType = parameter as ProductTypeModel;
+            SelectedProductTypeId = selectedType.Gid;
            // The "全部" entry carries an empty Gid, which GetGoodsList takes to mean every category.
-           if (selectedPrTypeName.Gid == Guid.Empty)/*如果是全部就查询全部*/
+           if (selectedType.Gid == Guid.Empty)/*如果是全部就查询全部*/
             {
                 GetGoodsList(null, Guid.Empty, 0);
               
             }
             else
             {               
-                GetGoodsList(null, selectedPrTypeName.Gid, 0);
+                GetGoodsList(null, selectedType.Gid, 0);
             }
            
         }

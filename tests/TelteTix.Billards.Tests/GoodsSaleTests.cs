@@ -239,7 +239,7 @@ namespace TelteTix.Billards.Tests
             Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "2001", Name = "薯片", ShortCode = "sp", TypeId = snacks.Gid, SellPrice = 8, Inventory = 5 });
             Store(new GoodsModel { Gid = Guid.NewGuid(), Number = "2002", Name = "虾条", ShortCode = "xt", TypeId = snacks.Gid, SellPrice = 6, Inventory = 5 });
             var vm = SalePage();
-            vm.PrevProduceTypeName = new List<ProductTypeModel> { new ProductTypeModel { TypeName = "全部" }, snacks };
+            vm.ProductTypeList = new List<ProductTypeModel> { new ProductTypeModel { TypeName = "全部" }, snacks };
 
             vm.PrevTypeCommand.Execute(null);
             vm.PagerVModel.PageIndex = 0;
