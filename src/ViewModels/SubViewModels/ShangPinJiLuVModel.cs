@@ -195,12 +195,12 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// <summary>
         /// 点击thumbs.up出现的增加命令
         /// </summary>
-        private RelayCommand _indecreaseGoodsCmd;
-        public RelayCommand IndecreaseGoodsCmd
+        private RelayCommand _increaseGoodsCmd;
+        public RelayCommand IncreaseGoodsCmd
         {
             get
             {
-                return _indecreaseGoodsCmd ?? (_indecreaseGoodsCmd = new RelayCommand(IndecreaseGoods));
+                return _increaseGoodsCmd ?? (_increaseGoodsCmd = new RelayCommand(IncreaseGoods));
             }
         }
 
@@ -208,7 +208,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// 增加功能
         /// </summary>
         /// <param name="para"></param>
-        private void IndecreaseGoods(object para)
+        private void IncreaseGoods(object para)
         {
             if (para == null || IsBusy)
             {
@@ -223,9 +223,9 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// 修改发生变化的数据
         /// </summary>
         /// <param name="SelecteBuyModel">修改的实体</param>
-        /// <param name="IndecreaseNumber">变更数量</param>
+        /// <param name="change">变更数量</param>
         /// <param name="IsReturn">是否退单</param>
-        private void UpdateChangedData(BuyModel SelecteBuyModel, int IndecreaseNumber, bool IsReturn)
+        private void UpdateChangedData(BuyModel SelecteBuyModel, int change, bool IsReturn)
         {
             // Set before the background work starts and cleared only in the completion callback,
             // so taps during a change are ignored.
@@ -234,7 +234,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             this.parentVM.IsGoodsChanged = true;
             Action act = () =>
             {
-                var results = BuyBll.UpdateBuy(SelecteBuyModel, IndecreaseNumber);
+                var results = BuyBll.UpdateBuy(SelecteBuyModel, change);
                 if (results)
                 {
                     //重新读取页面数据库
