@@ -27,12 +27,12 @@ namespace TelteTix.Billards.PC.ViewModels
             }
         }
 
-        private WaiMaiBll _waiMainBll;
+        private WaiMaiBll _waiMaiBll;
         private bool _saving;
 
         private WaiMaiBll WaiMaiBll
         {
-            get { return _waiMainBll ?? (_waiMainBll = new WaiMaiBll()); }
+            get { return _waiMaiBll ?? (_waiMaiBll = new WaiMaiBll()); }
         }
 
         public override void InitializeData(BallTablesModel balltablemodel, RelayCommand BackCmd)
@@ -89,11 +89,11 @@ namespace TelteTix.Billards.PC.ViewModels
             act.BeginInvoke(price,null,null);            
         }
 
-        private void AddBentoRec(decimal BentoAccount)
+        private void AddBentoRec(decimal amount)
         {
             var bentoModel = new BentoModel();
             bentoModel.BentoId = Guid.NewGuid();
-            bentoModel.BentoAmount = BentoAccount;
+            bentoModel.BentoAmount = amount;
             // Each record carries the operator, server-derived time and current transaction number
             // for later reconciliation.
             bentoModel.CreatedBy = UserInfo.UserName;
