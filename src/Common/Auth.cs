@@ -23,16 +23,16 @@ namespace TelteTix.Billards.PC.Common
             {
                 return;
             }
-            // d must be a FrameworkElement; on other types c is null and setting Visibility
+            // d must be a FrameworkElement; on other types element is null and setting Visibility
             // throws.
-            var c = d as FrameworkElement;
+            var element = d as FrameworkElement;
             if (Cache.DicAuthority.ContainsKey(e.NewValue.ToString()))
             {
-                c.Visibility = Cache.DicAuthority[e.NewValue.ToString()] ? Visibility.Visible : Visibility.Collapsed;
+                element.Visibility = Cache.DicAuthority[e.NewValue.ToString()] ? Visibility.Visible : Visibility.Collapsed;
             }
             else
             {
-                c.Visibility = Visibility.Visible;
+                element.Visibility = Visibility.Visible;
             }
 
         }

@@ -13,15 +13,15 @@ namespace TelteTix.Billards.PC.Common
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var arr = values[0].ToString().Split(';');
+            var keys = values[0].ToString().Split(';');
             var index = System.Convert.ToInt32(values[1]);
             // An index outside the list shows the element. Example: "setting;viht" with index 2
             // gives Visible.
-            if (arr.Count() <= index || index < 0)
+            if (keys.Count() <= index || index < 0)
             {
                 return Visibility.Visible;
             }
-            var key = arr[index];
+            var key = keys[index];
             var result = Visibility.Visible;
             if (Cache.DicAuthority.ContainsKey(key))//如果包括 setting;viht[index=1]
             {

@@ -83,7 +83,7 @@ namespace TelteTix.Billards.PC.Common
                 DispatherO2OInfo.Start();//开启对外送订单的监控定时器
             }
         }
-        private static object obj = new Object();
+        private static object pollLock = new Object();
         static Action Ac_AsyncGetOrderPayInfo;
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace TelteTix.Billards.PC.Common
         {
             // The pool-thread poll holds the same lock, so a tick while a poll runs starts no
             // second one.
-            if (!Monitor.TryEnter(obj))
+            if (!Monitor.TryEnter(pollLock))
             {
                 return;//防止重入
             }
@@ -103,7 +103,7 @@ namespace TelteTix.Billards.PC.Common
             {
                 if (Ac_AsyncGetOrderPayInfo == null)
                 {
-                    Ac_AsyncGetOrderPayInfo = new Action(() => { lock (obj) { GetOrderPayInfo(); } });
+                    Ac_AsyncGetOrderPayInfo = new Action(() => { lock (pollLock) { GetOrderPayInfo(); } });
                 }
                 Ac_AsyncGetOrderPayInfo.BeginInvoke(null, null);
             }
@@ -113,7 +113,7 @@ namespace TelteTix.Billards.PC.Common
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(pollLock);
             }
         }
 
@@ -126,35 +126,35 @@ namespace TelteTix.Billards.PC.Common
 
             if (O2oPayNumber.Count > 0)
             {
-                foreach (var lstPayNumber in O2oPayNumber)
+                foreach (var payNumber in O2oPayNumber)
                 {
-                    TyResultModel revModel = PaymentBll.Instance.GetOrderPayInfo(lstPayNumber);
+                    TyResultModel revModel = PaymentBll.Instance.GetOrderPayInfo(payNumber);
                     // A null response keeps the number in the list so the next tick retries it.
                     if (revModel == null)
                     {
                         continue;
                     }
                     double payAmount = 0;
-                    int paymentstaus = 0;
+                    int paymentStatus = 0;
                     if (!string.IsNullOrEmpty(revModel.data.ToString()))
                     {
-                        JObject job = JsonHelper.JsonLinq(revModel.data.ToString());
+                        JObject payInfo = JsonHelper.JsonLinq(revModel.data.ToString());
 
-                        if (job != null)
+                        if (payInfo != null)
                         {
-                            payAmount = Convert.ToDouble(job["payAmount"]);
-                            paymentstaus = Convert.ToInt32(job["status"].ToString());
+                            payAmount = Convert.ToDouble(payInfo["payAmount"]);
+                            paymentStatus = Convert.ToInt32(payInfo["status"].ToString());
 
-                            var paytype = Convert.ToInt32(job["payWay"].ToString());
+                            var paytype = Convert.ToInt32(payInfo["payWay"].ToString());
                             // payWay -1 keeps the order pending. It is removed only after
                             // SaveO2OPayType succeeds, so a failed save is retried.
                             if (paytype != -1)
                             {
                                 //保存支付信息
-                                var isok = _orderBll.SaveO2OPayType(lstPayNumber, payAmount, paymentstaus);
+                                var isok = _orderBll.SaveO2OPayType(payNumber, payAmount, paymentStatus);
                                 if (isok)
                                 {
-                                    removePayNumber.Add(lstPayNumber);
+                                    removePayNumber.Add(payNumber);
                                 }
                             }
                         }

@@ -119,8 +119,7 @@ namespace TelteTix.Billards.PC.Common
             // or "-1" also pass.
             if (!decimal.TryParse((string)value, out n) || value.ToString().Length > 12)
             {
-                ValidationResult validate = new ValidationResult(false, "*输入的电话号码格式错误");
-                return validate;
+                return new ValidationResult(false, "*输入的电话号码格式错误");
             }
             return ValidationResult.ValidResult;
         }

@@ -121,29 +121,29 @@ namespace TelteTix.Billards.PC.Converters
             {
                 return "0";
             }
-            double d = 0;
+            double rounded = 0;
             // The value must be a boxed double. Rounding follows the merchant's BalanceType
             // setting.
-            double t = (double)value;
+            double amount = (double)value;
             switch ((BalanceType)Cache.SysSettings.BalanceType)
             {
                 case BalanceType.Normal:
                     // Math.Round defaults to banker's rounding: 2.345 becomes 2.34 and 2.5 becomes
                     // 2 under Cut.
-                    d = Math.Round(t, 2);
+                    rounded = Math.Round(amount, 2);
                     break;
                 case BalanceType.Cut:
-                    d = Math.Round(t, 0);
+                    rounded = Math.Round(amount, 0);
                     break;
                 case BalanceType.Raise:
                     // Raise rounds up to the next whole amount: 2.1 becomes 3 and an exact 3 stays 3.
-                    d = Math.Ceiling(t);
+                    rounded = Math.Ceiling(amount);
                     break;
                 default:
-                    d = Math.Round(t, 2);
+                    rounded = Math.Round(amount, 2);
                     break;
             }
-            return d;
+            return rounded;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -13,9 +13,9 @@ namespace TelteTix.Billards.PC.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string intvalue = value.ToString();
+            string typeId = value.ToString();
             string res = string.Empty;
-            switch(intvalue)
+            switch(typeId)
             {
                 case "0":
                     res = "定时";
