@@ -350,7 +350,7 @@ namespace TelteTix.Billards.PC.ViewModels
             MainWindowVModel.DispatcherTick = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal,
                         (o, e) =>
                         {
-                            MainWindowVModel.AsyncRefreshData(callback, MainWindowVModel.Tobj1);
+                            MainWindowVModel.AsyncRefreshData(HandleScanCode, MainWindowVModel.Tobj1);
                         },
                         Dispatcher.CurrentDispatcher)
             {
@@ -474,8 +474,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 if ((CardRecModel != null) && (CardRecModel.PhoneNum != null))  //判断手机号是否验证
                 {
                     VerifyScancodeCard();
-                    double rechargeCard = this.JieSModel.RecCardMoney + (this.InputCash ?? 0);
-                    double chargesAmount = rechargeCard;
+                    double chargesAmount = this.JieSModel.RecCardMoney + (this.InputCash ?? 0);
                     this.JieSModel.ZhaoLAccount = Plug.DoubleFormatDount(chargesAmount - this.JieSModel.YingSAmount); //找零
                     this.JieSModel.ShiSAmount = chargesAmount;//** 充值金额 
                     this.JieSModel.PayAccount = Convert.ToDouble(InputCash);
@@ -568,11 +567,11 @@ namespace TelteTix.Billards.PC.ViewModels
             AllOrderInfo.CustomerType = Convert.ToByte(JieSModel.HuiYuanType);
             AllOrderInfo.PayTerminal = int.Parse(JieSModel.ZhiFuType);
             AllOrderInfo.MobileNum = JieSModel.MobileNum;
-            foreach (var i in AllNeedPayOrders)
+            foreach (var order in AllNeedPayOrders)
             {
-                i.CustomerType = AllOrderInfo.CustomerType;
-                i.PayTerminal = AllOrderInfo.PayTerminal;
-                i.MobileNum = AllOrderInfo.MobileNum;
+                order.CustomerType = AllOrderInfo.CustomerType;
+                order.PayTerminal = AllOrderInfo.PayTerminal;
+                order.MobileNum = AllOrderInfo.MobileNum;
             }
             _orderCalc.GetOrderModelAccount(this.AllNeedPayOrders, AllOrderInfo);
             this.SetBasicPaymentInfo();
@@ -754,8 +753,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <param name="parameter"></param>
         private void OnSwitchMember(object parameter)
         {
-            var i = DiscountSource.Count;
-            if (i > 0)
+            if (DiscountSource.Count > 0)
             {
                 DisSelectIndex = 0;
             }
@@ -880,7 +878,7 @@ namespace TelteTix.Billards.PC.ViewModels
             VerifyMobile();
         }
 
-        private void OnPhoneChangedCommand(object pard)
+        private void OnPhoneChangedCommand(object parameter)
         {
             if ((CardRecModel != null) && (CardRecModel.PhoneNum != null))  //判断手机号是否验证
             {
@@ -905,19 +903,19 @@ namespace TelteTix.Billards.PC.ViewModels
             }
 
             //***查询充值卡工位
-            int resultResult = _openBll.ValidateMobilenumber(ref _cardInfo, JieSModel.MobileNum, Convert.ToInt32(CacheData.MerchantID), Convert.ToInt32(JieSModel.YingSTeBi));
+            int verifyResult = _openBll.ValidateMobilenumber(ref _cardInfo, JieSModel.MobileNum, Convert.ToInt32(CacheData.MerchantID), Convert.ToInt32(JieSModel.YingSTeBi));
             //**对应充值卡返回编码
-            if (resultResult == 1) Messages.ShowMessage("网络异常，请选择其他方式支付！");
-            else if (resultResult == 2) Messages.ShowMessage("获取用户现金券余额失败!");
-            else if (resultResult == 3) Messages.ShowMessage("现金券余额不足!");
-            else if (resultResult == 4) Messages.ShowMessage("此手机号尚未开充值卡，请先开卡!");
-            else if (resultResult == 5) Messages.ShowMessage("未查到会员信息，请检查网络!");
-            if (resultResult == 1 || resultResult == 2 || resultResult == 3 || resultResult == 4 || resultResult == 5)
+            if (verifyResult == 1) Messages.ShowMessage("网络异常，请选择其他方式支付！");
+            else if (verifyResult == 2) Messages.ShowMessage("获取用户现金券余额失败!");
+            else if (verifyResult == 3) Messages.ShowMessage("现金券余额不足!");
+            else if (verifyResult == 4) Messages.ShowMessage("此手机号尚未开充值卡，请先开卡!");
+            else if (verifyResult == 5) Messages.ShowMessage("未查到会员信息，请检查网络!");
+            if (verifyResult == 1 || verifyResult == 2 || verifyResult == 3 || verifyResult == 4 || verifyResult == 5)
             {
                 _cardInfo = new OpenCardRecordModel();  //验证失败则
                 return false;
             }
-            if (resultResult == 0)//验证成功
+            if (verifyResult == 0)//验证成功
             {   
                 CardRecModel = _cardInfo;
                 VerifyScancodeCard();
@@ -946,14 +944,12 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private bool VerifyScancodeCard()
         {
-            double zhaoLing = 0;
-            int teBi = 0;
-            zhaoLing = Plug.DoubleFormatDount(this.JieSModel.YingSAmount - (this.InputCash ?? 0));
-            teBi = this.JieSModel.YingSTeBi;
+            double zhaoLing = Plug.DoubleFormatDount(this.JieSModel.YingSAmount - (this.InputCash ?? 0));
+            int teBi = this.JieSModel.YingSTeBi;
             if (zhaoLing <= 0) //应收金额为0时不需要查询
             {
                 this.JieSModel.RcCardAccount = AllOrderInfo.CustomerType == (int)CustomerType.MemberPrice ? "¥ " + 0 + "+" + teBi + "现金券" : "¥ " + 0;
-                AllOrderInfo.RecCardMoney = Convert.ToDouble(0);
+                AllOrderInfo.RecCardMoney = 0;
             }
             else if ((CardRecModel != null) && (CardRecModel.PhoneNum != null))
             {
@@ -967,8 +963,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 ConvertJieToOrder(ref order);
                 CacheData.CheckCardPay(CardRecModel, order, ref ProductAmount,
                     ref MasterAmount, ref BentToAmount, ref KanTaiAmount, ref ballAmount, ref CardPayIsenough);
-                double realAmount = 0;
-                realAmount = ProductAmount + MasterAmount + BentToAmount;//可用总金额
+                double realAmount = ProductAmount + MasterAmount + BentToAmount;//可用总金额
 
                 double CardRealamout = (CardRecModel.CardBalance ?? 0) + CardRecModel.TotalDonateMoney;
                 if (realAmount > CardRealamout)
@@ -1065,13 +1060,13 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 status = 1;
             }
-            var result3 = GetSelectedIndex();
+            var selectedIndex = GetSelectedIndex();
             if (JieSModel.ZhiFuType == "5" && _cardInfo.PhoneNum == null)
             {
                 Messages.ShowMessage("请扫取APP二维码!");
                 return;
             }
-            if ((result3.Contains("4") || result3.Contains("3")) && (CardRecModel != null))
+            if ((selectedIndex.Contains("4") || selectedIndex.Contains("3")) && (CardRecModel != null))
             {
                 if (string.IsNullOrEmpty(this.JieSModel.MobileNum))
                 {
@@ -1101,7 +1096,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 return;
             }
             //签单验证
-            if (result3.Contains("5"))
+            if (selectedIndex.Contains("5"))
             {
                 if (!VerifyMarginCust())
                 {
@@ -1109,7 +1104,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 }
             }
             //验证线上支付
-            if (result3.Contains("2"))
+            if (selectedIndex.Contains("2"))
             {
                 if (!VerifyScancodeOnline())
                 {
@@ -1122,8 +1117,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             #endregion
             {
-                bool result = true;
-                result = _frontBll.SettleBall(TempOrderInfo, AllNeedPayOrders, (int)status, 0);
+                bool result = _frontBll.SettleBall(TempOrderInfo, AllNeedPayOrders, (int)status, 0);
                 if ((int)status != 1) return;
                 if (!result)
                 {
@@ -1258,7 +1252,7 @@ namespace TelteTix.Billards.PC.ViewModels
         }
 
         #region 扫码支付
-        public void callback()
+        public void HandleScanCode()
         {
             string code = InternetState.GetDecodeString();
             if ((code.Length > 0) && (code != "-2"))
@@ -1373,7 +1367,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception e)
             {
-                LogHelper.ErrorLog("frmSdSettlement->PayThread", e, true);
+                LogHelper.ErrorLog("JieSuanVModel->PayThread", e, true);
                 JieSModel.ScanCodeInfo = "扫码支付中断，请重试";
             }
         }
@@ -1381,8 +1375,7 @@ namespace TelteTix.Billards.PC.ViewModels
         #region UIOperation
         private void WrapOrder()
         {
-            int o2OStatus = 0;
-            o2OStatus = PaymentBll.Instance.GetOrderStatus(o2OPayNum, "0");
+            int o2OStatus = PaymentBll.Instance.GetOrderStatus(o2OPayNum, "0");
             if (o2OStatus != 0)
             {
                 DealAccount(1);
@@ -1472,7 +1465,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private void OnPrintOrderCommand(object parameter)
         {
             if (!Messages.ShowMessageDialog("确定临时打印票据吗？")) return;
-            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(callBack =>
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(state =>
             {
                 foreach (var orderinfo in AllNeedPayOrders)
                 {
@@ -1602,7 +1595,7 @@ namespace TelteTix.Billards.PC.ViewModels
             TempOrderInfo.PayNumber = Cache.CreatResModel.O2O_trade_no;
             TempOrderInfo.RecCardMoney = JieSModel.YingSAmount;//结算金额 
             #endregion
-            var result = _frontBll.SettleBall(TempOrderInfo, AllNeedPayOrders, (int)status, 1);
+            _frontBll.SettleBall(TempOrderInfo, AllNeedPayOrders, (int)status, 1);
         }
 
 
@@ -1613,8 +1606,8 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return true;
             }
-            int maxtobi = sign * tobi;
-            if (!O2OConnect.AddTshTeBi(CardRecModel.CardNum, MerchantBll.MerModel.MerNumber.ToString(), MerchantBll.MerModel.MerchantsName, Convert.ToString(maxtobi)))
+            int signedTobi = sign * tobi;
+            if (!O2OConnect.AddTshTeBi(CardRecModel.CardNum, MerchantBll.MerModel.MerNumber.ToString(), MerchantBll.MerModel.MerchantsName, Convert.ToString(signedTobi)))
             {
                 Messages.ShowMessage(sign < 0 ? "扣除现金券失败！" : "退回现金券失败！");
                 return false;
