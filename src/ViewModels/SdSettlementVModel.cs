@@ -271,7 +271,6 @@ namespace TelteTix.Billards.PC.ViewModels
                     {
                         continue;
                     }
-                    var p = Cache.DicProductListByNotDelete[item.Code];
                     total += (item.Number ?? 0) * (item.Price == null ? 0 : Convert.ToDouble(item.Price));
                 }
             }
@@ -495,27 +494,27 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     // Return codes 1 to 4 are failures, each shown with its own message; only 0
                     // copies the validated card into CardInfo and recomputes.
-                    int cardSuccess = new OpenCardRecordBll().ValidateMobilenumber(ref _cardInfo, model.Mobile, Convert.ToInt32(CacheData.MerchantID),0);
+                    int verifyResult = new OpenCardRecordBll().ValidateMobilenumber(ref _cardInfo, model.Mobile, Convert.ToInt32(CacheData.MerchantID),0);
 
-                    if (cardSuccess == 1)
+                    if (verifyResult == 1)
                     {
                         Messages.ShowMessage("网络连接有误!");
 
                     }
-                    else if (cardSuccess == 2)
+                    else if (verifyResult == 2)
                     {
                         Messages.ShowMessage("获取用户现金券余额失败!");
 
                     }
-                    else if (cardSuccess == 3)
+                    else if (verifyResult == 3)
                     {
                         Messages.ShowMessage("现金券余额不足!");
                     }
-                    else if (cardSuccess == 4)
+                    else if (verifyResult == 4)
                     {
                         Messages.ShowMessage("此手机号尚未开充值卡，请先开卡!");
                     }
-                    if (cardSuccess == 1 || cardSuccess == 2 || cardSuccess == 3 || cardSuccess == 4)
+                    if (verifyResult == 1 || verifyResult == 2 || verifyResult == 3 || verifyResult == 4)
                     {
                         // Throws away any partial card data that ValidateMobilenumber wrote
                         // through the ref argument, so later amount steps do not use it.
@@ -523,7 +522,7 @@ namespace TelteTix.Billards.PC.ViewModels
                         OrderModel.ScanCodeInfo = "扫码支付中断，请重试";
                         return;
                     }
-                    else if (cardSuccess == 0)
+                    else if (verifyResult == 0)
                     {
                         CardInfo = _cardInfo;
                         RefreshData();
@@ -533,7 +532,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception ex)
             {
-                LogHelper.ErrorLog("frmSdSettlement->PayThread", ex);
+                LogHelper.ErrorLog("SdSettlementVModel->PayThread", ex);
             }
 
         }
@@ -543,8 +542,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void WrapOrder(object sender, EventArgs e)
         {
-            int status = 0;
-            status = PaymentBll.Instance.GetOrderStatus(o2OPayNum, "0");
+            int status = PaymentBll.Instance.GetOrderStatus(o2OPayNum, "0");
             // Any non-zero status from GetOrderStatus is taken as paid. The polling timer is
             // stopped before OnSettlementCommand(1) so the order is not finalised twice on the
             // next tick.
@@ -719,31 +717,31 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("请输入正确格式的手机号码！"); return;
             }
 
-            int cardSuccess = new OpenCardRecordBll().ValidateMobilenumber(ref _cardInfo, OrderModel.MobileNum, Convert.ToInt32(CacheData.MerchantID),0);
+            int verifyResult = new OpenCardRecordBll().ValidateMobilenumber(ref _cardInfo, OrderModel.MobileNum, Convert.ToInt32(CacheData.MerchantID),0);
 
-            if (cardSuccess == 1)
+            if (verifyResult == 1)
             {
                 Messages.ShowMessage("网络连接有误!");
 
             }
-            else if (cardSuccess == 2)
+            else if (verifyResult == 2)
             {
                 Messages.ShowMessage("获取用户充值卡余额失败!");
 
             }
-            else if (cardSuccess == 3)
+            else if (verifyResult == 3)
             {
                 Messages.ShowMessage("用户已经购买充值项目!");
             }
-            else if (cardSuccess == 4)
+            else if (verifyResult == 4)
             {
                 Messages.ShowMessage("此手机号尚未开充值卡，请先开卡!");
             }
-            if (cardSuccess == 1 || cardSuccess == 2 || cardSuccess == 3 || cardSuccess == 4)
+            if (verifyResult == 1 || verifyResult == 2 || verifyResult == 3 || verifyResult == 4)
             {
                 return;
             }
-            else if (cardSuccess == 0)
+            else if (verifyResult == 0)
             {
                 CardInfo = _cardInfo;
                 RefreshData();
@@ -837,7 +835,7 @@ namespace TelteTix.Billards.PC.ViewModels
             double totalMoney = 0;   //充值卡可使用总余额
             if (amount <= 0)
             {
-                OrderModel.RecCardMoney = OrderModel.RecCardMoney = 0;
+                OrderModel.RecCardMoney = 0;
                 OrderModel.CardAccount = OrderModel.RcCardAccount = OrderModel.RecCardMoney.ToString();
                 if (PayTypes == 3)
                 {
@@ -864,8 +862,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     //主要计算
                     Cache.CheckCardPay(_cardInfo, order, ref first, ref second, ref donateM,ref  CardPayIsenough);
                     //充值卡付款总额  
-                    double cardAmount = 0;
-                    cardAmount = (first + second + donateM);
+                    double cardAmount = (first + second + donateM);
                     //卡内所有金额之和
                     totalMoney = (_cardInfo.CardBalance ?? 0) + _cardInfo.TotalDonateMoney;
                     //如果算出来的实际付款额大于卡内余额 则选实付为卡内总余额
@@ -915,7 +912,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 签单
         /// </summary>
-        public bool OnSignCommandCommand(MarginCustomerModel para)
+        public bool DealMarginCust(MarginCustomerModel para)
         {
             if (para == null) { return false; }
             MarCustM = para;
@@ -1150,7 +1147,7 @@ namespace TelteTix.Billards.PC.ViewModels
         //取消退出结算界面时  清空order 和机器
         private void OnCancelCommand(object parameter)
         {
-            ClearOrder((object)0, true);
+            ClearOrder(0, true);
             CloseScancodeDevice();  //清空扫枪
                 GetGoodOrder();     //第二次进入执行OnTimeEvent逻辑 重置标题
           
@@ -1213,14 +1210,14 @@ namespace TelteTix.Billards.PC.ViewModels
         }
         private bool StartScancodeDevice()
         {
-            int type = TelteTix.Billards.Common.Util.InternetState.StartDevice();
+            int result = TelteTix.Billards.Common.Util.InternetState.StartDevice();
             if (MainWindowVModel.DispatcherTick != null && !MainWindowVModel.DispatcherTick.IsEnabled)
             {
                 MainWindowVModel.DispatcherTick.Start();
             }
             // A result of -2 or 6 from StartDevice means the device is unavailable; the tick
             // started just above is stopped again.
-            if (type == -2 || type == 6)
+            if (result == -2 || result == 6)
             {
                 MainWindowVModel.DispatcherTick.Stop();
                 Messages.ShowMessage("设备已断开，请重新连接设备！");
@@ -1318,15 +1315,15 @@ namespace TelteTix.Billards.PC.ViewModels
                 // Polls once per second until the server reports IsSynch. Then the order is
                 // printed with its QR file and the O2O timers start.
                 var result = CommandBll.GetPayNumSyncStatus(o2OPayNum);
-                bool data = false;
+                bool isSynch = false;
                 if (result != null)
                 {
-                    var obj = JsonHelper.JsonLinq(result.data.ToString());
-                    if (obj == null) { return; }
-                    data = (bool)obj["IsSynch"];
+                    var syncInfo = JsonHelper.JsonLinq(result.data.ToString());
+                    if (syncInfo == null) { return; }
+                    isSynch = (bool)syncInfo["IsSynch"];
                 }
 
-                if (data)
+                if (isSynch)
                 {
                     if (MainWindowVModel.DispatcherOrderStatus != null && MainWindowVModel.DispatcherOrderStatus.IsEnabled)
                     {
@@ -1424,15 +1421,15 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             try
             {
-                string str = InternetState.GetDecodeString();
+                string code = InternetState.GetDecodeString();
                 // An empty string means nothing was scanned yet; "-2" is treated as a device
                 // status rather than a code, so neither goes on to parsing.
-                if (str.Length > 0 && str != "-2")
+                if (code.Length > 0 && code != "-2")
                 {
                     bool isConnectedInternet = TelteTix.Billards.Common.Util.InternetState.IsConnectedInternet();
                     if (isConnectedInternet)
                     {
-                        var userOut = ScanPayHelper.GetUserFromQR(str);  //解析条形码 得到用户信息用户编码非法抛出异常
+                        var userOut = ScanPayHelper.GetUserFromQR(code);  //解析条形码 得到用户信息用户编码非法抛出异常
                         // A null result or one with an empty user name counts as a failed scan and
                         // keeps the device open for another try.
                         if (userOut == null || string.IsNullOrEmpty(userOut.UserName))
