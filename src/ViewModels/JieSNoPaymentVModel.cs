@@ -94,11 +94,11 @@ namespace TelteTix.Billards.PC.ViewModels
         /// Resets selection and the undo-merge button each time the page is entered; the commands
         /// passed in replace earlier ones.
         /// </summary>
-        public void LoadData(RelayCommand nvacRelayCommand, RelayCommand backRelayCommand, RelayCommand backNoHisCmd)
+        public void LoadData(RelayCommand navAllCommand, RelayCommand backRelayCommand, RelayCommand backNoHisCmd)
         {
             // Clearing first makes the later IsSelectOrders reset act on an empty collection.
             ObservOrders.Clear();
-            NavAllCmd = nvacRelayCommand;
+            NavAllCmd = navAllCommand;
             //NavBackCmd为从其他模块（如结算页面）返回未结算页面时触发的命令
             NavBackCmd = backRelayCommand;
             NavBackNoHisCmd = backNoHisCmd;//从添加明细或者无时返回
@@ -132,10 +132,10 @@ namespace TelteTix.Billards.PC.ViewModels
 
                 try
                 {
-                    int _total = 0;
+                    int total = 0;
 
                     _listOrders = _frontBll.GetNonPaymentListByPager(CacheData.MerID, PageIndex,
-                        PageSize, out _total);
+                        PageSize, out total);
 
                     #region 已经选择的         
                     // Rows on the new page that were chosen on earlier pages are marked selected
@@ -153,13 +153,13 @@ namespace TelteTix.Billards.PC.ViewModels
                     }                  
                     #endregion
 
-                    // On failure _total stays at its last value and _listOrders keeps the previous
+                    // On failure total stays at its last value and _listOrders keeps the previous
                     // page, which is shown again.
-                    PageDataCount = _total;
+                    PageDataCount = total;
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.ErrorLog("frmNonPayment->GetData", ex);
+                    LogHelper.ErrorLog("JieSNoPaymentVModel->GetData", ex);
                 }
             }));
 
@@ -176,8 +176,8 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             // More than one distinct OpenTableType among the selection fails; an empty selection
             // passes.
-            var probList = SelectOrderModel.Select(r => r.OpenTableType).Distinct();
-            if (probList.Count()>1)
+            var openTypes = SelectOrderModel.Select(r => r.OpenTableType).Distinct();
+            if (openTypes.Count()>1)
             {
                 Messages.ShowMessage(msg);
                 return false;
@@ -255,10 +255,10 @@ namespace TelteTix.Billards.PC.ViewModels
                             if (Messages.ShowMessageDialog("确定要解除所选内容的合并关系？"))
                             {
 
-                                var canncelmodels = SelectOrderModel.Where(s => !string.IsNullOrEmpty(s.MergeMessage));
+                                var mergedOrders = SelectOrderModel.Where(s => !string.IsNullOrEmpty(s.MergeMessage));
                                 // Only merged orders among the selection are sent; on success the
                                 // whole selection is cleared and the page reloaded.
-                                var isOk = _orderBll.CancelMergeRelation(canncelmodels);
+                                var isOk = _orderBll.CancelMergeRelation(mergedOrders);
                                 if (isOk)
                                 {
                                     Messages.ShowMessage("已解除合并关系！");
@@ -277,9 +277,9 @@ namespace TelteTix.Billards.PC.ViewModels
         private RelayCommand _cancelMargeCommand;
 
 
-        private void OperationTable(object sender)
+        private void OperationTable(object parameter)
         {
-            Dictionary<string, object> dic = sender as Dictionary<string, object>;
+            Dictionary<string, object> dic = parameter as Dictionary<string, object>;
             var tag = dic["navid"].ToString();
             // H005003 proceeds with an empty selection; every other action needs one order or
             // more.
@@ -302,7 +302,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             // Navigation happens only when the matching check passes; other tags go straight
             // through.
-            NavAllCmd.Execute(sender);
+            NavAllCmd.Execute(parameter);
 
         }
 
@@ -325,13 +325,13 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("合并的订单不能超过5个！");
                 return false;
             }
-            BallTablesModel btlist = null;
+            BallTablesModel table = null;
             for (int i = 0; i < SelectOrderModel.Count; i++)
             {
                 // SingleOrDefault throws if two cached tables share the same Gid.
-                btlist = Bll.Cache.BallTablesList.SingleOrDefault(b => b.Gid == SelectOrderModel[i].BtId);
+                table = Bll.Cache.BallTablesList.SingleOrDefault(b => b.Gid == SelectOrderModel[i].BtId);
 
-                if ( btlist==null)
+                if ( table==null)
                 {
                      Messages.ShowMessage(SelectOrderModel[i].TableName + "球台不存在！");
                     return false;
@@ -383,24 +383,24 @@ namespace TelteTix.Billards.PC.ViewModels
         private bool IsExitNormalBall(OrdersModel orModel)
         {
             // Types not listed keep the Idle status, the same as TimeNormal.
-            OpenTableTypeTemp tt = (OpenTableTypeTemp)(orModel.OpenTableType);
-            TableStatus _tbStatus = TableStatus.Idle;
-            switch (tt)
+            OpenTableTypeTemp openType = (OpenTableTypeTemp)(orModel.OpenTableType);
+            TableStatus tableStatus = TableStatus.Idle;
+            switch (openType)
             {
                 case OpenTableTypeTemp.TimeNormal:                    
-                    _tbStatus  = TableStatus.Idle;
+                    tableStatus  = TableStatus.Idle;
                     break;
                 case OpenTableTypeTemp.TimeLeisure:                   
-                    _tbStatus = TableStatus.TimeLeisureTable;
+                    tableStatus = TableStatus.TimeLeisureTable;
                     break;
                 case OpenTableTypeTemp.TimeHoliday:                    
-                     _tbStatus = TableStatus.TimeHolidayTable;
+                     tableStatus = TableStatus.TimeHolidayTable;
                     break;                
             }
 
             // Needs at least one table in the matching status that was not opened by phone.
             var tbList = Bll.Cache.BallTablesList
-                .Where(b => b.Status == (int)_tbStatus
+                .Where(b => b.Status == (int)tableStatus
                     && string.IsNullOrEmpty(b.OrderModelInfo.OpenTablePhone))
                 .ToList();
             
@@ -420,8 +420,8 @@ namespace TelteTix.Billards.PC.ViewModels
             {               
                 foreach (var item in SelectOrderModel)
                 {
-                    var tt = Bll.Cache.BallTablesList.FirstOrDefault(p => p.Gid == item.BtId);
-                    if (tt == null)
+                    var table = Bll.Cache.BallTablesList.FirstOrDefault(p => p.Gid == item.BtId);
+                    if (table == null)
                     {
                         Messages.ShowMessage(item.TableName + "已经被删除了，无法结算!");
                         return false;

@@ -87,10 +87,10 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void GetData()
         {
-            int pageCount = 0;
+            int rowCount = 0;
             // Only orders settled today are loaded, paged on the server, with the total returned
-            // through pageCount.
-            var list = new OrderBll().GetTodayPaidOrderList(this.PagerVModel.PageSize, this.PagerVModel.PageIndex, out pageCount);//获取今日结算订单
+            // through rowCount.
+            var list = new OrderBll().GetTodayPaidOrderList(this.PagerVModel.PageSize, this.PagerVModel.PageIndex, out rowCount);//获取今日结算订单
             // A null result leaves the previous page and count in place.
             if (list == null)
             {
@@ -99,7 +99,7 @@ namespace TelteTix.Billards.PC.ViewModels
 
             ExtendOrdersModelList = new ObservableCollection<ExtendOrdersModel>(list);
             AddRowNumbers(ExtendOrdersModelList, PagerVModel.PageSize * PagerVModel.PageIndex);
-            PagerVModel.PageDataCount = pageCount;
+            PagerVModel.PageDataCount = rowCount;
         }
         #endregion
 
@@ -128,10 +128,9 @@ namespace TelteTix.Billards.PC.ViewModels
                     return;
                 }
                 var orderInfo = para as ExtendOrdersModel;
-                var orders = new List<OrdersModel>();
                 // Orders merged into this one are printed together with it, and the selected order
                 // is added last.
-                orders = new OrderBll().GetMergeLst(orderInfo.OrId);
+                var orders = new OrderBll().GetMergeLst(orderInfo.OrId);
                 if (orders == null)
                 {
                     orders = new List<OrdersModel>();
