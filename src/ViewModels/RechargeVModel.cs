@@ -275,8 +275,8 @@ namespace TelteTix.Billards.PC.ViewModels
 			}
 			// This repeats the lookup with CacheData.MerID instead of the MerchantID used during
 			// validation. A record that has a PhoneNum means the number already has a card.
-			OpenCardRecordModel renewOpenCard = _openCardBll.IsExitCardByPhone(InputPhoneNum, CacheData.MerID);
-			if (renewOpenCard != null && renewOpenCard.PhoneNum != null)
+			OpenCardRecordModel existingCard = _openCardBll.IsExitCardByPhone(InputPhoneNum, CacheData.MerID);
+			if (existingCard != null && existingCard.PhoneNum != null)
 			{
 				Messages.ShowMessage("此手机号已开过卡了,不能再开通!");
 				return;
@@ -427,7 +427,7 @@ namespace TelteTix.Billards.PC.ViewModels
 			}
 			catch (Exception ex)
 			{
-				LogHelper.ErrorLog("frmRefill->lblQueRen_Click", ex, true);
+				LogHelper.ErrorLog("RechargeVModel->Recharge", ex, true);
 			}
 		}
 
@@ -580,12 +580,12 @@ namespace TelteTix.Billards.PC.ViewModels
 		{
 			try
 			{
-				bool flag = true;
+				bool hasInvitedCode = true;
 				if (string.IsNullOrEmpty(CacheData.InvitedCode) && !(await MerchantBll.GetInvitedCode()))
 				{
-					flag = false;
+					hasInvitedCode = false;
 				}
-				if (!flag || string.IsNullOrEmpty(CacheData.InvitedCode))
+				if (!hasInvitedCode || string.IsNullOrEmpty(CacheData.InvitedCode))
 				{
 					OpenInvitedFrom();
 				}

@@ -227,24 +227,24 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             get
             {
-                return _loadMemberTemplateCommand ?? (_loadMemberTemplateCommand = new RelayCommand(() => { ImportMember(); }));
+                return _loadMemberTemplateCommand ?? (_loadMemberTemplateCommand = new RelayCommand(() => { OpenMemberTemplate(); }));
             }
         }
         /// <summary>
         /// 开卡模板下载
         /// </summary>
-        private void ImportMember()
+        private void OpenMemberTemplate()
         {
             try
             {
-                NPOIHelper _npoiHelper = new NPOIHelper();
+                NPOIHelper npoiHelper = new NPOIHelper();
                 // An empty path from BuildEmptyExcel falls back to the template shipped under the
                 // application folder, which is renamed before opening.
-                var filePath = _npoiHelper.BuildEmptyExcel();
+                var filePath = npoiHelper.BuildEmptyExcel();
                 if (string.IsNullOrEmpty(filePath))
                 {
                     filePath = AppDomain.CurrentDomain.BaseDirectory + @"Templates\MemberImport.xls";
-                    _npoiHelper.SetSheetName(filePath);
+                    npoiHelper.SetSheetName(filePath);
 
                 }
                 // Opens the file with whatever program Windows associates with .xls.
@@ -256,7 +256,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             catch (Exception ex)
             {
-                LogHelper.ErrorLog("lblImportMember_Click", ex);
+                LogHelper.ErrorLog("SearchMemberVModel->OpenMemberTemplate", ex);
             }
 
         }
@@ -298,8 +298,8 @@ namespace TelteTix.Billards.PC.ViewModels
             CacheData.ProgressMsgAction = new Action<double, double>((double current, double total) => {
                 // Integer truncation: 0.999 becomes 99, and a zero total divides to NaN or
                 // infinity before the cast.
-                int a = (int)((current / total) * 100);
-                ImportMsg = string.Format(" 已导入...{0}%", a.ToString());
+                int percent = (int)((current / total) * 100);
+                ImportMsg = string.Format(" 已导入...{0}%", percent.ToString());
             });
         }
 
@@ -310,10 +310,10 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 取消查询
         /// </summary>
-        private RelayCommand _CancleSearchGoodsCommand;
-        public RelayCommand CancleSearchGoodsCommand
+        private RelayCommand _CancleSearchMemberCommand;
+        public RelayCommand CancleSearchMemberCommand
         {
-            get { return _CancleSearchGoodsCommand ?? (_CancleSearchGoodsCommand = new RelayCommand(OnCancleSearchGoodsCommand)); }
+            get { return _CancleSearchMemberCommand ?? (_CancleSearchMemberCommand = new RelayCommand(OnCancleSearchMemberCommand)); }
         }
         /// <summary>
         /// Pager callback; the size and index read from the dictionary are not used, since
@@ -393,7 +393,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// Clears the phone filter and reloads from the first page.
         /// </summary>
-        private void OnCancleSearchGoodsCommand(object parameter)
+        private void OnCancleSearchMemberCommand(object parameter)
         {
             PagerVModel.PageIndex = 0;
             PhoneNumber = "";
