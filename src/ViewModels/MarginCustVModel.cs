@@ -85,8 +85,8 @@ namespace TelteTix.Billards.PC.ViewModels
                     return;
                 // A JSON round trip stores a separate copy, so later edits to the row object do
                 // not change the saved signer.
-                var tempData = JsonHelper.JsonDe<MarginCustomerModel>(JsonHelper.JsonSe(marginModel));
-                ListMarginCustomer.Add(gid, tempData);//保存选中的
+                var signerCopy = JsonHelper.JsonDe<MarginCustomerModel>(JsonHelper.JsonSe(marginModel));
+                ListMarginCustomer.Add(gid, signerCopy);//保存选中的
             }
         }
 
