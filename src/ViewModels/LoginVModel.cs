@@ -102,7 +102,7 @@ namespace TelteTix.Billards.PC.ViewModels
             Login();
         }
 
-        public UserInfoModel GetValueAsync()
+        public UserInfoModel GetLoginUser()
         {
             string uri = Cache.GetObnoToUserM();
             string pwd = Md5Manger.Md5Encrypt(PassWord, Md5EncryptType.Normal);
@@ -154,7 +154,7 @@ namespace TelteTix.Billards.PC.ViewModels
 
         public void Login()
         {
-            UserInfoModel model = GetValueAsync();
+            UserInfoModel model = GetLoginUser();
             if (model == null)
             {
                 Messages.ShowMessage("用户名密码错误！");
@@ -226,19 +226,19 @@ namespace TelteTix.Billards.PC.ViewModels
                 }
 
                 //新添数据
-                TransitionModel uModel = new TransitionModel();
-                uModel.TrId = Guid.Empty;
-                uModel.MerId = Cache.UserInfo.MerId;
-                uModel.ToUser = Cache.UserInfo.UserName;
-                uModel.ToUserId = Cache.UserInfo.UsId;
-                uModel.OnTime = StartDateTime;
-                uModel.TranNo = Cache.GetTranNo();
-                uModel.CreatedBy = CacheData.UserInfo.UserName.ToString();
-                uModel.CreatedOn = CacheData.StampToDateTime();
-                uModel.Balances = modelFinished != null ? modelFinished.PaidBalances.HasValue ? (double)modelFinished.PaidBalances.Value : 0 : 0;
-                Cache.TransitionId = _userBll.AddTransition(uModel);
-                Cache.TranNo = uModel.TranNo.Value;
-                ConfigHelper.MarkCurTrans(Cache.UserInfo.UsId, Cache.TransitionId, uModel.OnTime.HasValue ? uModel.OnTime.Value : DateTime.MaxValue);
+                TransitionModel newTransition = new TransitionModel();
+                newTransition.TrId = Guid.Empty;
+                newTransition.MerId = Cache.UserInfo.MerId;
+                newTransition.ToUser = Cache.UserInfo.UserName;
+                newTransition.ToUserId = Cache.UserInfo.UsId;
+                newTransition.OnTime = StartDateTime;
+                newTransition.TranNo = Cache.GetTranNo();
+                newTransition.CreatedBy = CacheData.UserInfo.UserName.ToString();
+                newTransition.CreatedOn = CacheData.StampToDateTime();
+                newTransition.Balances = modelFinished != null ? modelFinished.PaidBalances.HasValue ? modelFinished.PaidBalances.Value : 0 : 0;
+                Cache.TransitionId = _userBll.AddTransition(newTransition);
+                Cache.TranNo = newTransition.TranNo.Value;
+                ConfigHelper.MarkCurTrans(Cache.UserInfo.UsId, Cache.TransitionId, newTransition.OnTime.HasValue ? newTransition.OnTime.Value : DateTime.MaxValue);
             }
             catch (Exception ex)
             {

@@ -11,7 +11,7 @@ namespace TelteTix.Billards.Tests
 {
     /// <summary>
     /// The start's licence condition and the login with its shift. Login() itself opens the main window, so
-    /// the tests stop at GetValueAsync, which does the user lookup and opens or reuses the shift.
+    /// the tests stop at GetLoginUser, which does the user lookup and opens or reuses the shift.
     /// </summary>
     public class StartLoginTests : StoreTest
     {
@@ -34,7 +34,7 @@ namespace TelteTix.Billards.Tests
 
         private static UserInfoModel Login(string userName, string password)
         {
-            return new LoginVModel { UserName = userName, PassWord = password }.GetValueAsync();
+            return new LoginVModel { UserName = userName, PassWord = password }.GetLoginUser();
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace TelteTix.Billards.Tests
             StoreMerchantAndCashier();
             var vm = new LoginVModel { UserName = "cashier", PassWord = "123456" };
             Assert.Equal("星光球城", vm.CompanyName);
-            Assert.NotNull(vm.GetValueAsync());
+            Assert.NotNull(vm.GetLoginUser());
             Guid shift = Cache.TransitionId;
             Assert.NotEqual(Guid.Empty, shift);
             Assert.Equal("cashier", CacheData.UserInfo.UserName);
