@@ -350,7 +350,7 @@ namespace TelteTix.Billards.PC.ViewModels
             MainWindowVModel.DispatcherTick = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal,
                         (o, e) =>
                         {
-                            MainWindowVModel.AsyncRefreshData(callback, MainWindowVModel.Tobj1);
+                            MainWindowVModel.AsyncRefreshData(callback, MainWindowVModel.TickLock);
                         },
                         Dispatcher.CurrentDispatcher)
             {
@@ -360,7 +360,7 @@ namespace TelteTix.Billards.PC.ViewModels
             MainWindowVModel.DispatcherO2OTick = new DispatcherTimer(TimeSpan.FromMilliseconds(3000), DispatcherPriority.Normal,
                         (o, e) =>
                         {
-                            MainWindowVModel.AsyncRefreshData(WrapOrder, MainWindowVModel.Tobj2);
+                            MainWindowVModel.AsyncRefreshData(WrapOrder, MainWindowVModel.O2OTickLock);
                         },
                         Dispatcher.CurrentDispatcher)
             {
@@ -370,7 +370,7 @@ namespace TelteTix.Billards.PC.ViewModels
             MainWindowVModel.DispatcherOrderStatus = new DispatcherTimer(TimeSpan.FromMilliseconds(1000), DispatcherPriority.Normal,
                         (o, e) =>
                         {
-                            MainWindowVModel.AsyncRefreshData(SearchOrderStaus, MainWindowVModel.Tobj3);
+                            MainWindowVModel.AsyncRefreshData(SearchOrderStaus, MainWindowVModel.OrderStatusTickLock);
                         },
                         Dispatcher.CurrentDispatcher)
             {

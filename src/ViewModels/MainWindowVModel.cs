@@ -274,7 +274,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 同步数据锁
         /// </summary>
-        private static object taskobject = new object();
+        private static object _syncDataLock = new object();
         /// <summary>
         /// 重启系统
         /// </summary>
@@ -298,17 +298,17 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 上传套餐锁
         /// </summary>
-        public static object Tobj1 = new object(); //上传套餐普通锁
+        public static object TickLock = new object(); //上传套餐普通锁
 
         /// <summary>
         /// 上传反套餐
         /// </summary>
-        public static object Tobj2 = new object();
+        public static object O2OTickLock = new object();
 
         /// <summary>
         /// 同步进程
         /// </summary>
-        public static object Tobj3 = new object();
+        public static object OrderStatusTickLock = new object();
 
         /// <summary>
         /// 下载
@@ -690,19 +690,19 @@ namespace TelteTix.Billards.PC.ViewModels
                     frame.Navigating += frame_Navigating;
                 }
                 //如果不是视图
-                string tempXml = dicParaEntity["navid"].ToString();
+                string targetNavid = dicParaEntity["navid"].ToString();
                 // Unknown keys return after the timers have already been stopped, so those timers
                 // stay off even though no navigation happens.
-                if (!dicNav.ContainsKey(tempXml))
+                if (!dicNav.ContainsKey(targetNavid))
                 {
                     return;
                 }
 
                 //处理当前选中的菜单参数
-                DealCurrentSelected(tempXml);
+                DealCurrentSelected(targetNavid);
 
                 //导航记录（只记录非同类型的页面）
-                if (navid != tempXml)
+                if (navid != targetNavid)
                 {
                     //此处添加导航历史记录
                     if (DicNavSelected.ContainsKey(navid) == true)
@@ -718,13 +718,13 @@ namespace TelteTix.Billards.PC.ViewModels
                     dicParaRecord.Push(oldDicPara);
                     // Going home drops all history, so a back command issued from the home page
                     // will throw on Pop because the stack is empty.
-                    if (tempXml == "H001001")
+                    if (targetNavid == "H001001")
                     {
                         NavRecord.Clear();
                         dicParaRecord.Clear();
                     }
                 }
-                navid = tempXml;
+                navid = targetNavid;
                 // The parameters of the page being shown are remembered so that they can be pushed
                 // as history on the next forward move.
                 oldDicPara = dicPara;
@@ -833,10 +833,10 @@ namespace TelteTix.Billards.PC.ViewModels
             dic.Add("navid", model.NavId);
             // The target method is found by name through reflection and must be public with a
             // single parameter; an unknown name is silently ignored.
-            MethodInfo methD = this.GetType().GetMethod(model.NavMethodName);
-            if (methD != null)
+            MethodInfo method = this.GetType().GetMethod(model.NavMethodName);
+            if (method != null)
             {
-                methD.Invoke(this, new[] { dic });
+                method.Invoke(this, new[] { dic });
             }
         }
 
@@ -868,8 +868,8 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <param name="obj"></param>
         public void ShowSecondWin(object obj)
         {
-            GuanYuView GuanYu = new GuanYuView(_guanYuVModel);
-            GuanYu.ShowDialog();
+            GuanYuView guanYuView = new GuanYuView(_guanYuVModel);
+            guanYuView.ShowDialog();
         }
 
         #endregion
@@ -1143,13 +1143,13 @@ namespace TelteTix.Billards.PC.ViewModels
                 // CommandBll signals the completion of this round.
                 _eventHeartbeat.Reset();
                 CommandBll.EventHeartbeat = _eventHeartbeat;
-                var isHas = CommandBll.Heartbeat();
+                var hasHeartbeat = CommandBll.Heartbeat();
                 // A null result means no answer, and the previous HasHeartbeat value is kept.
-                if (isHas == null)
+                if (hasHeartbeat == null)
                 {
                     return;
                 }
-                CacheData.HasHeartbeat = isHas.Value;
+                CacheData.HasHeartbeat = hasHeartbeat.Value;
                 // This waits with no timeout. If the event is never set, the thread keeps holding
                 // the lock and every later heartbeat tick gives up after its TryEnter wait.
                 _eventHeartbeat.WaitOne(-1, true);
@@ -1185,14 +1185,14 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     okMsg = string.Empty;
                 }
-                var endMessgae = string.Format("{0}{1}", message, okMsg);
+                var endMessage = string.Format("{0}{1}", message, okMsg);
                 // While offline, any shown result is replaced by a prompt to connect to the
                 // network.
                 if (!CacheData.HasHeartbeat)
                 {
-                    endMessgae = "请连接网络后再操作！";
+                    endMessage = "请连接网络后再操作！";
                 }
-                Messages.ShowMessage(endMessgae);
+                Messages.ShowMessage(endMessage);
             }
         }
 
@@ -1246,7 +1246,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <returns></returns>
         async public Task SyncData(object para)
         {
-            if (!Monitor.TryEnter(taskobject))
+            if (!Monitor.TryEnter(_syncDataLock))
             {
                 return;
             }
@@ -1272,7 +1272,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             finally
             {
-                Monitor.Exit(taskobject);
+                Monitor.Exit(_syncDataLock);
             }
         }
 
