@@ -61,28 +61,28 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 交易记录分页展示
         /// </summary>
-        public BaseMultiPagerVModel PagerVModel2
+        public BaseMultiPagerVModel RecordPagerVModel
         {
             get
             {
-                if (_PagerVModel2 == null)
+                if (_recordPagerVModel == null)
                 {
-                    _PagerVModel2 = new BaseMultiPagerVModel(PageIndex2);
+                    _recordPagerVModel = new BaseMultiPagerVModel(RecordPageIndex);
                 }
-                return _PagerVModel2;
+                return _recordPagerVModel;
             }
             set
             {
-                _PagerVModel2 = value;
+                _recordPagerVModel = value;
             }
         }
 
 
-        private BaseMultiPagerVModel _PagerVModel2;
+        private BaseMultiPagerVModel _recordPagerVModel;
 
 
         //交易记录
-        private void PageIndex2(object para)
+        private void RecordPageIndex(object para)
         {
             var mPara = (Dictionary<string, int>)para;
             GetContextLoad();
@@ -136,14 +136,14 @@ namespace TelteTix.Billards.PC.ViewModels
         {
 
             RecordAccountModel aRecord = para as RecordAccountModel;
-            Guid mCID = aRecord.ReaId;
+            Guid reaId = aRecord.ReaId;
             recordmodel = aRecord;
             // Runs in parallel over the page; each item is reset and then set only if its ReaId
             // matches, so at most the clicked type stays highlighted.
             RecordAccountModelist.AsParallel().ForAll(x =>
             {
                 x.IsSeletedItem = false;
-                if (x.ReaId == mCID)
+                if (x.ReaId == reaId)
                 {
                     x.IsSeletedItem = true;
                 }
@@ -152,12 +152,12 @@ namespace TelteTix.Billards.PC.ViewModels
 
             // A type already in the dictionary is kept as first stored; clicking it again changes
             // only the highlight and recordmodel.
-            if (ListSelectedRecordModel.ContainsKey(mCID))
+            if (ListSelectedRecordModel.ContainsKey(reaId))
                 return;
 
             // 2. 字典中不存在将其增加进去，并设置选中状态
-            RecordAccountModel mDestAC = JsonHelper.JsonDe<RecordAccountModel>(JsonHelper.JsonSe(aRecord));
-            ListSelectedRecordModel.Add(mCID, mDestAC);
+            RecordAccountModel recordCopy = JsonHelper.JsonDe<RecordAccountModel>(JsonHelper.JsonSe(aRecord));
+            ListSelectedRecordModel.Add(reaId, recordCopy);
 
 
 
@@ -233,38 +233,38 @@ namespace TelteTix.Billards.PC.ViewModels
         private void SelectedMouseDown(object para)
         {
             UserInfoModel aUser = para as UserInfoModel;
-            Guid mCID = aUser.Gid;
+            Guid gid = aUser.Gid;
             Usermodel = aUser;
             // Same single-highlight rule as for entry types, keyed on Gid.
             UserInfoList.AsParallel().ForAll(x =>
             {
                 x.IsUserSelected = false;
-                if (x.Gid == mCID)
+                if (x.Gid == gid)
                 {
                     x.IsUserSelected = true;
                 }
             });
 
 
-            if (ListSelectedUserInfo.ContainsKey(mCID))
+            if (ListSelectedUserInfo.ContainsKey(gid))
                 return;
 
             // 2. 字典中不存在将其增加进去，并设置选中状态
-            UserInfoModel mDestAC = JsonHelper.JsonDe<UserInfoModel>(JsonHelper.JsonSe(aUser));
-            ListSelectedUserInfo.Add(mCID, mDestAC);
+            UserInfoModel userCopy = JsonHelper.JsonDe<UserInfoModel>(JsonHelper.JsonSe(aUser));
+            ListSelectedUserInfo.Add(gid, userCopy);
         }
 
         #endregion
 
         #region 公用方法
-        public void LoadData(RelayCommand _returnCommand)
+        public void LoadData(RelayCommand returnCommand)
         {
             // Clearing first sets the chosen type, person and amount back to null, so nothing from
             // an earlier visit can be submitted.
-            ReturnCommand = _returnCommand;
+            ReturnCommand = returnCommand;
             ClearText();
             // Both lists restart at page 0 on every entry.
-            PagerVModel.PageIndex = PagerVModel2.PageIndex = 0;
+            PagerVModel.PageIndex = RecordPagerVModel.PageIndex = 0;
             GetContextLoad();
             GetPersonLoad();
         }
@@ -275,16 +275,16 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             // The whole list for the merchant is fetched and paged in memory; the total count is
             // taken before Skip/Take so the pager sees every row.
-            var rowsCount = _recordAccountDetailBll.GetRecordAccountContentList(MerchantBll.MerModel.MerNumber.Value);
-            if (rowsCount != null)
+            var rows = _recordAccountDetailBll.GetRecordAccountContentList(MerchantBll.MerModel.MerNumber.Value);
+            if (rows != null)
             {
                 // 获取总的记录数目
-                PagerVModel2.PageDataCount = rowsCount.Count;
+                RecordPagerVModel.PageDataCount = rows.Count;
                 // Example: PageIndex 2 with PageSize 10 skips 20 rows and shows rows 21 to 30.
-                rowsCount = rowsCount?.Skip(PagerVModel2.PageIndex * PagerVModel2.PageSize).Take(PagerVModel2.PageSize).ToList();
-                this.RecordAccountModelist = new ObservableCollection<RecordAccountModel>(rowsCount);
+                rows = rows?.Skip(RecordPagerVModel.PageIndex * RecordPagerVModel.PageSize).Take(RecordPagerVModel.PageSize).ToList();
+                this.RecordAccountModelist = new ObservableCollection<RecordAccountModel>(rows);
                 // 添加装饰数据
-                this.AddRowNumbers(this.RecordAccountModelist, this.PagerVModel2.PageSize * this.PagerVModel2.PageIndex);
+                this.AddRowNumbers(this.RecordAccountModelist, this.RecordPagerVModel.PageSize * this.RecordPagerVModel.PageIndex);
             }
 
         }
@@ -294,17 +294,17 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void GetPersonLoad()
         {
-            var bllshop = new UserInfoBll();
+            var userBll = new UserInfoBll();
 
             // Users are looked up by the cached merchant's MerId, not by the MerNumber used for
             // the history list.
-            var rowsCount = bllshop.GetUserListMerId(Convert.ToInt32(Cache.Merchant.MerId));
-            if (rowsCount != null)
+            var rows = userBll.GetUserListMerId(Convert.ToInt32(Cache.Merchant.MerId));
+            if (rows != null)
             {
                 // 获取总的记录数目
-                PagerVModel.PageDataCount = rowsCount.Count;
-                rowsCount = rowsCount?.Skip(PagerVModel.PageIndex * PagerVModel.PageSize).Take(PagerVModel.PageSize).ToList();
-                this.UserInfoList = new ObservableCollection<UserInfoModel>(rowsCount);
+                PagerVModel.PageDataCount = rows.Count;
+                rows = rows?.Skip(PagerVModel.PageIndex * PagerVModel.PageSize).Take(PagerVModel.PageSize).ToList();
+                this.UserInfoList = new ObservableCollection<UserInfoModel>(rows);
                 // 添加装饰数据
                 this.AddRowNumbers(this.UserInfoList, this.PagerVModel.PageSize * this.PagerVModel.PageIndex);
             }
@@ -373,46 +373,46 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     // The person is reread by Gid so the balances are updated from stored values
                     // rather than from the list item.
-                    UserInfoModel ueser = new UserInfoBll().GetUserModel(Usermodel.Gid);
-                    RecordAccountDetailModel rmodel = new RecordAccountDetailModel();
-                    rmodel.RadId = Guid.NewGuid();
-                    rmodel.TranNo = Cache.TranNo;
-                    rmodel.Gid = ueser.Gid;
-                    rmodel.CreatedOn = CacheData.StampToDateTime();
-                    rmodel.CreatedBy = Cache.UserInfo.UserName;
-                    rmodel.ReaId = recordmodel.ReaId;
+                    UserInfoModel user = new UserInfoBll().GetUserModel(Usermodel.Gid);
+                    RecordAccountDetailModel detail = new RecordAccountDetailModel();
+                    detail.RadId = Guid.NewGuid();
+                    detail.TranNo = Cache.TranNo;
+                    detail.Gid = user.Gid;
+                    detail.CreatedOn = CacheData.StampToDateTime();
+                    detail.CreatedBy = Cache.UserInfo.UserName;
+                    detail.ReaId = recordmodel.ReaId;
                     // RecordType 1 is lending: both the lent total and the amount owed go up by
                     // the entered amount.
                     if (recordmodel.RecordType == 1)
                     {
-                        ueser.BorrowAmount =  ueser.BorrowAmount + Convert.ToDecimal(AccoutMount);
-                        ueser.OweCashAmount = ueser.OweCashAmount + Convert.ToDecimal(AccoutMount);
+                        user.BorrowAmount =  user.BorrowAmount + Convert.ToDecimal(AccoutMount);
+                        user.OweCashAmount = user.OweCashAmount + Convert.ToDecimal(AccoutMount);
                     }
                     else
                     {
                         // A repayment may not exceed BorrowAmount. Example: borrowed 100, repay 30
                         // gives owed 70 and borrowed 70, with 30 added to RepaymentAmount.
-                        if (ueser.BorrowAmount >= Convert.ToDecimal(AccoutMount))
+                        if (user.BorrowAmount >= Convert.ToDecimal(AccoutMount))
                         {
-                            ueser.RepaymentAmount = ueser.RepaymentAmount + Convert.ToDecimal(AccoutMount);
+                            user.RepaymentAmount = user.RepaymentAmount + Convert.ToDecimal(AccoutMount);
                             // OweCashAmount is set from BorrowAmount before that is reduced, so
                             // the two end equal.
-                            ueser.OweCashAmount = ueser.BorrowAmount - Convert.ToDecimal(AccoutMount);
-                            ueser.BorrowAmount = ueser.BorrowAmount - Convert.ToDecimal(AccoutMount);
-                        }else if (ueser.BorrowAmount < Convert.ToDecimal(AccoutMount))
+                            user.OweCashAmount = user.BorrowAmount - Convert.ToDecimal(AccoutMount);
+                            user.BorrowAmount = user.BorrowAmount - Convert.ToDecimal(AccoutMount);
+                        }else if (user.BorrowAmount < Convert.ToDecimal(AccoutMount))
                         {
                             Messages.ShowMessage("还款超过了借款金额！");
                             return;
                         }
                     }
                     
-                    rmodel.Amount =Convert.ToDecimal(AccoutMount);
-                    rmodel.OweCash = ueser.OweCashAmount;
+                    detail.Amount =Convert.ToDecimal(AccoutMount);
+                    detail.OweCash = user.OweCashAmount;
                     // The detail row and the person's balances are kept together or not at all,
                     // and success is shown only when both are written.
-                    var successdetail = DataStore.InTransaction("JiZhangVModel->QueDing", () =>
-                        _recordAccountDetailBll.AddRecord(rmodel) && new UserInfoBll().UpdateRecordAccountInfo(ueser));
-                    if (successdetail)
+                    var saved = DataStore.InTransaction("JiZhangVModel->QueDing", () =>
+                        _recordAccountDetailBll.AddRecord(detail) && new UserInfoBll().UpdateRecordAccountInfo(user));
+                    if (saved)
                     {
                         Messages.ShowMessage("记账成功！");
                         // 导航到首页
