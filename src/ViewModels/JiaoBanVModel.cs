@@ -102,18 +102,18 @@ namespace TelteTix.Billards.PC.ViewModels
             }
         }
 
-        private RelayCommand _faceCommand;
-        public RelayCommand FaceCommand
+        private RelayCommand _aloneCommand;
+        public RelayCommand AloneCommand
         {
             get
             {
-                if (_faceCommand == null)
+                if (_aloneCommand == null)
                 {
-                    _faceCommand = new RelayCommand(AloneCash);
+                    _aloneCommand = new RelayCommand(AloneCash);
                 }
-                return _faceCommand;
+                return _aloneCommand;
             }
-            set { _faceCommand = value; }
+            set { _aloneCommand = value; }
         }
 
         public TransitionModel TransitionModel { get; set; }
@@ -129,9 +129,9 @@ namespace TelteTix.Billards.PC.ViewModels
         private void GetLoadData()
         {
             TransitionModel = new TransitionModel();
-            TransitionModel t = _userBll.GetTransition(Cache.TransitionId, Cache.UserInfo.MerId.HasValue ? Cache.UserInfo.MerId.Value : 0, Cache.UserInfo.UsId);
-            t.OweCash = 0;
-            TransitionModel = t;
+            TransitionModel transition = _userBll.GetTransition(Cache.TransitionId, Cache.UserInfo.MerId.HasValue ? Cache.UserInfo.MerId.Value : 0, Cache.UserInfo.UsId);
+            transition.OweCash = 0;
+            TransitionModel = transition;
             Task.Run(() =>
             {
                 _printBll.DealWithNumber(TransitionModel);
@@ -177,11 +177,11 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             //计算交班时间
             DateTime time = CacheData.StampToDateTime();
-            var timeSpan = Convert.ToDateTime(time) - Convert.ToDateTime(TransitionModel.OnTime);
+            var timeSpan = time - Convert.ToDateTime(TransitionModel.OnTime);
             //得到时间间隔
-            var sumSeconds = timeSpan.TotalMinutes;
+            var minutes = timeSpan.TotalMinutes;
 
-            if (sumSeconds < 1)
+            if (minutes < 1)
             {
 
                 Messages.ShowMessage("离上班交班时间不到一分钟，不能交班！");
@@ -269,11 +269,11 @@ namespace TelteTix.Billards.PC.ViewModels
 
             TransitionModel.FromUser = Cache.UserInfo.UserName;
             TransitionModel.FromUserId = Cache.UserInfo.UsId;
-            TransitionModel.Time =Convert .ToDateTime (time);
+            TransitionModel.Time = time;
             TransitionModel.ToUser = userModel == null ? null : userModel.UserName;
             TransitionModel.ToUserId = userModel == null ? 0 : userModel.UsId;
-            var istc = _userBll.UpdateTransition(TransitionModel);
-            if (!istc)
+            var saved = _userBll.UpdateTransition(TransitionModel);
+            if (!saved)
             {
                 Messages.ShowMessage("本班次信息未保存！");
                 return;
