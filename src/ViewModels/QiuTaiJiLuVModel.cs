@@ -117,7 +117,7 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             WaiMaiJiLuVM.InitializeData(CurrentTableModel, OrderList, NavBackCmd, NoStatus, this);
         }
-        public void InitWindow(BallTablesModel balltablemodel, RelayCommand BackCmd, RelayCommand BackNoHisCmd, RelayCommand _navAll, List<OrdersModel> orderLists)
+        public void InitWindow(BallTablesModel balltablemodel, RelayCommand BackCmd, RelayCommand BackNoHisCmd, RelayCommand navAll, List<OrdersModel> orderLists)
         {
             // Clearing the navigation state lets the first NavAll after reopening navigate even to
             // the same sub-view id.
@@ -125,7 +125,7 @@ namespace TelteTix.Billards.PC.ViewModels
             IsGoodsChanged = false;
             frame = null;
             navid = string.Empty;
-            this.NavAllParent = _navAll;
+            this.NavAllParent = navAll;
             #region SubViewsNav
 
             dicNav.Add("SUB1001", new Tuple<BaseVModel, Action, string>(this.ShangPinJiLuVM, this.ShangPinJiLuVM_load, "Views/SubViews/ShangPinJiLuView.xaml"));
@@ -159,7 +159,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 OrderList.Add(tempOrder);
                 // MergeRole 2 pulls the merged orders in, so the sub-views see the whole merged
                 // bill.
-                if (tempOrder.MergeRole == 2)
+                if (tempOrder.MergeRole == (int)BallMergeRole.Parent)
                 {
                     OrderList.AddRange(tempOrder.ListMergeOrder);
                 }
@@ -262,25 +262,24 @@ namespace TelteTix.Billards.PC.ViewModels
             // NoStatus.
             if ( IsGoodsChanged&& CurrentTableModel==null)
             {
-                var newList=NoStatus;
                 List<OrdersModel> OrderModelList=new List<OrdersModel>();
-                foreach (var item in newList)
+                foreach (var item in NoStatus)
                 {
                     ExtendOrdersModel extendmodel = (ExtendOrdersModel)_productBll.GetOrderInfo(item.OrId);
                     OrderModelList.Add(extendmodel);
                 }
-                OrdersModel console = new OrdersModel();
-                new OrderCaculate().GetOrderModelAccount(OrderModelList, console);
+                OrdersModel sumOrder = new OrdersModel();
+                new OrderCaculate().GetOrderModelAccount(OrderModelList, sumOrder);
                 // .Value throws when RateAmounts or MasterAmmount is null; the sum then is never
                 // null, so only the zero test matters.
-                double? Total = console.RateAmounts.Value + console.DrinkAmounts + console.MasterAmmount.Value + (double)console.StandAmount + (double)console.BentoAmount;
-                if (Total == 0.0 && Total != null)
+                double? total = sumOrder.RateAmounts.Value + sumOrder.DrinkAmounts + sumOrder.MasterAmmount.Value + sumOrder.StandAmount + sumOrder.BentoAmount;
+                if (total == 0.0 && total != null)
                 {
                     Messages.ShowMessage("订单需要支付的金额为0，无需结算");
-                    OrderBll _orderBll = new OrderBll();
+                    OrderBll orderBll = new OrderBll();
                     // Status 3 with this note marks each order void; every order is updated
                     // separately, so a failure partway leaves some unchanged.
-                    OrderModelList.ForEach(x => { x.Status = 3; x.ModifiedBy = "订单金额为0，无效订单"; x.ModifiedOn = CacheData.StampToDateTime(); _orderBll.Update(x); });
+                    OrderModelList.ForEach(x => { x.Status = 3; x.ModifiedBy = "订单金额为0，无效订单"; x.ModifiedOn = CacheData.StampToDateTime(); orderBll.Update(x); });
                     // Jumps to H001001 instead of the usual back navigation, and the return skips
                     // the history handling below.
                     NavAllParent.Execute(new Dictionary<string, object> { { "navid", "H001001" } });

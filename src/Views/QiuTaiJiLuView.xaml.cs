@@ -12,14 +12,14 @@ namespace TelteTix.Billards.PC.Views
         public QiuTaiJiLuView()
         {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(ShangPinJiLuView_Loaded);
+            this.Loaded += new RoutedEventHandler(QiuTaiJiLuView_Loaded);
         }
 
         /// <summary>
         /// On load, runs the first tab button's command so the inner frame opens with the goods
         /// record page.
         /// </summary>
-        void ShangPinJiLuView_Loaded(object sender, RoutedEventArgs e)
+        void QiuTaiJiLuView_Loaded(object sender, RoutedEventArgs e)
         {
             // Throws if the button has no Command bound at load time.
             ShangPinJiLuBtn.Command.Execute(ShangPinJiLuBtn.CommandParameter);
