@@ -37,7 +37,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             var currentPageIndex = dic["PageIndex"];
             // Reloads with the list of cancelled clock ids so rows already cancelled in this view
             // stay out of the result.
-            GetData(waveclockList);
+            GetData(cancelledClockIds);
         }
         private bool _isShowReturn;
 
@@ -92,11 +92,11 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// Grows with each successful cancel and is passed to every reload; it is not cleared when
         /// the view is initialised again.
         /// </summary>
-        private List<Guid> waveclockList = new List<Guid>();//退掉的刻钟集合
+        private List<Guid> cancelledClockIds = new List<Guid>();//退掉的刻钟集合
         /// <summary>
         /// 获取刻钟列表
         /// </summary>
-        private void GetData(List<Guid> gids)
+        private void GetData(List<Guid> excludeGids)
         {
             List<OrdersModel> list = new List<OrdersModel>();
             // An order list with no status shows records read-only: the return button and extra
@@ -106,7 +106,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                 this.IsVisibility = Visibility.Collapsed;
                 this.IsShowReturn = false;
                 list = this.NoStatusOrderList;
-                DataLoad(list, 2, gids);
+                DataLoad(list, 2, excludeGids);
             }
             else
             {
@@ -116,12 +116,12 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                 if (this.OrdersList != null)
                 {
                     list = this.OrdersList;
-                    DataLoad(list, 1, gids);
+                    DataLoad(list, 1, excludeGids);
                 }
             }
 
         }
-        private void DataLoad(List<OrdersModel> list, int result, List<Guid> gidss)
+        private void DataLoad(List<OrdersModel> list, int mode, List<Guid> excludeGids)
         {
             BallTablesModel ballModel = this.CurrentBallTableModel;
             // Runs on a thread pool thread, so the page count and the list are set off the UI
@@ -129,12 +129,12 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             Action act = () =>
             {
                 WaveClockBll waveclockbll = new WaveClockBll();
-                List<WaveClockModel> tempList = waveclockbll.GetDatas(list, result, PagerVModel.PageSize, PagerVModel.PageIndex, gidss);
+                List<WaveClockModel> tempList = waveclockbll.GetDatas(list, mode, PagerVModel.PageSize, PagerVModel.PageIndex, excludeGids);
 
                 // The count is taken before the Skip/Take, so the pager sees the full number of
                 // records, not just one page.
                 PagerVModel.PageDataCount = tempList.Count;
-                tempList = ((List<WaveClockModel>)tempList).Skip(PagerVModel.PageIndex * PagerVModel.PageSize).Take(PagerVModel.PageSize).ToList();
+                tempList = tempList.Skip(PagerVModel.PageIndex * PagerVModel.PageSize).Take(PagerVModel.PageSize).ToList();
                 WaveClockList = new ObservableCollection<WaveClockModel>(tempList);
                 // Row numbers continue across pages, e.g. page 2 with size 10 starts at 21.
                 AddRowNumbers(WaveClockList, PagerVModel.PageSize * PagerVModel.PageIndex);
@@ -161,10 +161,10 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// <summary>
         /// 遗留刻钟退单 单击 命令
         /// </summary>
-        private RelayCommand _isExitsCommand;
-        public RelayCommand IsExitsCommand
+        private RelayCommand _cancelCommand;
+        public RelayCommand CancelCommand
         {
-            get { return _isExitsCommand ?? (_isExitsCommand = new RelayCommand(CancelClick)); }
+            get { return _cancelCommand ?? (_cancelCommand = new RelayCommand(CancelClick)); }
 
         }
         /// <summary>
@@ -180,16 +180,16 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                 {
                     // The id is added to the cancelled list only after the delete succeeds, so a
                     // failed attempt can be retried.
-                    var flag = new WaveClockBll().DelClock(wclock.Gid);
-                    if (!flag)
+                    var deleted = new WaveClockBll().DelClock(wclock.Gid);
+                    if (!deleted)
                     {
                         Messages.ShowMessage("退掉刻钟失败，请重试！");
                         return;
                     }
                     Messages.ShowMessage("退掉成功！");
 
-                    waveclockList.Add(wclock.Gid);
-                    GetData(waveclockList);
+                    cancelledClockIds.Add(wclock.Gid);
+                    GetData(cancelledClockIds);
                 }
 
             }
