@@ -38,7 +38,7 @@ namespace TelteTix.Billards.PC
             DoubleAnimation doubleAnimation = new DoubleAnimation();
             doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
             doubleAnimation.To = 0;
-            axr.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
+            flipRotation.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
         }
 
         #region 找回密码
@@ -49,19 +49,19 @@ namespace TelteTix.Billards.PC
         /// <param name="e"></param>
         private void OnClick(object sender, RoutedEventArgs e)
         {
-            Hyperlink ht = e.OriginalSource as Hyperlink;
-            if (ht != null)
+            Hyperlink link = e.OriginalSource as Hyperlink;
+            if (link != null)
             {
-                string htTag = ht.Tag.ToString();
+                string linkTag = link.Tag.ToString();
                 DoubleAnimation doubleAnimation = new DoubleAnimation();
                 doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                if (htTag == "找回密码")
+                if (linkTag == "找回密码")
                 {
                     doubleAnimation.To = 180;
                 }
                 // A link with any other tag still runs the animation, but with no To value it
                 // animates to the property's base value.
-                axr.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
+                flipRotation.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
             }
         }
 
@@ -86,14 +86,14 @@ namespace TelteTix.Billards.PC
             System.Windows.Controls.Button btn = e.OriginalSource as System.Windows.Controls.Button;
             if (btn != null)
             {
-                string c = btn.Content.ToString();
+                string content = btn.Content.ToString();
                 DoubleAnimation doubleAnimation = new DoubleAnimation();
                 doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                if (c == "返回")
+                if (content == "返回")
                 {
                     doubleAnimation.To = 0;
                 }
-                axr.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
+                flipRotation.BeginAnimation(AxisAngleRotation3D.AngleProperty, doubleAnimation);
             }
         }
 

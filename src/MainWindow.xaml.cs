@@ -20,7 +20,7 @@ namespace TelteTix.Billards.PC
         /// <summary>
         /// Holds the storyboard that replays when the window reappears after a state change.
         /// </summary>
-        private Storyboard my_sb = new Storyboard();
+        private Storyboard _showStoryboard = new Storyboard();
 
         #region 构造函数
         public MainWindow()
@@ -176,8 +176,8 @@ namespace TelteTix.Billards.PC
             {
                 // Plays "showDW2" and restores opacity, since OnStateChanged made the window
                 // transparent.
-                my_sb = (Storyboard)FindResource("showDW2");
-                my_sb.Begin(this);
+                _showStoryboard = (Storyboard)FindResource("showDW2");
+                _showStoryboard.Begin(this);
                 isShowSb = false;
                 this.Opacity = 1;
             }

@@ -86,26 +86,26 @@ namespace TelteTix.Billards.PC
 
         private void frameSecond_Navigated(object sender, NavigationEventArgs e)
         {
-            Frame _tempFrame = (Frame)sender;
-            Page _ChildPage = _tempFrame.Content as Page;
+            Frame navFrame = (Frame)sender;
+            Page childPage = navFrame.Content as Page;
             // Uses the navid from the latest NavigateToPager call, not the id the page was opened
             // with.
-            Action<object> _temAction = DicNavUri[navid].Item2;
+            Action<object> loadAction = DicNavUri[navid].Item2;
             // The loader runs on a pool thread while DataContext is set at once. The page
             // therefore binds before its data arrives and relies on property change notifications.
             // A loader's exception is taken with EndInvoke and logged.
-            _temAction.BeginInvoke(e.ExtraData, iar =>
+            loadAction.BeginInvoke(e.ExtraData, iar =>
             {
                 try
                 {
-                    _temAction.EndInvoke(iar);
+                    loadAction.EndInvoke(iar);
                 }
                 catch (Exception ex)
                 {
                     LogHelper.ErrorLog("SecondWindow->frameSecond_Navigated", ex);
                 }
             }, null);
-            _ChildPage.DataContext = DicNavUri[navid].Item1;
+            childPage.DataContext = DicNavUri[navid].Item1;
         }
 
         /// <summary>

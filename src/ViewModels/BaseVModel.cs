@@ -28,19 +28,19 @@ namespace TelteTix.Billards.PC.ViewModels
         /// The expression body must be a member access. Any other body makes the cast below throw
         /// InvalidCastException.
         /// </summary>
-        protected void OnPropertyChanged2(Expression<Action> action)
+        protected void OnPropertyChanged(Expression<Action> action)
         {
-            string rs = GetPropertyName2(action);
-            OnPropertyChanged(rs);
+            string propertyName = GetPropertyName(action);
+            OnPropertyChanged(propertyName);
             //执行OnPropertyChanged，将属性的名称字符串传入执行
         }
 
-        private static string GetPropertyName2(Expression<Action> action)
+        private static string GetPropertyName(Expression<Action> action)
         {
             //将Expression对象强制转化为MemberExpression类型，然后返回其中的Member名，其实就是属性名
             MemberExpression expr = (MemberExpression)action.Body;
-            string rs = expr.Member.Name;
-            return rs;
+            string propertyName = expr.Member.Name;
+            return propertyName;
         }
 
         /// <summary>

@@ -228,13 +228,13 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         void frame_Navigated(object sender, NavigationEventArgs e)
         {
-            Frame fObj = sender as Frame;
+            Frame navFrame = sender as Frame;
 
-            Page p2 = fObj.Content as Page;
+            Page page = navFrame.Content as Page;
             // Uses the navid current at event time, so a later NavAll before this fires would bind
             // that navid's entry instead.
             dicNav[navid].Item2();
-            p2.DataContext = dicNav[navid].Item1;
+            page.DataContext = dicNav[navid].Item1;
         }
         public override void LoadData()
         {
