@@ -334,7 +334,7 @@ namespace TelteTix.Billards.PC.ViewModels
             NotifyProperty();
 
             //页面字典属性
-            dicNav.Add("H001001", new Tuple<BaseVModel, Action<object>, string>(_homeVModel, HVModel_load, "HomePage.xaml"));//首页
+            dicNav.Add("H001001", new Tuple<BaseVModel, Action<object>, string>(_homeVModel, HomeVM_load, "HomePage.xaml"));//首页
             // "H002001" and "H001009" both map to the same shared SanDan view model and page; only
             // the load action differs, passing mode 0 for table billing and 1 for goods sales.
             dicNav.Add("H002001", new Tuple<BaseVModel, Action<object>, string>(_SanVModel, SanVModel_Loaded, "Views/SanDan.xaml"));//计费
@@ -353,15 +353,15 @@ namespace TelteTix.Billards.PC.ViewModels
             dicNav.Add("H003002", new Tuple<BaseVModel, Action<object>, string>(_searchMemberVm, SearchMemberVM_load, "Views/SearchMemberView.xaml"));//查询会员
             dicNav.Add("H009001", new Tuple<BaseVModel, Action<object>, string>(_inventoryVm, InventoryVM_load, "Views/InventoryView.xaml"));//菜单维护        
             dicNav.Add("H001010", new Tuple<BaseVModel, Action<object>, string>(_jieSuanVModel, JieSuanVM_Loaded, "Views/JieSuanView.xaml"));//结算
-            dicNav.Add("H001011", new Tuple<BaseVModel, Action<object>, string>(_kanTaiVM, KTModel_load, "Views/KanTaiView.xaml"));//看台
-            dicNav.Add("H001012", new Tuple<BaseVModel, Action<object>, string>(_peiLianVM, PLModel_load, "Views/PeiLianView.xaml"));//陪练
-            dicNav.Add("H001013", new Tuple<BaseVModel, Action<object>, string>(_dingShiVM, DSModel_load, "Views/DingShiView.xaml"));//定时计费
+            dicNav.Add("H001011", new Tuple<BaseVModel, Action<object>, string>(_kanTaiVM, KanTaiVM_load, "Views/KanTaiView.xaml"));//看台
+            dicNav.Add("H001012", new Tuple<BaseVModel, Action<object>, string>(_peiLianVM, PeiLianVM_load, "Views/PeiLianView.xaml"));//陪练
+            dicNav.Add("H001013", new Tuple<BaseVModel, Action<object>, string>(_dingShiVM, DingShiVM_load, "Views/DingShiView.xaml"));//定时计费
             dicNav.Add("H001014", new Tuple<BaseVModel, Action<object>, string>(_WaveClockVM, WaveClockVM_Loaded, "Views/WaveClockView.xaml"));//波波钟
-            dicNav.Add("H001015", new Tuple<BaseVModel, Action<object>, string>(_waiMaiVM, WMModel_load, "Views/WaiMaiView.xaml"));//外卖订单      
+            dicNav.Add("H001015", new Tuple<BaseVModel, Action<object>, string>(_waiMaiVM, WaiMaiVM_load, "Views/WaiMaiView.xaml"));//外卖订单      
 
             dicNav.Add("H001016", new Tuple<BaseVModel, Action<object>, string>(_MarginCustVM, MarginCustVM_Loaded, "Views/SubViews/MarginCust.xaml"));//会籍用户
             dicNav.Add("H001008", new Tuple<BaseVModel, Action<object>, string>(_zhuanTaiVm, ZhuanTaiVM_load, "Views/ZhuanTaiView.xaml"));//转台
-            dicNav.Add("H001018", new Tuple<BaseVModel, Action<object>, string>(_qiuTaiJiLuVM, QTJLModel_load, "Views/QiuTaiJiLuView.xaml"));//球台记录
+            dicNav.Add("H001018", new Tuple<BaseVModel, Action<object>, string>(_qiuTaiJiLuVM, QiuTaiJiLuVM_load, "Views/QiuTaiJiLuView.xaml"));//球台记录
             // Every page key used by NavAll must be registered here before LoadAll starts the
             // timers; NavAll silently ignores any key it does not find in this dictionary.
             dicNav.Add("H010001", new Tuple<BaseVModel, Action<object>, string>(_notifVModel, NotifiVM_Loaded, "Views/NotifiesView.xaml"));//通知  
@@ -377,7 +377,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 球台记录加载
         /// </summary>
         /// <param name="para"></param>
-        private void QTJLModel_load(object para)
+        private void QiuTaiJiLuVM_load(object para)
         {
             // The record page takes its table and order list from the parameters only when exactly
             // five entries were passed; any other count falls back to the current table and the
@@ -397,7 +397,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 外卖订单加载
         /// </summary>
         /// <param name="para"></param>
-        private void WMModel_load(object para)
+        private void WaiMaiVM_load(object para)
         {
             _waiMaiVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -406,7 +406,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 看台加载
         /// </summary>
         /// <param name="para"></param>
-        private void KTModel_load(object para)
+        private void KanTaiVM_load(object para)
         {
             _kanTaiVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -415,7 +415,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 陪练加载
         /// </summary>
         /// <param name="para"></param>
-        private void PLModel_load(object para)
+        private void PeiLianVM_load(object para)
         {
             _peiLianVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -424,7 +424,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 定时计费加载
         /// </summary>
         /// <param name="para"></param>
-        private void DSModel_load(object para)
+        private void DingShiVM_load(object para)
         {
             _dingShiVM.InitializeWin(CurrentModel, NavBackCmd, para);
         }
@@ -433,7 +433,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 首页加载
         /// </summary>
         /// <param name="para"></param>
-        private void HVModel_load(object para)
+        private void HomeVM_load(object para)
         {
             _homeVModel.LoadData(NavAllCmd);
         }
