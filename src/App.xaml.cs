@@ -199,11 +199,10 @@ namespace TelteTix.Billards.PC
 
                 if (VersionCompare.Instance.HasNewVersion())//如果有新版本
                 {
-                    string args = filePath;
                     Process p = new Process();
                     p.StartInfo.UseShellExecute = false;
                     p.StartInfo.RedirectStandardOutput = true;
-                    p.StartInfo.FileName = args;
+                    p.StartInfo.FileName = filePath;
                     p.StartInfo.CreateNoWindow = true;
                     p.StartInfo.Arguments = "-e";
                     // In mandatory mode the user is not asked; the updater starts and this process
@@ -225,8 +224,8 @@ namespace TelteTix.Billards.PC
                     }
                     _isRunUpdate = true;
                 }
-                // This runs even after line 204, so a declined update also ends with _isRunUpdate
-                // false and releases the wait loop.
+                // This runs even after the _isRunUpdate = true above, so a declined update also ends
+                // with _isRunUpdate false and releases the wait loop.
                 _isRunUpdate = false;
 
             }
