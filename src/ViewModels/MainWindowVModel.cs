@@ -274,7 +274,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 同步数据锁
         /// </summary>
-        private static object taskobject = new object();
+        private static object _syncDataLock = new object();
         /// <summary>
         /// 重启系统
         /// </summary>
@@ -298,17 +298,17 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <summary>
         /// 上传套餐锁
         /// </summary>
-        public static object Tobj1 = new object(); //上传套餐普通锁
+        public static object TickLock = new object(); //上传套餐普通锁
 
         /// <summary>
         /// 上传反套餐
         /// </summary>
-        public static object Tobj2 = new object();
+        public static object O2OTickLock = new object();
 
         /// <summary>
         /// 同步进程
         /// </summary>
-        public static object Tobj3 = new object();
+        public static object OrderStatusTickLock = new object();
 
         /// <summary>
         /// 下载
@@ -334,7 +334,7 @@ namespace TelteTix.Billards.PC.ViewModels
             NotifyProperty();
 
             //页面字典属性
-            dicNav.Add("H001001", new Tuple<BaseVModel, Action<object>, string>(_homeVModel, HVModel_load, "HomePage.xaml"));//首页
+            dicNav.Add("H001001", new Tuple<BaseVModel, Action<object>, string>(_homeVModel, HomeVM_load, "HomePage.xaml"));//首页
             // "H002001" and "H001009" both map to the same shared SanDan view model and page; only
             // the load action differs, passing mode 0 for table billing and 1 for goods sales.
             dicNav.Add("H002001", new Tuple<BaseVModel, Action<object>, string>(_SanVModel, SanVModel_Loaded, "Views/SanDan.xaml"));//计费
@@ -353,15 +353,15 @@ namespace TelteTix.Billards.PC.ViewModels
             dicNav.Add("H003002", new Tuple<BaseVModel, Action<object>, string>(_searchMemberVm, SearchMemberVM_load, "Views/SearchMemberView.xaml"));//查询会员
             dicNav.Add("H009001", new Tuple<BaseVModel, Action<object>, string>(_inventoryVm, InventoryVM_load, "Views/InventoryView.xaml"));//菜单维护        
             dicNav.Add("H001010", new Tuple<BaseVModel, Action<object>, string>(_jieSuanVModel, JieSuanVM_Loaded, "Views/JieSuanView.xaml"));//结算
-            dicNav.Add("H001011", new Tuple<BaseVModel, Action<object>, string>(_kanTaiVM, KTModel_load, "Views/KanTaiView.xaml"));//看台
-            dicNav.Add("H001012", new Tuple<BaseVModel, Action<object>, string>(_peiLianVM, PLModel_load, "Views/PeiLianView.xaml"));//陪练
-            dicNav.Add("H001013", new Tuple<BaseVModel, Action<object>, string>(_dingShiVM, DSModel_load, "Views/DingShiView.xaml"));//定时计费
+            dicNav.Add("H001011", new Tuple<BaseVModel, Action<object>, string>(_kanTaiVM, KanTaiVM_load, "Views/KanTaiView.xaml"));//看台
+            dicNav.Add("H001012", new Tuple<BaseVModel, Action<object>, string>(_peiLianVM, PeiLianVM_load, "Views/PeiLianView.xaml"));//陪练
+            dicNav.Add("H001013", new Tuple<BaseVModel, Action<object>, string>(_dingShiVM, DingShiVM_load, "Views/DingShiView.xaml"));//定时计费
             dicNav.Add("H001014", new Tuple<BaseVModel, Action<object>, string>(_WaveClockVM, WaveClockVM_Loaded, "Views/WaveClockView.xaml"));//波波钟
-            dicNav.Add("H001015", new Tuple<BaseVModel, Action<object>, string>(_waiMaiVM, WMModel_load, "Views/WaiMaiView.xaml"));//外卖订单      
+            dicNav.Add("H001015", new Tuple<BaseVModel, Action<object>, string>(_waiMaiVM, WaiMaiVM_load, "Views/WaiMaiView.xaml"));//外卖订单      
 
             dicNav.Add("H001016", new Tuple<BaseVModel, Action<object>, string>(_MarginCustVM, MarginCustVM_Loaded, "Views/SubViews/MarginCust.xaml"));//会籍用户
             dicNav.Add("H001008", new Tuple<BaseVModel, Action<object>, string>(_zhuanTaiVm, ZhuanTaiVM_load, "Views/ZhuanTaiView.xaml"));//转台
-            dicNav.Add("H001018", new Tuple<BaseVModel, Action<object>, string>(_qiuTaiJiLuVM, QTJLModel_load, "Views/QiuTaiJiLuView.xaml"));//球台记录
+            dicNav.Add("H001018", new Tuple<BaseVModel, Action<object>, string>(_qiuTaiJiLuVM, QiuTaiJiLuVM_load, "Views/QiuTaiJiLuView.xaml"));//球台记录
             // Every page key used by NavAll must be registered here before LoadAll starts the
             // timers; NavAll silently ignores any key it does not find in this dictionary.
             dicNav.Add("H010001", new Tuple<BaseVModel, Action<object>, string>(_notifVModel, NotifiVM_Loaded, "Views/NotifiesView.xaml"));//通知  
@@ -377,7 +377,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 球台记录加载
         /// </summary>
         /// <param name="para"></param>
-        private void QTJLModel_load(object para)
+        private void QiuTaiJiLuVM_load(object para)
         {
             // The record page takes its table and order list from the parameters only when exactly
             // five entries were passed; any other count falls back to the current table and the
@@ -397,7 +397,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 外卖订单加载
         /// </summary>
         /// <param name="para"></param>
-        private void WMModel_load(object para)
+        private void WaiMaiVM_load(object para)
         {
             _waiMaiVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -406,7 +406,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 看台加载
         /// </summary>
         /// <param name="para"></param>
-        private void KTModel_load(object para)
+        private void KanTaiVM_load(object para)
         {
             _kanTaiVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -415,7 +415,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 陪练加载
         /// </summary>
         /// <param name="para"></param>
-        private void PLModel_load(object para)
+        private void PeiLianVM_load(object para)
         {
             _peiLianVM.InitializeData(CurrentModel, NavBackCmd);
         }
@@ -424,7 +424,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 定时计费加载
         /// </summary>
         /// <param name="para"></param>
-        private void DSModel_load(object para)
+        private void DingShiVM_load(object para)
         {
             _dingShiVM.InitializeWin(CurrentModel, NavBackCmd, para);
         }
@@ -433,7 +433,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// 首页加载
         /// </summary>
         /// <param name="para"></param>
-        private void HVModel_load(object para)
+        private void HomeVM_load(object para)
         {
             _homeVModel.LoadData(NavAllCmd);
         }
@@ -690,19 +690,19 @@ namespace TelteTix.Billards.PC.ViewModels
                     frame.Navigating += frame_Navigating;
                 }
                 //如果不是视图
-                string tempXml = dicParaEntity["navid"].ToString();
+                string targetNavid = dicParaEntity["navid"].ToString();
                 // Unknown keys return after the timers have already been stopped, so those timers
                 // stay off even though no navigation happens.
-                if (!dicNav.ContainsKey(tempXml))
+                if (!dicNav.ContainsKey(targetNavid))
                 {
                     return;
                 }
 
                 //处理当前选中的菜单参数
-                DealCurrentSelected(tempXml);
+                DealCurrentSelected(targetNavid);
 
                 //导航记录（只记录非同类型的页面）
-                if (navid != tempXml)
+                if (navid != targetNavid)
                 {
                     //此处添加导航历史记录
                     if (DicNavSelected.ContainsKey(navid) == true)
@@ -718,13 +718,13 @@ namespace TelteTix.Billards.PC.ViewModels
                     dicParaRecord.Push(oldDicPara);
                     // Going home drops all history, so a back command issued from the home page
                     // will throw on Pop because the stack is empty.
-                    if (tempXml == "H001001")
+                    if (targetNavid == "H001001")
                     {
                         NavRecord.Clear();
                         dicParaRecord.Clear();
                     }
                 }
-                navid = tempXml;
+                navid = targetNavid;
                 // The parameters of the page being shown are remembered so that they can be pushed
                 // as history on the next forward move.
                 oldDicPara = dicPara;
@@ -833,10 +833,10 @@ namespace TelteTix.Billards.PC.ViewModels
             dic.Add("navid", model.NavId);
             // The target method is found by name through reflection and must be public with a
             // single parameter; an unknown name is silently ignored.
-            MethodInfo methD = this.GetType().GetMethod(model.NavMethodName);
-            if (methD != null)
+            MethodInfo method = this.GetType().GetMethod(model.NavMethodName);
+            if (method != null)
             {
-                methD.Invoke(this, new[] { dic });
+                method.Invoke(this, new[] { dic });
             }
         }
 
@@ -868,8 +868,8 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <param name="obj"></param>
         public void ShowSecondWin(object obj)
         {
-            GuanYuView GuanYu = new GuanYuView(_guanYuVModel);
-            GuanYu.ShowDialog();
+            GuanYuView guanYuView = new GuanYuView(_guanYuVModel);
+            guanYuView.ShowDialog();
         }
 
         #endregion
@@ -1143,13 +1143,13 @@ namespace TelteTix.Billards.PC.ViewModels
                 // CommandBll signals the completion of this round.
                 _eventHeartbeat.Reset();
                 CommandBll.EventHeartbeat = _eventHeartbeat;
-                var isHas = CommandBll.Heartbeat();
+                var hasHeartbeat = CommandBll.Heartbeat();
                 // A null result means no answer, and the previous HasHeartbeat value is kept.
-                if (isHas == null)
+                if (hasHeartbeat == null)
                 {
                     return;
                 }
-                CacheData.HasHeartbeat = isHas.Value;
+                CacheData.HasHeartbeat = hasHeartbeat.Value;
                 // This waits with no timeout. If the event is never set, the thread keeps holding
                 // the lock and every later heartbeat tick gives up after its TryEnter wait.
                 _eventHeartbeat.WaitOne(-1, true);
@@ -1185,14 +1185,14 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     okMsg = string.Empty;
                 }
-                var endMessgae = string.Format("{0}{1}", message, okMsg);
+                var endMessage = string.Format("{0}{1}", message, okMsg);
                 // While offline, any shown result is replaced by a prompt to connect to the
                 // network.
                 if (!CacheData.HasHeartbeat)
                 {
-                    endMessgae = "请连接网络后再操作！";
+                    endMessage = "请连接网络后再操作！";
                 }
-                Messages.ShowMessage(endMessgae);
+                Messages.ShowMessage(endMessage);
             }
         }
 
@@ -1246,7 +1246,7 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <returns></returns>
         async public Task SyncData(object para)
         {
-            if (!Monitor.TryEnter(taskobject))
+            if (!Monitor.TryEnter(_syncDataLock))
             {
                 return;
             }
@@ -1272,7 +1272,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             finally
             {
-                Monitor.Exit(taskobject);
+                Monitor.Exit(_syncDataLock);
             }
         }
 
