@@ -169,11 +169,11 @@ namespace TelteTix.Billards.PC.ViewModels
             if (!MainWindowVModel.DisRefreshCost.IsEnabled)
                 MainWindowVModel.DisRefreshCost.Start();
         }
-        public void LoadData(RelayCommand _navCommnad)
+        public void LoadData(RelayCommand navCommand)
         {
             InitDispatcher();
             InitAppFunc();
-            _NavCommand = _navCommnad;
+            _NavCommand = navCommand;
             if (ac_LoadData == null)
             {
                 ac_LoadData = new Action<HomeVModel>(InitData);
@@ -218,11 +218,11 @@ namespace TelteTix.Billards.PC.ViewModels
                     MainWindowVModel.CurrentModel = model;
                 }
             }
-            vmodel.CostPrtModel.Status = (int)model.Status;
+            vmodel.CostPrtModel.Status = model.Status;
             HomeAuthority(model.Status.ToString());
-            BallTablesModel ball_Model2 = MainWindowVModel.CurrentModel;
-            RefreshBall = ball_Model2.Gid;
-            new Action<BallTablesModel, CostPresentModel>(LoadCostPresent).BeginInvoke(ball_Model2, CostPrtModel, null, null);
+            BallTablesModel currentBall = MainWindowVModel.CurrentModel;
+            RefreshBall = currentBall.Gid;
+            new Action<BallTablesModel, CostPresentModel>(LoadCostPresent).BeginInvoke(currentBall, CostPrtModel, null, null);
         }
         private void LoadCostPresent(BallTablesModel ball_Model, CostPresentModel costprt)
         {
@@ -279,17 +279,17 @@ namespace TelteTix.Billards.PC.ViewModels
                 // Pause intervals (SwitchType 2) that began at or after the table start are
                 // subtracted. A pause that is still open is counted up to the order's EndTime.
                 // Example: start 14:00, now 15:30, pause 14:30–14:50 gives 90 − 20 = 70 minutes.
-                IEnumerable<TimeSpan> spanResult = _orderExtInfo.SwitchRecordList.Where(x => x.SwitchType == 2 && x.StartTime != null && x.StartTime >= ballModel.StartTime).
+                IEnumerable<TimeSpan> pauseSpans = _orderExtInfo.SwitchRecordList.Where(x => x.SwitchType == 2 && x.StartTime != null && x.StartTime >= ballModel.StartTime).
                 Select<SwitchRecordModel, TimeSpan>(y => (y.EndTime != null ? y.EndTime : _orderExtInfo.EndTime).Value - y.StartTime.Value);
-                spanResult.ToList().ForEach(x => totalTimes -= x.TotalMinutes);
+                pauseSpans.ToList().ForEach(x => totalTimes -= x.TotalMinutes);
             }
             if (_orderExtInfo != null && _orderExtInfo.SwitchRecordList.Where(x => x.SwitchType == 1).Count() > 0)
             {
                 // The switch path starts with the first switch record's FromNo, followed by each
                 // non-empty ToNo in list order. For example, A then B then C shows as "A->B->C".
-                List<SwitchRecordModel> switchlistx = _orderExtInfo.SwitchRecordList.ToList();
-                List<string> namelist = switchlistx.Where(y => y.SwitchType == 1 && !string.IsNullOrEmpty(y.ToNo)).Select(x => x.ToNo).ToList();
-                namelist.Insert(0, switchlistx.First(x => x.SwitchType == 1).FromNo);
+                List<SwitchRecordModel> switchList = _orderExtInfo.SwitchRecordList.ToList();
+                List<string> namelist = switchList.Where(y => y.SwitchType == 1 && !string.IsNullOrEmpty(y.ToNo)).Select(x => x.ToNo).ToList();
+                namelist.Insert(0, switchList.First(x => x.SwitchType == 1).FromNo);
                 costPrtModel.SwitchHistory = string.Join("->", namelist);
             }
             else
@@ -306,7 +306,7 @@ namespace TelteTix.Billards.PC.ViewModels
             int _totalMinutes = Convert.ToInt32(totalTimes);
             // The master, stand and bento amounts are added to both the normal total and the
             // member total, so both show the full payable amount.
-            double paidAmount = (double)accModel.MasterAmmount.Value + (double)accModel.StandAmount + (double)accModel.BentoAmount;
+            double paidAmount = accModel.MasterAmmount.Value + accModel.StandAmount + accModel.BentoAmount;
             costPrtModel.NormalCost = Plug.DoubleFormat(accModel.Account + paidAmount) + "元";
             costPrtModel.TSHCost = Plug.DoubleFormat(accModel.paidTeRmb + paidAmount) + "元+" + accModel.paidTeBi + "现金券";
             string shangpin = Plug.DoubleFormat(accModel.Buy ?? 0) + "元";
@@ -405,14 +405,14 @@ namespace TelteTix.Billards.PC.ViewModels
                 DateTime currenttime = CacheData.StampToDateTime();
                 // The package length in hours is converted to minutes. For example, 2.5 hours
                 // gives a reminder 150 minutes after opening.
-                double closetime = combomodel.TotalHours * 60;
+                double comboMinutes = combomodel.TotalHours * 60;
                 NotifiesModel comboNotify = new NotifiesModel()
                 {
                     Gid = Guid.NewGuid(),
                     MerId = MainWindowVModel.CurrentModel.MerId,
                     BtId = MainWindowVModel.CurrentModel.Gid,
-                    TimeLength = (int)closetime,
-                    NotifyTime = currenttime.AddMinutes(closetime),
+                    TimeLength = (int)comboMinutes,
+                    NotifyTime = currenttime.AddMinutes(comboMinutes),
                     NotifyStatus = 1,
                     CreatedBy = CacheData.UserInfo.UserName.ToString(),
                     ModifiedBy = CacheData.UserInfo.UserName.ToString(),
@@ -454,11 +454,11 @@ namespace TelteTix.Billards.PC.ViewModels
                 Messages.ShowMessage("请选择一个球台进行操作");
                 return;
             }
-            IEnumerable<BallTablesModel> ballmodel = null;
+            IEnumerable<BallTablesModel> freeTables = null;
             string message = string.Empty;
             // On failure the message set by VerifyLeisure is shown. On success the list of free
             // tables is passed to the switch view.
-            if (!VerifyLeisure(currentBall, ref message, ref ballmodel))
+            if (!VerifyLeisure(currentBall, ref message, ref freeTables))
             {
                 Messages.ShowMessage(message);
                 return;
@@ -467,7 +467,7 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 {"navid",navid},
                 {"currentball",currentBall},
-                {"balltables",ballmodel},
+                {"balltables",freeTables},
                 {"parentVM",this},
                 {"refreshName","SetCurrentModel"}
             });
@@ -478,9 +478,9 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         /// <param name="ballModel"></param>
         /// <param name="errorMessage"></param>
-        /// <param name="ic_BallModes"></param>
+        /// <param name="freeTables"></param>
         /// <returns></returns>
-        private bool VerifyLeisure(BallTablesModel ballModel, ref string errorMessage, ref IEnumerable<BallTablesModel> ic_BallModes)
+        private bool VerifyLeisure(BallTablesModel ballModel, ref string errorMessage, ref IEnumerable<BallTablesModel> freeTables)
         {
             OrdersModel orderModel = ballModel.OrderModelInfo;
             if (orderModel != null)
@@ -490,27 +490,27 @@ namespace TelteTix.Billards.PC.ViewModels
                     case OpenTableTypeTemp.时租开台:
                         // An hourly order can move to any idle table. Package and practice orders
                         // can only move to idle tables of the same type that allow that mode.
-                        ic_BallModes = Cache.BallTablesList.Where(b => b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.Status == 1);
                         errorMessage = "已无空闲球台，无法进行转台操作！";
                         break;
                     case OpenTableTypeTemp.套餐开台:
-                        ic_BallModes = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowCombo && b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowCombo && b.Status == 1);
                         errorMessage = "已无同套餐类型的空闲球台，无法进行转台操作！";
                         break;
                     case OpenTableTypeTemp.练球开台:
-                        ic_BallModes = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowPractice && b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowPractice && b.Status == 1);
                         errorMessage = "已无同练球类型的空闲球台，无法进行转台操作！";
                         break;
                     default:
-                        ic_BallModes = Cache.BallTablesList.Where(b => b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.Status == 1);
                         errorMessage = "已无空闲球台，无法进行转台操作！";
                         break;
                 }
             }
             else
                 errorMessage = "请选择一个球台进行操作！";
-            // ic_BallModes is filled only when the table has an order.
-            if (ic_BallModes != null && ic_BallModes.Count() > 0)
+            // freeTables is filled only when the table has an order.
+            if (freeTables != null && freeTables.Count() > 0)
             {
                 return true;
             }
@@ -574,15 +574,15 @@ namespace TelteTix.Billards.PC.ViewModels
         /// The status arrives as text, "1".."7". Each case lists the button keys allowed in that
         /// status, and any other status leaves every button hidden.
         /// </summary>
-        private void HomeAuthority(string tabstaus)
+        private void HomeAuthority(string tableStatus)
         {
-            string Authoritytype = "";
-            switch (tabstaus)
+            string allowedKeys = "";
+            switch (tableStatus)
             {
                 case "1":  //空闲台
                 case "4":  //暂停台
                     {
-                        Authoritytype = "H001002,H001003,H001004,H001005";
+                        allowedKeys = "H001002,H001003,H001004,H001005";
                         break;
                     }
                 case "2":  //使用中的台
@@ -591,27 +591,26 @@ namespace TelteTix.Billards.PC.ViewModels
                         // (H001008) and H001013 are left out of their list.
                         if (MainWindowVModel.CurrentModel.IsWaveClock)
                         {
-                            Authoritytype = "H001007,H001009,H001010,H001011,H001012,H001014,H001015,H001016,H001017,H001018";
+                            allowedKeys = "H001007,H001009,H001010,H001011,H001012,H001014,H001015,H001016,H001017,H001018";
                             break;
                         }
-                        Authoritytype = "H001007,H001008,H001009,H001010,H001011,H001012,H001013,H001014,H001015,H001016,H001017,H001018";
+                        allowedKeys = "H001007,H001008,H001009,H001010,H001011,H001012,H001013,H001014,H001015,H001016,H001017,H001018";
                         break;
                     }
                 case "5":   //挂起台
-                    Authoritytype = "H001007,H001008,H001009,H001010,H001015,H001016,H001019,H001018";
+                    allowedKeys = "H001007,H001008,H001009,H001010,H001015,H001016,H001019,H001018";
                     break;
                 case "6":   //取消台
-                    Authoritytype = "H001007,H001008,H001009,H001010,H001013,H001016,H001017,H001018";
+                    allowedKeys = "H001007,H001008,H001009,H001010,H001013,H001016,H001017,H001018";
                     break;
                 case "7":   //临时台
-                    Authoritytype = "H001007,H001008,H001009,H001010,H001016,H001018";
+                    allowedKeys = "H001007,H001008,H001009,H001010,H001016,H001018";
                     break;
             }
             #region 前台按钮权限控制
 
             BallTablesModel currentball = MainWindowVModel.CurrentModel;
             Guid batid = currentball.BatId;
-            string _content;
             foreach (var item in BtnAuList.Keys)
             {
                 BtnAuList[item] = Visibility.Hidden;
@@ -632,10 +631,9 @@ namespace TelteTix.Billards.PC.ViewModels
                         continue;
                     }
                 }
-                _content = Authoritytype;
                 // This is a substring test on the comma list. Every key has the same length and
                 // form, so one key cannot match inside another.
-                if (_content.Contains(item))
+                if (allowedKeys.Contains(item))
                 {
                     BtnAuList[item] = Visibility.Visible;
                 }
@@ -674,22 +672,22 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return;
             }
-            bool blnresult = CloseBall(currentball);
-            string msg = blnresult ? "收台成功" : "收台失败";
+            bool isClosed = CloseBall(currentball);
+            string msg = isClosed ? "收台成功" : "收台失败";
             Messages.ShowMessage(msg);
         }
         private bool CloseBall(BallTablesModel ballModel, TerminalType closeTerType = TerminalType.收银前台, string closePhone = "")
         {
             try
             {
-                OrdersModel orders = new OrdersModel();
+                OrdersModel closedOrder = new OrdersModel();
                 MessageInfo msgModel = new MessageInfo();
                 if (ballModel.OrderModelInfo == null)
                     return false;
-                int errorCode = _frontBll.CollectTable(ballModel.Gid, ballModel.OrderModelInfo.OrId, Convert.ToInt32(CacheData.MerchantID), ref orders, closeTerType, closePhone);
+                int resultCode = _frontBll.CollectTable(ballModel.Gid, ballModel.OrderModelInfo.OrId, Convert.ToInt32(CacheData.MerchantID), ref closedOrder, closeTerType, closePhone);
                 // CollectTable signals success with 1. Any other code leaves the table untouched
                 // and returns false.
-                if (errorCode == 1)
+                if (resultCode == 1)
                 {
                     // Open type 2 is a package order, and its package is released when the table
                     // closes.
@@ -697,16 +695,16 @@ namespace TelteTix.Billards.PC.ViewModels
                     {
                         _comboBll.IsCancelCombo(ballModel.OrderModelInfo.OrId, ballModel.BatId);
                     }
-                    if (orders != null)
+                    if (closedOrder != null)
                     {
                         msgModel.MakeMessageInfo("[订单号]:" + ballModel.OrderModelInfo.OrId);
                         // A set TshUId marks an order opened from the app. Its saved result is
                         // stored for the app push.
-                        if (orders.TshUId != null)
+                        if (closedOrder.TshUId != null)
                         {
                             #region APP、微商城 推送消息
                             CommandBll.SaveOrExtendModel = _cmdBll.SaveOrdersResult(ballModel.Gid, ballModel.OrderModelInfo.OrId);
-                            msgModel.MakeMessageInfo("[APP收台]:" + orders.MobileNum);
+                            msgModel.MakeMessageInfo("[APP收台]:" + closedOrder.MobileNum);
                             #endregion
                         }
                     }
@@ -720,7 +718,7 @@ namespace TelteTix.Billards.PC.ViewModels
                         MethodName = "CloseTable",
                         MethodFuction = "收台",
                         JsonParams = ballModel.Gid,
-                        ResInfo = errorCode,
+                        ResInfo = resultCode,
                         ClassName = "frmHome",
                         UserName = Cache.UserInfo.UserName,
                         UserID = Cache.UserInfo.UsId.ToString(),
@@ -782,7 +780,6 @@ namespace TelteTix.Billards.PC.ViewModels
                         return Guid.Empty;
                 }
                 int marId = Cache.UserInfo.MerId == null ? Convert.ToInt32(Cache.MerOrder.MerID) : Cache.UserInfo.MerId.Value;
-                Guid MerObj = tableModel.Gid;
                 OrdersModel orderInfo = OrderBll.GenerateNewOrder(null, openType, tableModel);
                 if (!string.IsNullOrEmpty(mobileNum))
                 {
