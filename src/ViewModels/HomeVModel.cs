@@ -239,7 +239,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     return;
                 // Only a running or suspended order has costs to show. Status 1 (idle) and 4
                 // (light on with no order) clear the panel instead.
-                if (ball_Model.Status != 1 && ball_Model.Status != 4)
+                if (ball_Model.Status != (byte)TableStatus.STATUS_FREE && ball_Model.Status != 4)
                 {
                     ExtendOrdersModel _orderExtInfo = (ExtendOrdersModel)_productBll.GetOrderInfo(ball_Model.OrderModelInfo.OrId);
                     if (_orderExtInfo == null)
@@ -490,19 +490,19 @@ namespace TelteTix.Billards.PC.ViewModels
                     case OpenTableTypeTemp.时租开台:
                         // An hourly order can move to any idle table. Package and practice orders
                         // can only move to idle tables of the same type that allow that mode.
-                        freeTables = Cache.BallTablesList.Where(b => b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.Status == (byte)TableStatus.STATUS_FREE);
                         errorMessage = "已无空闲球台，无法进行转台操作！";
                         break;
                     case OpenTableTypeTemp.套餐开台:
-                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowCombo && b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowCombo && b.Status == (byte)TableStatus.STATUS_FREE);
                         errorMessage = "已无同套餐类型的空闲球台，无法进行转台操作！";
                         break;
                     case OpenTableTypeTemp.练球开台:
-                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowPractice && b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.BatId == ballModel.BatId && b.IsAllowPractice && b.Status == (byte)TableStatus.STATUS_FREE);
                         errorMessage = "已无同练球类型的空闲球台，无法进行转台操作！";
                         break;
                     default:
-                        freeTables = Cache.BallTablesList.Where(b => b.Status == 1);
+                        freeTables = Cache.BallTablesList.Where(b => b.Status == (byte)TableStatus.STATUS_FREE);
                         errorMessage = "已无空闲球台，无法进行转台操作！";
                         break;
                 }
@@ -691,7 +691,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     // Open type 2 is a package order, and its package is released when the table
                     // closes.
-                    if (ballModel.OrderModelInfo.OpenTableType == 2)
+                    if (ballModel.OrderModelInfo.OpenTableType == (int)OpenTableTypeTemp.套餐开台)
                     {
                         _comboBll.IsCancelCombo(ballModel.OrderModelInfo.OrId, ballModel.BatId);
                     }
@@ -744,7 +744,7 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             // Status 1 is idle. All order, switch and timer fields are reset, so the table counts
             // as free in the leisure checks.
-            ballModel.Status = 1;
+            ballModel.Status = (byte)TableStatus.STATUS_FREE;
             ballModel.StartTime = null;
             ballModel.OrderId = Guid.Empty;
             ballModel.OrderModelInfo = null;
@@ -892,7 +892,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             // An idle table can have its light turned on without an order. Its status then becomes
             // 4, which keeps the open buttons available.
-            if ((currentball.Status) == 1)
+            if (currentball.Status == (byte)TableStatus.STATUS_FREE)
             {
                 if (_frontBll.LinShiOpenLight(currentball.ReId))
                 {
@@ -909,7 +909,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 if (_frontBll.LinShiCloseLight(currentball.ReId))
                 {
                     Messages.ShowMessage(currentball.Name + "的灯已经关闭！");
-                    currentball.Status = 1;//灯关闭之后，状态应为空闲状态
+                    currentball.Status = (byte)TableStatus.STATUS_FREE;//灯关闭之后，状态应为空闲状态
                 }
                 else
                 {
@@ -989,16 +989,16 @@ namespace TelteTix.Billards.PC.ViewModels
                 switch ((OpenTableTypeTemp)orderModel.OpenTableType)
                 {
                     case OpenTableTypeTemp.时租开台:
-                        leisureNum = Cache.BallTablesList.Where(b => b.Status == 1).Count();
+                        leisureNum = Cache.BallTablesList.Where(b => b.Status == (byte)TableStatus.STATUS_FREE).Count();
                         break;
                     case OpenTableTypeTemp.套餐开台:
-                        leisureNum = Cache.BallTablesList.Where(b => b.BatId == MainWindowVModel.CurrentModel.BatId && b.IsAllowCombo && b.Status == 1).Count();
+                        leisureNum = Cache.BallTablesList.Where(b => b.BatId == MainWindowVModel.CurrentModel.BatId && b.IsAllowCombo && b.Status == (byte)TableStatus.STATUS_FREE).Count();
                         break;
                     case OpenTableTypeTemp.练球开台:
-                        leisureNum = Cache.BallTablesList.Where(b => b.BatId == MainWindowVModel.CurrentModel.BatId && b.IsAllowPractice && b.Status == 1).Count();
+                        leisureNum = Cache.BallTablesList.Where(b => b.BatId == MainWindowVModel.CurrentModel.BatId && b.IsAllowPractice && b.Status == (byte)TableStatus.STATUS_FREE).Count();
                         break;
                     default:
-                        leisureNum = Cache.BallTablesList.Where(b => b.Status == 1).Count();
+                        leisureNum = Cache.BallTablesList.Where(b => b.Status == (byte)TableStatus.STATUS_FREE).Count();
                         break;
                 }
             }
@@ -1029,7 +1029,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 {
                     // Reminders of idle tables that match the closed-table condition are deleted
                     // on each pass.
-                    if (table.Status == 1)
+                    if (table.Status == (byte)TableStatus.STATUS_FREE)
                     {
                         var notifies = Cache.NotifyList.Where(n => n.BtId == table.Gid).ToList();
                         if (notifies != null && notifies.Count > 0)
@@ -1114,7 +1114,7 @@ namespace TelteTix.Billards.PC.ViewModels
                             {
                                 // TypeId 0 is described as the end of a fixed time. Any other type
                                 // is described as the end of the package time.
-                                var notechr = string.Format((timingnotify.TypeId == 0 ? "定时时间" : "套餐消费时间") + "到,于{0}收台", CacheData.StampToDateTime().ToString("MM-dd HH:mm"));
+                                var notechr = string.Format((timingnotify.TypeId == (int)NotifyType.定时 ? "定时时间" : "套餐消费时间") + "到,于{0}收台", CacheData.StampToDateTime().ToString("MM-dd HH:mm"));
                                 _cmdBll.AddNotify(MerchantBll.MerModel.Gid, timingnotify.BtId, Cache.UserInfo.UserName, notechr, timingnotify.NotiContent != null ? NotifyType.开台到期提醒 : NotifyType.定时到期提醒);
                                 Cache.IsRefreshNotifies = true;
                             }
@@ -1160,7 +1160,7 @@ namespace TelteTix.Billards.PC.ViewModels
                          _orderExtInfo.EndTime = _orderExtInfo.EndTime ?? CacheData.StampToDateTime();
                          accModel = _orCaculate.GetOrderAccount(_orderExtInfo, 1);
                      }
-                     if (MainWindowVModel.CurrentModel.Status == 1)
+                     if (MainWindowVModel.CurrentModel.Status == (byte)TableStatus.STATUS_FREE)
                      {
                          Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                          {
