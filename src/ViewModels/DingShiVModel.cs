@@ -31,7 +31,7 @@ namespace TelteTix.Billards.PC.ViewModels
         private DiscountBll _disBll = new DiscountBll();
         private int _usedTimeLength;
         private int _TotalTimeLength;
-        private int TotalSwtichTime;
+        private int TotalSwitchTime;
         private string _timingLength;
         private int _countDownTime;
         private NotifiesModel _notifiesModel;
@@ -73,7 +73,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 _usedTimeLength = value;
                 // Total time includes minutes used before a table switch, e.g. 30 used plus 15
                 // switched is 45; with a timing length of 60 the countdown is 15.
-                TotalTimeLength = UsedTimeLength + TotalSwtichTime;
+                TotalTimeLength = UsedTimeLength + TotalSwitchTime;
                 if (!int.TryParse(TimingLength, out int timing))
                     CountDownTime = 0;
                 else
@@ -203,9 +203,9 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             base.InitializeData(balltablemodel, BackCmd);
             if (CurrentBallTableModel == null)  return;
-            Dictionary<string, object> paradev = (Dictionary<string, object>)para;
-            parentVM = (BaseVModel)paradev["parentVM"];
-            methodName = (string)paradev["refreshName"];
+            Dictionary<string, object> dicPara = (Dictionary<string, object>)para;
+            parentVM = (BaseVModel)dicPara["parentVM"];
+            methodName = (string)dicPara["refreshName"];
               IsEdit = false;                                         
              // A non-empty LastSwitchId marks the table as switched from another table.
              IsSwitch = balltablemodel.LastSwitchId == Guid.Empty ? false : true;  
@@ -261,20 +261,20 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void GetUsedTime()
         {
-            var item = CurrentBallTableModel;
-            var currentOrderModel = item.OrderModelInfo;
+            var table = CurrentBallTableModel;
+            var currentOrderModel = table.OrderModelInfo;
             // Reset first so the total is not based on a stale value.
             UsedTimeLength = 0;
                 //本次收费消费时长
-                if (item != null)
+                if (table != null)
                 {  //计算本次消费时长
-                    UsedTimeLength = (int)Math.Round(_disBll.GetAllUsingTime(currentOrderModel.OrId, (DateTime)item.StartTime, CacheData.StampToDateTime()), 0);
+                    UsedTimeLength = (int)Math.Round(_disBll.GetAllUsingTime(currentOrderModel.OrId, (DateTime)table.StartTime, CacheData.StampToDateTime()), 0);
                 }
                 //总消费时长（包含换台之前和之后）
-                var usingTimeTemp = _disBll.GetAllUsingTime(currentOrderModel.OrId, (DateTime)currentOrderModel.StartTime, CacheData.StampToDateTime());
-                    TotalTimeLength = (int)Math.Round(usingTimeTemp, 0);
+                var totalUsingTime = _disBll.GetAllUsingTime(currentOrderModel.OrId, (DateTime)currentOrderModel.StartTime, CacheData.StampToDateTime());
+                    TotalTimeLength = (int)Math.Round(totalUsingTime, 0);
                     //换台时长
-                    TotalSwtichTime = (int)Math.Round(usingTimeTemp - UsedTimeLength, 0);
+                    TotalSwitchTime = (int)Math.Round(totalUsingTime - UsedTimeLength, 0);
         }
 
         #endregion
@@ -324,7 +324,7 @@ namespace TelteTix.Billards.PC.ViewModels
             NotifiedModel.ModifiedBy = CacheData.UserInfo.UserName.ToString();
             NotifiedModel.ModifiedOn = serverTime;
             NotifiedModel.NotifyStatus = 0;
-            NotifiedModel.TypeId = 0;
+            NotifiedModel.TypeId = (int)NotifyType.定时;
             NotifiedModel.MerId = CurrentBallTableModel.MerId;
             NotifiedModel.BtId = CurrentBallTableModel.Gid;
             NotifiedModel.CreatedBy = CacheData.UserInfo.UserName.ToString();
@@ -370,8 +370,8 @@ namespace TelteTix.Billards.PC.ViewModels
             // is not null here.
             if (Messages.ShowMessageDialog("确定要取消该定时？")&&NotifiedModel!= null)
             {
-                bool flag = FixedTimeBll.ChangeNotifyStatus(NotifiedModel.Gid, NotifyType.ChuLi, 0);
-                if (flag)
+                bool isCancelled = FixedTimeBll.ChangeNotifyStatus(NotifiedModel.Gid, NotifyType.ChuLi, 0);
+                if (isCancelled)
                 {
                     IsAdd = true;
                     TimingLength = null;
