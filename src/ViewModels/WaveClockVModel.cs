@@ -75,7 +75,7 @@ namespace TelteTix.Billards.PC.ViewModels
         #endregion
 
         #region 客户选择
-        private string Custorm = "";
+        private string customerGroup = "";
 
         private Dictionary<string, bool> _IsCheckedItems;
         /// <summary>
@@ -158,13 +158,13 @@ namespace TelteTix.Billards.PC.ViewModels
             YanZhen();
             // YanZhen keeps the last checked key in dictionary order, so if several groups are
             // checked, the later key wins.
-            if (Custorm == "")
+            if (customerGroup == "")
             {
                 Messages.ShowMessage("请选择客户类型!");
                 return;
             }
-            bool flag = AddWaveClock();
-            if (flag)
+            bool isAdded = AddWaveClock();
+            if (isAdded)
             {
                 Messages.ShowMessage("刻钟成功!");
                 ClearItem();
@@ -195,7 +195,7 @@ namespace TelteTix.Billards.PC.ViewModels
             }
             //客户类型
             YanZhen();
-            if (Custorm == "")
+            if (customerGroup == "")
             {
                 Messages.ShowMessage("请选择客户类型!");
                 return;
@@ -207,21 +207,21 @@ namespace TelteTix.Billards.PC.ViewModels
                 return;
             }
             //刻钟
-            bool flag = AddWaveClock();
-            if (flag)
+            bool isAdded = AddWaveClock();
+            if (isAdded)
             {
                 OrdersModel collectOrderInfo = null;
 
                 // A deep copy is taken by JSON round trip before settling, because ClearBallInfo
                 // below nulls OrderModelInfo on the live table; the copy still holds the original
                 // order id for the check that follows.
-                BallTablesModel tableInfo = JsonHelper.JsonDe<BallTablesModel>(JsonHelper.JsonSe(TableInfo));
+                BallTablesModel tableCopy = JsonHelper.JsonDe<BallTablesModel>(JsonHelper.JsonSe(TableInfo));
 
                 //调动结算接口
-                FrontBll pay = new FrontBll();
+                FrontBll frontBll = new FrontBll();
                 // Any non-zero result counts as success; collectOrderInfo is filled through ref
                 // and is then used as the settled order.
-                int result = pay.CollectTable(TableInfo.Gid, TableInfo.OrderId, Convert.ToInt32(Cache.Merchant.MerId), ref collectOrderInfo, TerminalType.PC,"");
+                int result = frontBll.CollectTable(TableInfo.Gid, TableInfo.OrderId, Convert.ToInt32(Cache.Merchant.MerId), ref collectOrderInfo, TerminalType.PC,"");
                 //调用结算接口成功
                 if (result != 0)
                 {
@@ -236,7 +236,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     // When the order carries no charge, the page goes back instead of opening the
                     // settlement screen; the segment has already been saved and the table already
                     // marked free.
-                    bool isVeriable = new FrontBll().IsOrderVeriable(tableInfo.OrderModelInfo.OrId);
+                    bool isVeriable = new FrontBll().IsOrderVeriable(tableCopy.OrderModelInfo.OrId);
                     if (!isVeriable)
                     {
                         Messages.ShowMessage("球台未产生费用，无须结算");
@@ -284,19 +284,19 @@ namespace TelteTix.Billards.PC.ViewModels
                 //记录换台信息
                 if (OrderInfo.SwitchRecordList != null)
                 {
-                    var newswitch = OrderInfo.SwitchRecordList.Where(o => o.SwitchType == 1).ToList();
+                    var switchRecords = OrderInfo.SwitchRecordList.Where(o => o.SwitchType == 1).ToList();
                     //之前有换台记录 没有客户类型的话
-                    if (newswitch != null && newswitch.Count > 0 && WaveClockLst.Count() <= 0)
+                    if (switchRecords != null && switchRecords.Count > 0 && WaveClockLst.Count() <= 0)
                     {
                         waveClock.CusName = "无";
                     }else
                     {
-                        waveClock.CusName = "客户" + Custorm;
+                        waveClock.CusName = "客户" + customerGroup;
                     }
                 }
                 else
                 {
-                    waveClock.CusName = "客户" + Custorm;
+                    waveClock.CusName = "客户" + customerGroup;
                 }
 
                 waveClock.MerId = Cache.Merchant.MerId;
@@ -307,15 +307,15 @@ namespace TelteTix.Billards.PC.ViewModels
                 waveClock.ModifiedOn = nowTime;
                 waveClock.Gid = Guid.NewGuid();
                 waveClock.CreatedBy = Cache.UserInfo.Name;
-                bool resutl = new WaveClockBll().AddClock(waveClock);
+                bool isAdded = new WaveClockBll().AddClock(waveClock);
                 //TableInfo 对象找不到对应的通知，只能从全局拿
-                NotifiesBll notify = new NotifiesBll();
+                NotifiesBll notifiesBll = new NotifiesBll();
                 // Whether or not the segment saves, a timing notice found for this table is reset
                 // to zero.
-                NotifiesModel tableReleaseModel = notify.GetTimingNotifyByBtid(TableInfo.Gid);
-                if (tableReleaseModel != null)
+                NotifiesModel timingNotify = notifiesBll.GetTimingNotifyByBtid(TableInfo.Gid);
+                if (timingNotify != null)
                 {
-                    if (notify.ChangeNotifyStatus(tableReleaseModel.Gid, NotifyType.NOTIFY_TIMING_TIME, 0))
+                    if (notifiesBll.ChangeNotifyStatus(timingNotify.Gid, NotifyType.NOTIFY_TIMING_TIME, 0))
                     {
                         TableInfo.TimingTime = 0;
                         TableInfo.IsTiming = false;
@@ -324,12 +324,12 @@ namespace TelteTix.Billards.PC.ViewModels
 
                 // Only a saved segment joins the list, and its page index equals the new list
                 // count, so the first segment shown is 1.
-                if (resutl)
+                if (isAdded)
                 {
                     WaveClockLst.Add(waveClock);
                     waveClock.ShowPageIndex = WaveClockLst.Count;
                 }
-                return resutl;
+                return isAdded;
             }
             catch (Exception ex)
             {
@@ -365,12 +365,12 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         /// <param name="ballCurrent">球台</param>
         /// <param name="returnBack">返回命令</param>
-        public void LoadData(BallTablesModel ballCurrent, RelayCommand GetNall, RelayCommand returnBack, object para)
+        public void LoadData(BallTablesModel ballCurrent, RelayCommand navAllCommand, RelayCommand returnBack, object para)
         {
             TableInfo = ballCurrent;
             ReturnBack = returnBack;
             NavBackCmd = returnBack;
-            this.NavAllCommand = GetNall;
+            this.NavAllCommand = navAllCommand;
             // The parameter must be a Dictionary<string, object>, or this cast throws.
             dicParent = (Dictionary<string, object>)para;
             // The selection is reset before the null check, so an earlier choice never carries
@@ -395,25 +395,24 @@ namespace TelteTix.Billards.PC.ViewModels
         private void ClearItem()
         {
             // IsCheckedItems is never null through its getter, so this block always runs.
-            if (Custorm != "" || IsCheckedItems != null)
+            if (customerGroup != "" || IsCheckedItems != null)
             {
-                if (IsCheckedItems != null && Custorm == "")
+                if (IsCheckedItems != null && customerGroup == "")
                 {
                     foreach (var item in IsCheckedItems)
                     {
                         if (item.Value)
                         {
-                            Custorm = item.Key;
+                            customerGroup = item.Key;
                         }
                     }
                 }
-                var selected = Custorm;
-                var removeKey = selected;
+                var selected = customerGroup;
                 // The selected key is removed and added back as false, which unchecks it; with no
                 // selection, the empty key is added as an extra unchecked entry.
-                IsCheckedItems.Remove(removeKey);
+                IsCheckedItems.Remove(selected);
                 IsCheckedItems.Add(selected, false);
-                Custorm = "";
+                customerGroup = "";
             }
         }
 
@@ -437,12 +436,12 @@ namespace TelteTix.Billards.PC.ViewModels
         /// </summary>
         private void YanZhen()
         {
-            Custorm = "";
+            customerGroup = "";
             foreach (var item in IsCheckedItems)
             {
                 if (item.Value)
                 {
-                    Custorm = item.Key;
+                    customerGroup = item.Key;
                 }
             }
         }
