@@ -95,14 +95,14 @@ namespace TelteTix.Billards.PC.ViewModels
             // Ending the session runs on a thread-pool thread so the screen does not block; the
             // results are shown through the UI dispatcher because message boxes and the pager
             // belong to the UI thread.
-            var logger = new Action(() =>
+            var endAction = new Action(() =>
             {
                 var wModel = (ExtendWatchBallRecordModel)para;
                 // A failure that throws is logged and shown as a failed end.
-                var resualt = false;
+                var isEnded = false;
                 try
                 {
-                    resualt = BabyBll.EndWatchTable(wModel.OrId, wModel.BabyId);
+                    isEnded = BabyBll.EndWatchTable(wModel.OrId, wModel.BabyId);
                 }
                 catch (Exception ex)
                 {
@@ -110,7 +110,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 }
                 System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    if (resualt)
+                    if (isEnded)
                     {
                         Messages.ShowMessage("结束看台成功!");
                         // Starts the page reload asynchronously, so the list refreshes after the
@@ -124,7 +124,7 @@ namespace TelteTix.Billards.PC.ViewModels
                 }));
             });
 
-            logger.BeginInvoke(null, null);
+            endAction.BeginInvoke(null, null);
         }
 
         #endregion

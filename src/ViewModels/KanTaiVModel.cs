@@ -70,9 +70,9 @@ namespace TelteTix.Billards.PC.ViewModels
                     Messages.ShowMessage("没有球台信息，无法添加看台！");
                     return;
                 }
-                BilliardsBabyModel bm = (BilliardsBabyModel)para;
+                BilliardsBabyModel baby = (BilliardsBabyModel)para;
 
-                if (BabyBll.IsExist(CurrentBallTableModel.OrderId, bm.BabyId))
+                if (BabyBll.IsExist(CurrentBallTableModel.OrderId, baby.BabyId))
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -80,7 +80,7 @@ namespace TelteTix.Billards.PC.ViewModels
                     }));
                     return;
                 }
-                if (BabyBll.AddRecord(CurrentBallTableModel.OrderId, bm, WatchType))
+                if (BabyBll.AddRecord(CurrentBallTableModel.OrderId, baby, WatchType))
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -113,12 +113,11 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return;
             }
-            Action asd = new Action(() =>
+            Action addAction = new Action(() =>
             {
-                BilliardsBabyModel bm = (BilliardsBabyModel)para;
-                AddWatchTableRec(false, bm);
+                AddWatchTableRec(false, para);
             });
-            asd.BeginInvoke(null, null);
+            addAction.BeginInvoke(null, null);
         }
 
         #endregion
@@ -139,11 +138,11 @@ namespace TelteTix.Billards.PC.ViewModels
             {
                 return;
             }
-            Action asd = new Action(() =>
+            Action addAction = new Action(() =>
             {
                 AddWatchTableRec(true, para);
             });
-            asd.BeginInvoke(null, null);
+            addAction.BeginInvoke(null, null);
         }
 
         #endregion

@@ -64,14 +64,13 @@ namespace TelteTix.Billards.PC.ViewModels
         private void Training(object para)
         {
             if (para == null) { return; }
-            Action a = (() =>
+            Action addAction = (() =>
             {
-                var selectedMaster = (BillardMastModel)para;
-                AddMast(selectedMaster);
+                AddMast((BillardMastModel)para);
             });
             // AddMast runs on a thread-pool thread, so every UI update inside it must go through
             // the Dispatcher.
-            a.BeginInvoke(null, null);
+            addAction.BeginInvoke(null, null);
         }
           
         private void AddMast(BillardMastModel selectedMaster)

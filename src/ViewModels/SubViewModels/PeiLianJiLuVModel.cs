@@ -113,10 +113,10 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                    // background action.
                    SparringRecordModel selectmast = (SparringRecordModel)para;
                    // A failure that throws is logged and shown as a failed end.
-                   var results = false;
+                   var isEnded = false;
                    try
                    {
-                       results = new MastBll().EndMastOrder(selectmast);
+                       isEnded = new MastBll().EndMastOrder(selectmast);
                    }
                    catch (Exception ex)
                    {
@@ -127,7 +127,7 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
                    Application.Current.Dispatcher.BeginInvoke(new Action(
                   () =>
                   {
-                      if (results)
+                      if (isEnded)
                       {
                           Messages.ShowMessage("结束陪练成功!");
                           // The end time is set locally so the row shows the session as finished
