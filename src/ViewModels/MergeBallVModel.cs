@@ -115,15 +115,15 @@ namespace TelteTix.Billards.PC.ViewModels
         private void LoadControl()
         {
             _openType = (OpenTableTypeTemp)OriginalOrderInfo[0].OpenTableType;
-            switch ((int)_openType)
+            switch (_openType)
             {
-                case 1:
+                case OpenTableTypeTemp.时租开台:
                     _tbStatus = TableStatus.SettlementInProgress;
                     break;
-                case 2:
+                case OpenTableTypeTemp.套餐开台:
                     _tbStatus = TableStatus.GroupSettlement;
                     break;
-                case 3:
+                case OpenTableTypeTemp.练球开台:
                     _tbStatus = TableStatus.WholeDay;
                     break;
             }
@@ -171,19 +171,18 @@ namespace TelteTix.Billards.PC.ViewModels
                     Messages.ShowMessage("请选择要合并的球台");
                     return;
                 }
-                DateTime StartDateTime = CacheData.StampToDateTime();
 
-                int id = 0;
+                int mergedCount = 0;
                 if (_orderBll.MergeOrder(
                     OriginalOrderInfo.Select(b => b.OrId).ToList(),
-                    CurrentTableInfo.OrderModelInfo.OrId, ref id))
+                    CurrentTableInfo.OrderModelInfo.OrId, ref mergedCount))
                 {
                     Messages.ShowMessage("合并成功！");
                     NavBackCmd.Execute(null);//点击确认按钮后合并成功后跳出该界面，如果不加这一句则需要手动的重新进入界面
                 }
                 else
                 {
-                    if (id >= 5)
+                    if (mergedCount >= 5)
                     {
                         Messages.ShowMessage("合并的订单不能超过5个！");
                     }
