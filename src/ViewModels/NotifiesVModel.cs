@@ -157,9 +157,9 @@ namespace TelteTix.Billards.PC.ViewModels
             // Matches on the value's string form, so both an int and an enum with explicit numeric
             // text would need to render as "0".."8"; any other value yields an empty string, and a
             // null value throws.
-            var notify = value.ToString();
+            var typeIdText = value.ToString();
             string result = string.Empty;
-            switch (notify)
+            switch (typeIdText)
             {
                 case "0":
                     result = "定时";

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace TelteTix.Billards.PC.Views
 {
     /// <summary>
-    /// Interaction logic for KanTaiJiLuView.xaml
+    /// Interaction logic for KanTaiJiLu.xaml
     /// </summary>
     public partial class KanTaiJiLu : Page
     {

@@ -29,8 +29,8 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
             get { return _totleTime; }
             set { _totleTime = value; OnPropertyChanged("TotleTime"); }
         }
-        public void LoadData(RelayCommand nvaCommand, RelayCommand backCommand,Object para) {
-            NavCurrentCmd = nvaCommand;
+        public void LoadData(RelayCommand navCommand, RelayCommand backCommand,Object para) {
+            NavCurrentCmd = navCommand;
             ReturnBack = backCommand;
             Dictionary<string, object> dicPara = (Dictionary<string, object>)para;
             // Without "value1" the previous ExtendOrder stays, and if none was set the next line

@@ -76,15 +76,15 @@ namespace TelteTix.Billards.PC.ViewModels.SubViewModels
         /// <summary>
         /// 订单Id数组
         /// </summary>
-        private List<Guid> _orderlist = null;
+        private List<Guid> _orIdList = null;
 
         /// <summary>
         /// 订单Id数组队列
         /// </summary>
         public List<Guid> OrIdList
         {
-            get { return _orderlist ?? (_orderlist = new List<Guid>()); }
-            set { _orderlist = value; }
+            get { return _orIdList ?? (_orIdList = new List<Guid>()); }
+            set { _orIdList = value; }
         }
         #endregion
 
