@@ -1114,8 +1114,8 @@ namespace TelteTix.Billards.PC.ViewModels
                             {
                                 // TypeId 0 is described as the end of a fixed time. Any other type
                                 // is described as the end of the package time.
-                                var notechr = string.Format((timingnotify.TypeId == (int)NotifyType.定时 ? "定时时间" : "套餐消费时间") + "到,于{0}收台", CacheData.StampToDateTime().ToString("MM-dd HH:mm"));
-                                _cmdBll.AddNotify(MerchantBll.MerModel.Gid, timingnotify.BtId, Cache.UserInfo.UserName, notechr, timingnotify.NotiContent != null ? NotifyType.开台到期提醒 : NotifyType.定时到期提醒);
+                                var noteText = string.Format((timingnotify.TypeId == (int)NotifyType.定时 ? "定时时间" : "套餐消费时间") + "到,于{0}收台", CacheData.StampToDateTime().ToString("MM-dd HH:mm"));
+                                _cmdBll.AddNotify(MerchantBll.MerModel.Gid, timingnotify.BtId, Cache.UserInfo.UserName, noteText, timingnotify.NotiContent != null ? NotifyType.开台到期提醒 : NotifyType.定时到期提醒);
                                 Cache.IsRefreshNotifies = true;
                             }
                         });

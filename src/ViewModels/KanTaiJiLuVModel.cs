@@ -49,11 +49,11 @@ namespace TelteTix.Billards.PC.ViewModels
         {
             // RowCount is filled by reference with the total of open records and passed to the
             // base pager below.
-            var tablelist = BabyBll.GetUnEndWatchRecList(OrIdList, PagerVModel.PageSize, PagerVModel.PageIndex, ref RowCount);
-            if (tablelist == null)
+            var watchRecords = BabyBll.GetUnEndWatchRecList(OrIdList, PagerVModel.PageSize, PagerVModel.PageIndex, ref RowCount);
+            if (watchRecords == null)
                 return;
             var disBll = new DiscountBll();
-            foreach (var watchBallRecordModel in tablelist)
+            foreach (var watchBallRecordModel in watchRecords)
             {
                 // Only sessions without an end time are costed, using the time used so far up to
                 // the current cached time.
@@ -66,7 +66,7 @@ namespace TelteTix.Billards.PC.ViewModels
 
             }
 
-            WatchBallRecordList = new ObservableCollection<ExtendWatchBallRecordModel>(tablelist);
+            WatchBallRecordList = new ObservableCollection<ExtendWatchBallRecordModel>(watchRecords);
             this.AddRowNumbers(WatchBallRecordList, PagerVModel.PageSize * PagerVModel.PageIndex);
 
 
