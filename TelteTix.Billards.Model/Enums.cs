@@ -30,7 +30,7 @@ namespace TelteTix.Billards.Model
     public enum TableStatus
     {
         STATUS_FREE = 1,
-        Idle = 2,
+        TimeNormalTable = 2,
         SettlementInProgress = 2,
         TimeLeisureTable = 7,
         GroupSettlement = 7,

@@ -382,13 +382,13 @@ namespace TelteTix.Billards.PC.ViewModels
         /// <returns></returns>
         private bool IsExitNormalBall(OrdersModel orModel)
         {
-            // Types not listed keep the Idle status, the same as TimeNormal.
+            // Types not listed keep the TimeNormalTable status, the same as TimeNormal.
             OpenTableTypeTemp openType = (OpenTableTypeTemp)(orModel.OpenTableType);
-            TableStatus tableStatus = TableStatus.Idle;
+            TableStatus tableStatus = TableStatus.TimeNormalTable;
             switch (openType)
             {
                 case OpenTableTypeTemp.TimeNormal:                    
-                    tableStatus  = TableStatus.Idle;
+                    tableStatus  = TableStatus.TimeNormalTable;
                     break;
                 case OpenTableTypeTemp.TimeLeisure:                   
                     tableStatus = TableStatus.TimeLeisureTable;
